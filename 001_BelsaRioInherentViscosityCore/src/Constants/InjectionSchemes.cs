@@ -1,0 +1,10 @@
+namespace BelsaRio.InherentViscosity.Core.Constants;
+
+/// <summary>
+/// Order scheme used when injecting samples.
+/// </summary>
+public enum InjectionSchemes
+{
+    RapidFire,
+    Classic
+}

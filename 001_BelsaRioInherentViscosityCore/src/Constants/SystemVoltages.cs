@@ -1,0 +1,10 @@
+namespace BelsaRio.InherentViscosity.Core.Constants;
+
+/// <summary>
+/// Mains voltage; the numeric value is the voltage in volts.
+/// </summary>
+public enum SystemVoltages
+{
+    VOLTAGE_120 = 120,
+    VOTALGE_240 = 240
+}

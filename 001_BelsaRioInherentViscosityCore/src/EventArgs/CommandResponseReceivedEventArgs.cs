@@ -1,0 +1,17 @@
+using BelsaRio.InherentViscosity.Core.DataTransferObjects;
+using System;
+
+namespace BelsaRio.InherentViscosity.Core.EventArgs
+{
+    /// <summary>
+    /// This does not derive from System.EventArgs, and handlers can replace the payload.
+    /// </summary>
+    public class CommandResponseReceivedEventArgs
+    {
+        public CommandResponseReceivedEventArgs(CommandResponse commandResponse)
+        {
+            CommandResponse = commandResponse;
+        }
+        public CommandResponse CommandResponse { get; set; }
+    }
+}

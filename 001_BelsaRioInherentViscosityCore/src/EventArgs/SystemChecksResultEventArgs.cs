@@ -1,0 +1,17 @@
+using BelsaRio.InherentViscosity.Core.DataTransferObjects;
+using System;
+
+namespace BelsaRio.InherentViscosity.Core.EventArgs
+{
+    /// <summary>
+    /// This does not derive from System.EventArgs, and handlers can replace the payload.
+    /// </summary>
+    public class SystemChecksResultEventArgs
+    {
+        public SystemChecksResultEventArgs(SystemChecksResult systemChecksResult)
+        {
+            SystemChecksResult = systemChecksResult;
+        }
+        public SystemChecksResult SystemChecksResult { get; set; }
+    }
+}

@@ -1,0 +1,64 @@
+using BelsaRio.InherentViscosity.Data.Contexts;
+using BelsaRio.InherentViscosity.Data.Entities;
+
+using System.Linq;
+
+namespace BelsaRio.InherentViscosity.Data.Seeding
+{
+	public static class UserSeeding
+	{
+		public static void ReconcileSeededUsers(DataContext context)
+		{
+
+			// Does the Superuser Profile Exist
+			if (!context.Users.Any(x => x.Role == "Superuser"))
+			{
+				User[] seedUsers = GetUsers();
+
+				foreach (User demo in seedUsers)
+				{
+					// This skips names already taken, so a rerun with no Superuser adds only the
+					// missing accounts.
+					if (context.Users.Where(x => x.UserName == demo.UserName).FirstOrDefault() == null)
+					{
+						context.Users.Add(demo);
+					}
+				}
+			}
+		}
+
+		public static User[] GetUsers()
+		{
+			User[] users =
+			{
+				new User
+				{
+
+					// User names are stored in lower case, and the lookup above compares them
+					// exactly.
+					UserName = "Superuser".ToLower(),
+					Password = "<SUPERUSER_PASSWORD>",
+					Role = "Superuser",
+					IsActive = true
+				},
+				new User
+				{
+
+					UserName = "Admin".ToLower(),
+					Password = "Admin".ToLower(),
+					Role = "Admin",
+					IsActive = true
+				},
+				new User
+				{
+					UserName = "User".ToLower(),
+					Password = "User".ToLower(),
+					Role = "User",
+					IsActive = true
+				}
+			};
+			return users;
+		}
+
+	}
+}

@@ -1,0 +1,115 @@
+using System.Collections.Generic;
+using System.Data.Entity;
+using System.Linq;
+using System.Threading.Tasks;
+
+using BelsaRio.InherentViscosity.Core.Providers;
+using BelsaRio.InherentViscosity.Core.Services;
+
+using CoreModels = BelsaRio.InherentViscosity.Core.Models;
+
+namespace BelsaRio.InherentViscosity.Infrastructure.Services
+{
+	public class UserService : DbService, IUserService
+	{
+		private readonly ICurrentUserProvider currentUserProvider;
+
+		public UserService(
+			ICurrentUserProvider currentUserProvider,
+			ILoggingService loggingService)
+			: base(loggingService)
+		{
+			this.currentUserProvider = currentUserProvider;
+		}
+
+		public async Task<List<CoreModels.User>> GetUsers()
+		{
+			var users = await GetDb().Users.OrderBy(x => x.UserName).ToListAsync();
+			var currentUser = currentUserProvider.GetCurrentUser();
+
+			if (currentUser != null)
+			{
+				if (currentUser.IsSuperuser)
+				{
+					return users.Select(x => x.ToModel()).ToList();
+				}
+				else if (currentUser.IsAdmin)
+				{
+					return users.Where(x => x.Role == "User" || x.Role == "Admin").Select(x => x.ToModel()).ToList();
+				}
+				else
+				{
+					return users.Where(x => x.Role == "User").Select(x => x.ToModel()).ToList();
+				}
+			}
+
+			return users.Where(x => x.Role == "User").Select(x => x.ToModel()).ToList();
+		}
+
+		public async Task<CoreModels.User> CreateUser(CoreModels.User user)
+		{
+			var db = GetDb();
+			var entity = db.Users.FirstOrDefault(x => x.UserName == user.UserName);
+
+			if (entity == null)
+			{
+				entity = new Data.Entities.User
+				{
+					UserName = user.UserName,
+					Password = user.Password,
+					Role = user.Role,
+					IsActive = true
+				};
+
+				db.Users.Add(entity);
+				await Save(db);
+			}
+
+			return entity.ToModel();
+		}
+
+		public async Task DeleteUser(int userId)
+		{
+			var db = GetDb();
+			var entity = db.Users.FirstOrDefault(x => x.Id == userId);
+
+			// You aren't allowed to delete the Super User account
+			if (entity != null && entity.UserName != "Superuser")
+			{
+				db.Users.Remove(entity);
+			}
+
+			await Save(db);
+		}
+
+		public CoreModels.User AuthenticateUser(CoreModels.User user)
+		{
+			var entity = GetDb().Users.FirstOrDefault(x => x.UserName == user.UserName);
+
+			if (entity != null && user.UserName == entity.UserName && user.Password == entity.Password && entity.IsActive)
+			{
+				return entity.ToModel();
+			}
+
+			return null;
+		}
+
+		public async Task<CoreModels.User> UpdateUser(CoreModels.User user)
+		{
+			var db = GetDb();
+			var entity = db.Users.FirstOrDefault(x => x.Id == user.Id);
+
+			if (entity != null)
+			{
+				entity.UserName = user.UserName;
+				entity.Password = user.Password;
+				entity.Role = user.Role;
+				entity.IsActive = user.IsActive;
+			}
+
+			await Save(db);
+
+			return entity?.ToModel();
+		}
+	}
+}

@@ -1,0 +1,11 @@
+using Prism.Events;
+
+namespace BelsaRio.InherentViscosity.Wpf.PubSubEvents
+{
+    /// <summary>
+    /// The payload is the info message text to show.
+    /// </summary>
+    public class InfoMessageUpdated : PubSubEvent<string>
+    {
+    }
+}

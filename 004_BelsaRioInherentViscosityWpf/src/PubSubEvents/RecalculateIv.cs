@@ -1,0 +1,11 @@
+using Prism.Events;
+
+namespace BelsaRio.InherentViscosity.Wpf.PubSubEvents
+{
+    /// <summary>
+    /// Signal to Recalculate IV
+    /// </summary>
+    public class RecalculateIv: PubSubEvent<bool>
+    {
+    }
+}
