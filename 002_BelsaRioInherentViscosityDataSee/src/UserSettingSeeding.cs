@@ -306,13 +306,13 @@ namespace BelsaRio.InherentViscosity.Data.Seeding
                 },
                 new UserSettingOptionValue
                 {
-                    Key = PeltierModes.Heating.ToString(),
-                    Value = ((int)PeltierModes.Heating).ToString()
+                    Key = PeltierModes.HeatOnly.ToString(),
+                    Value = ((int)PeltierModes.HeatOnly).ToString()
                 },
                 new UserSettingOptionValue
                 {
-                    Key = PeltierModes.Cooling.ToString(),
-                    Value = ((int)PeltierModes.Cooling).ToString()
+                    Key = PeltierModes.CoolOnly.ToString(),
+                    Value = ((int)PeltierModes.CoolOnly).ToString()
                 },
             };
 
@@ -322,23 +322,23 @@ namespace BelsaRio.InherentViscosity.Data.Seeding
             {
                 new UserSettingOptionValue
                 {
-                    Key = LogLevel.None.ToString(),
-                    Value = ((int)LogLevel.None).ToString()
+                    Key = LogLevel.Off.ToString(),
+                    Value = ((int)LogLevel.Off).ToString()
                 },
                 new UserSettingOptionValue
                 {
-                    Key = LogLevel.Controller.ToString(),
-                    Value = ((int)LogLevel.Controller).ToString()
+                    Key = LogLevel.Error.ToString(),
+                    Value = ((int)LogLevel.Error).ToString()
                 },
                 new UserSettingOptionValue
                 {
-                    Key = LogLevel.Service.ToString(),
-                    Value = ((int)LogLevel.Service).ToString()
+                    Key = LogLevel.Info.ToString(),
+                    Value = ((int)LogLevel.Info).ToString()
                 },
                 new UserSettingOptionValue
                 {
-                    Key = LogLevel.HardwareManager.ToString(),
-                    Value = ((int)LogLevel.HardwareManager).ToString()
+                    Key = LogLevel.Trace.ToString(),
+                    Value = ((int)LogLevel.Trace).ToString()
                 },
             };
 
@@ -432,13 +432,13 @@ namespace BelsaRio.InherentViscosity.Data.Seeding
             {
                 new UserSettingOptionValue
                 {
-                    Key = InjectionSchemes.Manual.ToString(),
-                    Value = ((int)InjectionSchemes.Manual).ToString()
+                    Key = InjectionSchemes.Classic.ToString(),
+                    Value = ((int)InjectionSchemes.Classic).ToString()
                 },
                 new UserSettingOptionValue
                 {
-                    Key = InjectionSchemes.AutoSampler.ToString(),
-                    Value = ((int)InjectionSchemes.AutoSampler).ToString()
+                    Key = InjectionSchemes.RapidFire.ToString(),
+                    Value = ((int)InjectionSchemes.RapidFire).ToString()
                 }
             };
 
@@ -477,8 +477,8 @@ namespace BelsaRio.InherentViscosity.Data.Seeding
                 },
                 new UserSettingOptionValue
                 {
-                    Key = PeltierHtl.Htl.ToString(),
-                    Value = ((int)PeltierHtl.Htl).ToString()
+                    Key = PeltierHtl.HTL.ToString(),
+                    Value = ((int)PeltierHtl.HTL).ToString()
                 },
             };
 
@@ -499,19 +499,19 @@ namespace BelsaRio.InherentViscosity.Data.Seeding
                     UserSettings = new[]
                     {
                         GetUserSetting<string>(
-                            userSettingKey: UserSettingKey.COMPortMain,
+                            userSettingKey: UserSettingKey.MainComPort,
                             value: "",
                             displayName: "Main COM Port",
                             deviceType: DeviceType.Main
                         ),
                         GetUserSetting<string>(
-                            userSettingKey: UserSettingKey.COMPortStirrer,
+                            userSettingKey: UserSettingKey.StirrerComPort,
                             value: "",
                             displayName: "Stirrer COM Port",
                             deviceType: DeviceType.Stirrer
                         ),
                         GetUserSetting<string>(
-                            userSettingKey: UserSettingKey.COMPortSolventPump,
+                            userSettingKey: UserSettingKey.SolventPumpComPort,
                             value: "",
                             displayName: "Solvent Pump COM Port",
                             deviceType: DeviceType.SolventPump
@@ -537,7 +537,7 @@ namespace BelsaRio.InherentViscosity.Data.Seeding
                             userSettingOptionValues: yesNoUserSettingOptionValues.Select(x => new global::BelsaRio.InherentViscosity.Data.Entities.UserSettingOptionValue(x)).ToList()
                         ),
                         GetUserSetting<int>(
-                            userSettingKey: UserSettingKey.MaximumPercentageP2OfMaxTransducerValueAtPlateau,
+                            userSettingKey: UserSettingKey.MaximumPercentageP2OfMaxTransducerValueAtPleateau,
                             value: 2,
                             displayName: "Maximum Percentage P2 of Max Transducer Value at Plateau",
                             deviceType: DeviceType.Main,
@@ -554,7 +554,7 @@ namespace BelsaRio.InherentViscosity.Data.Seeding
                         ),
                         GetUserSetting<string>(
                             userSettingKey: UserSettingKey.LogLevel,
-                            value: ((int)LogLevel.Service).ToString(),
+                            value: ((int)LogLevel.Info).ToString(),
                             displayName: "Log Level",
                             deviceType: DeviceType.Main,
                             hasOptionValues: true,
@@ -563,7 +563,7 @@ namespace BelsaRio.InherentViscosity.Data.Seeding
                             userSettingOptionValues: logLevelUserSettingOptionValues.Select(x => new global::BelsaRio.InherentViscosity.Data.Entities.UserSettingOptionValue(x)).ToList()
                         ),
                         GetUserSetting<string>(
-                            userSettingKey: UserSettingKey.PeltierHtlMode,
+                            userSettingKey: UserSettingKey.PeltierOrHtl,
                             value: ((int)PeltierHtl.Peltier).ToString(),
                             displayName: "Peltier or HTL",
                             deviceType: DeviceType.Main,
@@ -586,7 +586,7 @@ namespace BelsaRio.InherentViscosity.Data.Seeding
                             deviceType: DeviceType.Main
                         ),
                         GetUserSetting<int>(
-                            userSettingKey: UserSettingKey.TransducerMaximumPsi,
+                            userSettingKey: UserSettingKey.TransducerMaxPsi,
                             value: 5,
                             displayName: $"Transducer Maximum Psi",
                             deviceType: DeviceType.Main
@@ -598,19 +598,19 @@ namespace BelsaRio.InherentViscosity.Data.Seeding
                             deviceType: DeviceType.Main
                         ),
                         GetUserSetting<int>(
-                            userSettingKey: UserSettingKey.SystemSuitabilityWindowCount,
+                            userSettingKey: UserSettingKey.NumberOfWindowsToEnsureRatioStability,
                             value: 100,
                             displayName: $"Number of Windows to Ensure Ratio Stability",
                             deviceType: DeviceType.Main
                         ),
                         GetUserSetting<double>(
-                            userSettingKey: UserSettingKey.PercentageBaselineMeasurementsWithinBaselineWindow,
+                            userSettingKey: UserSettingKey.PercentageAdditionalWindowsAreWithinBaselineWindow,
                             value: 0.05,
                             displayName: $"Percentage that Additional Windows are Within Baseline Window (%)",
                             deviceType: DeviceType.Main
                         ),
                         GetUserSetting<int>(
-                            userSettingKey: UserSettingKey.PercentDifferenceBetweenMinAndMaxBeforeBaselineAverage,
+                            userSettingKey: UserSettingKey.PercentDifferenceBetweenMinAndMaxMeasurements,
                             value: 1,
                             displayName: $"Percent Different Between Min and Max Mean of Measurements to Baseline Average (%)",
                             deviceType: DeviceType.Main
@@ -642,10 +642,10 @@ namespace BelsaRio.InherentViscosity.Data.Seeding
                             deviceType: DeviceType.Main
                         ),
                         GetUserSetting<string>(
-                            userSettingKey: UserSettingKey.LinearitySampleLocation,
+                            userSettingKey: UserSettingKey.LinearityCSVResultsPath,
                             value: "C:/HaikuFlow/Results/Linearity",
                             displayName: "Linearity CSV Results Path",
-                            deviceType: DeviceType.Sample
+                            deviceType: DeviceType.None
                         )
                     }
                 },
@@ -655,19 +655,19 @@ namespace BelsaRio.InherentViscosity.Data.Seeding
                     UserSettings = new[]
                     {
                         GetUserSetting<double>(
-                            userSettingKey: UserSettingKey.IdleSampleRate,
+                            userSettingKey: UserSettingKey.IdleSamplingPeriod,
                             value: 0.1,
                             displayName: $"Idle Sampling Period (seconds)",
                             deviceType: DeviceType.Main
                         ),
                         GetUserSetting<double>(
-                            userSettingKey: UserSettingKey.AcquisitionSampleRate,
+                            userSettingKey: UserSettingKey.AcquisitionSamplingPeriod,
                             value: 0.06,
                             displayName: $"Acquisition Sampling Period (seconds)",
                             deviceType: DeviceType.Main
                         ),
                         GetUserSetting<bool>(
-                            userSettingKey: UserSettingKey.IdleSampling,
+                            userSettingKey: UserSettingKey.IdleSamplingEnabled,
                             value: true,
                             displayName: $"Idle Sampling",
                             deviceType: DeviceType.Main,
@@ -677,49 +677,49 @@ namespace BelsaRio.InherentViscosity.Data.Seeding
                             userSettingOptionValues: enableUserSettingOptionValues.Select(x => new global::BelsaRio.InherentViscosity.Data.Entities.UserSettingOptionValue(x)).ToList()
                         ),
                         GetUserSetting<int>(
-                            userSettingKey: UserSettingKey.SolventPumpOnMeasurementCount,
+                            userSettingKey: UserSettingKey.NumberOfMeasurementsToEnsureSolventPumpIsRunning,
                             value: 10,
                             displayName: $"Number of Measurements to Ensure Solvent Pump is Running",
                             deviceType: DeviceType.Main
                         ),
                         GetUserSetting<int>(
-                            userSettingKey: UserSettingKey.SampleTransitionWindowCount,
+                            userSettingKey: UserSettingKey.NumberOfTransitionMeasurements,
                             value: 50,
                             displayName: $"Number of Transition Measurements",
                             deviceType: DeviceType.Main
                         ),
                         GetUserSetting<int>(
-                            userSettingKey: UserSettingKey.SamplePlateauWindowCount,
+                            userSettingKey: UserSettingKey.NumberOfPlateauMeasurements,
                             value: 500,
                             displayName: $"Number of Plateau Measurements",
                             deviceType: DeviceType.Main
                         ),
                         GetUserSetting<int>(
-                            userSettingKey: UserSettingKey.SamplePlateauToBaselineWindowCount,
+                            userSettingKey: UserSettingKey.NumberOfPlateauToBaselineMeasurements,
                             value: 500,
                             displayName: $"Number of Plateau to Baseline Measurements",
                             deviceType: DeviceType.Main
                         ),
                         GetUserSetting<int>(
-                            userSettingKey: UserSettingKey.SampleBaselineVariationRatio,
+                            userSettingKey: UserSettingKey.PercentOfBaselineUsedInCalculation,
                             value: 50,
                             displayName: $"Percent of Baseline Used in Calculation",
                             deviceType: DeviceType.Main
                         ),
                         GetUserSetting<int>(
-                            userSettingKey: UserSettingKey.SampleAverageMeasurementRatio,
+                            userSettingKey: UserSettingKey.PercentOfPlateauUsedInCalculation,
                             value: 50,
                             displayName: $"Percent of Plateau Used in Calculation",
                             deviceType: DeviceType.Main
                         ),
                         GetUserSetting<int>(
-                            userSettingKey: UserSettingKey.BaselineMeasurementCount,
+                            userSettingKey: UserSettingKey.NumberOfBaselineMeasurements,
                             value: 25,
                             displayName: $"Number of Baseline Measurements",
                             deviceType: DeviceType.Main
                         ),
                         GetUserSetting<int>(
-                            userSettingKey: UserSettingKey.MaxTimeToAchieveAnyState,
+                            userSettingKey: UserSettingKey.MaximumLengthOfTimeToAchieveAnyState,
                             value: 90,
                             displayName: $"Maximum Length of Time to Achieve Any State (seconds)",
                             deviceType: DeviceType.Main
@@ -743,7 +743,7 @@ namespace BelsaRio.InherentViscosity.Data.Seeding
                             isHidden: false
                         ),
                         GetUserSetting<int>(
-                            userSettingKey: UserSettingKey.PointsForAveraging,
+                            userSettingKey: UserSettingKey.NumberOfPointsForAveragingMeasurements,
                             value: 5,
                             displayName: $"Number of Points for Averaging",
                             deviceType: DeviceType.Main
@@ -773,7 +773,7 @@ namespace BelsaRio.InherentViscosity.Data.Seeding
                             deviceType: DeviceType.Main
                         ),
                         GetUserSetting<bool>(
-                            userSettingKey: UserSettingKey.AutoRunSampleWhenReady,
+                            userSettingKey: UserSettingKey.AutomaticallyRunSamplesWhenReady,
                             value: false,
                             displayName: $"Automatically Run Samples When Ready",
                             deviceType: DeviceType.Main,
@@ -783,14 +783,14 @@ namespace BelsaRio.InherentViscosity.Data.Seeding
                             userSettingOptionValues: enableUserSettingOptionValues.Select(x => new global::BelsaRio.InherentViscosity.Data.Entities.UserSettingOptionValue(x)).ToList()
                         ),
                         GetUserSetting<string>(
-                            userSettingKey: UserSettingKey.SampleLocation,
+                            userSettingKey: UserSettingKey.SampleCSVResultsPath,
                             value: "C:/HaikuFlow/Results/Samples",
                             displayName: "Sample CSV Results Path",
-                            deviceType: DeviceType.Sample
+                            deviceType: DeviceType.None
                         ),
                         GetUserSetting<string>(
                             userSettingKey: UserSettingKey.InjectionScheme,
-                            value: ((int)InjectionSchemes.Manual).ToString(),
+                            value: ((int)InjectionSchemes.Classic).ToString(),
                             displayName: "Injection Scheme",
                             deviceType: DeviceType.Main,
                             hasOptionValues: true,
@@ -808,7 +808,7 @@ namespace BelsaRio.InherentViscosity.Data.Seeding
                             isHidden: false
                         ),
                         GetUserSetting<string>(
-                            userSettingKey: UserSettingKey.PerFirstSampleWashes,
+                            userSettingKey: UserSettingKey.NumberOfWashesBeforeFirstSampleIsRun,
                             value: (("0")).ToString(),
                             displayName: "Number of Washes Before First Sample Run",
                             deviceType: DeviceType.Main,
@@ -818,7 +818,7 @@ namespace BelsaRio.InherentViscosity.Data.Seeding
                             userSettingOptionValues: washMethodUserSettingOptionValues.Select(x => new global::BelsaRio.InherentViscosity.Data.Entities.UserSettingOptionValue(x)).ToList()
                         ),
                         GetUserSetting<string>(
-                            userSettingKey: UserSettingKey.PostSampleWashes,
+                            userSettingKey: UserSettingKey.NumberOfWashesAfterAllSamplesHaveRun,
                             value: (("0")).ToString(),
                             displayName: "Number of Washes After Sample Run",
                             deviceType: DeviceType.Main,
@@ -828,7 +828,7 @@ namespace BelsaRio.InherentViscosity.Data.Seeding
                             userSettingOptionValues: perAdditionalWashPerSampleUserSettingOptionValues.Select(x => new global::BelsaRio.InherentViscosity.Data.Entities.UserSettingOptionValue(x)).ToList()
                         ),
                         GetUserSetting<string>(
-                            userSettingKey: UserSettingKey.PerNSampleWashes,
+                            userSettingKey: UserSettingKey.AdditionalWashesAfterEveryNthSample,
                             value: (("0")).ToString(),
                             displayName: "Additional Washes After Every nth Sample",
                             deviceType: DeviceType.Main,
@@ -845,25 +845,25 @@ namespace BelsaRio.InherentViscosity.Data.Seeding
                     UserSettings = new[]
                     {
                         GetUserSetting<int>(
-                            userSettingKey: UserSettingKey.SolventPump20PercentSpeed,
+                            userSettingKey: UserSettingKey.PumpSpeedAt20Percent,
                             value: 100,
                             displayName: "Pump Speed at 20% (0 - 500)",
                             deviceType: DeviceType.Main
                         ),
                         GetUserSetting<int>(
-                            userSettingKey: UserSettingKey.SolventPump40PercentSpeed,
+                            userSettingKey: UserSettingKey.PumpSpeedAt40Percent,
                             value: 150,
                             displayName: "Pump Speed at 40% (0 - 500)",
                             deviceType: DeviceType.Main
                         ),
                         GetUserSetting<int>(
-                            userSettingKey: UserSettingKey.SolventPump60PercentSpeed,
+                            userSettingKey: UserSettingKey.PumpSpeedAt60Percent,
                             value: 200,
                             displayName: "Pump Speed at 60% (0 - 500)",
                             deviceType: DeviceType.Main
                         ),
                         GetUserSetting<int>(
-                            userSettingKey: UserSettingKey.SolventPump80PercentSpeed,
+                            userSettingKey: UserSettingKey.PumpSpeedAt80Percent,
                             value: 250,
                             displayName: "Pump Speed at 80% (0 - 500)",
                             deviceType: DeviceType.Main
@@ -875,13 +875,13 @@ namespace BelsaRio.InherentViscosity.Data.Seeding
                             deviceType: DeviceType.Main
                         ),
                         GetUserSetting<double>(
-                            userSettingKey: UserSettingKey.SolventPumpSafetySampleRate,
+                            userSettingKey: UserSettingKey.SolventPumpSafetySamplingPeriod,
                             value: 0.1,
                             displayName: $"Solvent Pump Safety Sampling Period (seconds)",
                             deviceType: DeviceType.Main
                         ),
                         GetUserSetting<bool>(
-                            userSettingKey: UserSettingKey.SolventPumpSafetySampling,
+                            userSettingKey: UserSettingKey.SolventPumpSafetySamplingEnabled,
                             value: true,
                             displayName: $"Solvent Pump Safety Sampling",
                             deviceType: DeviceType.Main,
@@ -928,7 +928,7 @@ namespace BelsaRio.InherentViscosity.Data.Seeding
                             deviceType: DeviceType.Main
                         ),
                         GetUserSetting<double>(
-                            userSettingKey: UserSettingKey.PeltierSetPointTempC,
+                            userSettingKey: UserSettingKey.PeltierSetPoint,
                             value: 1,
                             displayName: $"Peltier Set Point (°C)",
                             deviceType: DeviceType.Main
@@ -971,7 +971,7 @@ namespace BelsaRio.InherentViscosity.Data.Seeding
                             userSettingOptionValues: solvent102UserSettingOptionValues.Select(x => new global::BelsaRio.InherentViscosity.Data.Entities.UserSettingOptionValue(x)).ToList()
                         ),
                         GetUserSetting<string>(
-                            userSettingKey: UserSettingKey.HeaterDuty,
+                            userSettingKey: UserSettingKey.HeaterDutyCycle,
                             value: 100.ToString(),
                             displayName: "Default Heater Duty Cycle",
                             deviceType: DeviceType.Main,
@@ -999,7 +999,7 @@ namespace BelsaRio.InherentViscosity.Data.Seeding
                             deviceType: DeviceType.Main
                         ),
                         GetUserSetting<double>(
-                            userSettingKey: UserSettingKey.HeaterSetPointTempC,
+                            userSettingKey: UserSettingKey.HeaterSetPoint,
                             value: 1,
                             displayName: $"Heater Set Point (°C)",
                             deviceType: DeviceType.Main
@@ -1015,7 +1015,7 @@ namespace BelsaRio.InherentViscosity.Data.Seeding
                             userSettingOptionValues: enableUserSettingOptionValues.Select(x => new global::BelsaRio.InherentViscosity.Data.Entities.UserSettingOptionValue(x)).ToList()
                         ),
                         GetUserSetting<double>(
-                            userSettingKey: UserSettingKey.MaximumHeaterTemperatureDifference,
+                            userSettingKey: UserSettingKey.MaximumAcceptableTempDiff,
                             value: 5,
                             displayName: $"Maximum Acceptable Temperature Difference (°C)",
                             deviceType: DeviceType.Main
@@ -1028,7 +1028,7 @@ namespace BelsaRio.InherentViscosity.Data.Seeding
                     UserSettings = new[]
                     {
                         GetUserSetting<string>(
-                            userSettingKey: UserSettingKey.StartupSpeed,
+                            userSettingKey: UserSettingKey.AutoSamplerXYSpeeds,
                             value: "3",
                             displayName: "Default XY Speed",
                             deviceType: DeviceType.Main,
@@ -1038,7 +1038,7 @@ namespace BelsaRio.InherentViscosity.Data.Seeding
                             userSettingOptionValues: startupSpeedUserSettingOptionValue.Select(x => new global::BelsaRio.InherentViscosity.Data.Entities.UserSettingOptionValue(x)).ToList()
                         ),
                         GetUserSetting<string>(
-                            userSettingKey: UserSettingKey.StartupBFrequency,
+                            userSettingKey: UserSettingKey.AutoSamplerZSpeeds,
                             value: "3",
                             displayName: "Default Z Speed",
                             deviceType: DeviceType.Main,
@@ -1048,43 +1048,43 @@ namespace BelsaRio.InherentViscosity.Data.Seeding
                             userSettingOptionValues: stirrerFrequencyUserSettingOptionValue.Select(x => new global::BelsaRio.InherentViscosity.Data.Entities.UserSettingOptionValue(x)).ToList()
                         ),
                         GetUserSetting<int>(
-                            userSettingKey: UserSettingKey.NeedleUpPosition,
+                            userSettingKey: UserSettingKey.AutoSamplerNeedleUpPosition,
                             value: 2150,
                             displayName: "Needle Up Position (mm)",
                             deviceType: DeviceType.Main
                         ),
                         GetUserSetting<int>(
-                            userSettingKey: UserSettingKey.NeedleDownPosition,
+                            userSettingKey: UserSettingKey.AutoSamplerNeedleDownPosition,
                             value: 1095,
                             displayName: "Needle Down Position (mm)",
                             deviceType: DeviceType.Main
                         ),
                         GetUserSetting<int>(
-                            userSettingKey: UserSettingKey.WashNeedleDownPosition,
+                            userSettingKey: UserSettingKey.AutoSamplerWashNeedleDownPosition,
                             value: 1900,
                             displayName: "Wash Needle Down Position (mm)",
                             deviceType: DeviceType.Main
                         ),
                         GetUserSetting<int>(
-                            userSettingKey: UserSettingKey.WashNeedleXPosition,
+                            userSettingKey: UserSettingKey.AutoSamplerWashNeedleXPosition,
                             value: 3300,
                             displayName: "Wash Needle X Position (mm)",
                             deviceType: DeviceType.Main
                         ),
                         GetUserSetting<int>(
-                            userSettingKey: UserSettingKey.WashNeedleYPosition,
+                            userSettingKey: UserSettingKey.AutoSamplerWashNeedleYPosition,
                             value: 40,
                             displayName: "Wash Needle Y Position (mm)",
                             deviceType: DeviceType.Main
                         ),
                         GetUserSetting<int>(
-                            userSettingKey: UserSettingKey.VialCount,
+                            userSettingKey: UserSettingKey.AutoSamplerNumberOfVials,
                             value: 30,
                             displayName: "Number of Vials",
                             deviceType: DeviceType.Main
                         ),
                         GetUserSetting<bool>(
-                            userSettingKey: UserSettingKey.AutoIncrementAutoSamplerPosition,
+                            userSettingKey: UserSettingKey.AutoIncrementAutoSamplerPositionEnable,
                             value: false,
                             displayName: "Auto Increment Auto Sampler Position",
                             deviceType: DeviceType.Main,
@@ -1173,13 +1173,13 @@ namespace BelsaRio.InherentViscosity.Data.Seeding
                             deviceType: DeviceType.Main
                         ),
                         GetUserSetting<double>(
-                            userSettingKey: UserSettingKey.IVOutputOffset,
+                            userSettingKey: UserSettingKey.IvOutputOffset,
                             value: 0,
                             displayName: $"IV Output Offset",
                             deviceType: DeviceType.Main
                         ),
                         GetUserSetting<double>(
-                            userSettingKey: UserSettingKey.IVOutputGain,
+                            userSettingKey: UserSettingKey.IvOutputGain,
                             value: 1,
                             displayName: $"IV Output Gain",
                             deviceType: DeviceType.Main
@@ -1192,37 +1192,37 @@ namespace BelsaRio.InherentViscosity.Data.Seeding
                     UserSettings = new[]
                     {
                         GetUserSetting<int>(
-                            userSettingKey: UserSettingKey.DefaultNumberOfVialsPrepped,
+                            userSettingKey: UserSettingKey.DefaultPrepopulatedNumberOfSamples,
                             value: 20,
                             displayName: $"Default Prepopulated Number of Samples",
                             deviceType: DeviceType.Main
                         ),
                         GetUserSetting<double>(
-                            userSettingKey: UserSettingKey.MinimumVialWeightGrams,
+                            userSettingKey: UserSettingKey.MinimumVialWeight,
                             value: 20,
                             displayName: $"Minimum Vial Weight (g)",
                             deviceType: DeviceType.Main
                         ),
                         GetUserSetting<int>(
-                            userSettingKey: UserSettingKey.Concentration,
+                            userSettingKey: UserSettingKey.DefaultConcentration,
                             value: 0,
                             displayName: $"Default Concentration (g/dL)",
                             deviceType: DeviceType.Main
                         ),
                         GetUserSetting<double>(
-                            userSettingKey: UserSettingKey.MinimumVolumeMl,
+                            userSettingKey: UserSettingKey.MinVialVolume,
                             value: 0,
                             displayName: $"Minimum Vial Volume (mL)",
                             deviceType: DeviceType.Main
                         ),
                         GetUserSetting<double>(
-                            userSettingKey: UserSettingKey.MaximumVolumeMl,
+                            userSettingKey: UserSettingKey.MaxVialVolume,
                             value: 12.5,
                             displayName: $"Maximum Vial Volume (mL)",
                             deviceType: DeviceType.Main
                         ),
                         GetUserSetting<bool>(
-                            userSettingKey: UserSettingKey.SamplePrep,
+                            userSettingKey: UserSettingKey.SamplePrepEnabled,
                             value: false,
                             displayName: $"Sample Prep",
                             deviceType: DeviceType.Main,
@@ -1232,7 +1232,7 @@ namespace BelsaRio.InherentViscosity.Data.Seeding
                             userSettingOptionValues: enableUserSettingOptionValues.Select(x => new global::BelsaRio.InherentViscosity.Data.Entities.UserSettingOptionValue(x)).ToList()
                         ),
                         GetUserSetting<bool>(
-                            userSettingKey: UserSettingKey.GuidedWeighing,
+                            userSettingKey: UserSettingKey.GuidedWeighingEnabled,
                             value: false,
                             displayName: $"Guided Weighing",
                             deviceType: DeviceType.Main,
@@ -1242,7 +1242,7 @@ namespace BelsaRio.InherentViscosity.Data.Seeding
                             userSettingOptionValues: enableUserSettingOptionValues.Select(x => new global::BelsaRio.InherentViscosity.Data.Entities.UserSettingOptionValue(x)).ToList()
                         ),
                         GetUserSetting<bool>(
-                            userSettingKey: UserSettingKey.AutoRunSamplePrepWithGuidedWeighing,
+                            userSettingKey: UserSettingKey.AutomaticallyRunSamplePrepWithGuidedWeighingEnabled,
                             value: false,
                             displayName: $"Automatically Run Sample Prep With Guided Weighing",
                             deviceType: DeviceType.Main,
@@ -1252,7 +1252,7 @@ namespace BelsaRio.InherentViscosity.Data.Seeding
                             userSettingOptionValues: enableUserSettingOptionValues.Select(x => new global::BelsaRio.InherentViscosity.Data.Entities.UserSettingOptionValue(x)).ToList()
                         ),
                         GetUserSetting<int>(
-                            userSettingKey: UserSettingKey.SamplePrepInitializationMethod,
+                            userSettingKey: UserSettingKey.SamplePrepInitMethod,
                             value: 0,
                             displayName: $"Sample Prep Initialization Method",
                             deviceType: DeviceType.Main,
@@ -1279,7 +1279,7 @@ namespace BelsaRio.InherentViscosity.Data.Seeding
                             isHidden: false
                         ),
                         GetUserSetting<int>(
-                            userSettingKey: UserSettingKey.NumberOfBalanceReadingsToEnsureStability,
+                            userSettingKey: UserSettingKey.NumberOfBalanceReadingsToEnsureStabilityDuringPrepping,
                             value: 20,
                             displayName: $"Number of Balance Readings to Ensure Stability During Prepping",
                             deviceType: DeviceType.Main,
@@ -1297,7 +1297,7 @@ namespace BelsaRio.InherentViscosity.Data.Seeding
                             isHidden: false
                         ),
                         GetUserSetting<bool>(
-                            userSettingKey: UserSettingKey.AutoDensityCorrection,
+                            userSettingKey: UserSettingKey.DensityCorrectionEnabled,
                             value: false,
                             displayName: $"Density Correction",
                             deviceType: DeviceType.Main,
@@ -1316,7 +1316,7 @@ namespace BelsaRio.InherentViscosity.Data.Seeding
                             isHidden: false
                         ),
                         GetUserSetting<bool>(
-                            userSettingKey: UserSettingKey.AutoPercentSolidsCorrection,
+                            userSettingKey: UserSettingKey.PercentSolidsCorrection,
                             value: false,
                             displayName: $"Percent Solids Correction",
                             deviceType: DeviceType.Main,
@@ -1334,13 +1334,13 @@ namespace BelsaRio.InherentViscosity.Data.Seeding
                     UserSettings = new[]
                     {
                         GetUserSetting<int>(
-                            userSettingKey: UserSettingKey.Temperature1SampleRate,
+                            userSettingKey: UserSettingKey.Temperature1SamplingPeriod,
                             value: 10,
                             displayName: $"Temperature1 Sampling Period (seconds)",
                             deviceType: DeviceType.Main
                         ),
                         GetUserSetting<bool>(
-                            userSettingKey: UserSettingKey.Temperature1Sampling,
+                            userSettingKey: UserSettingKey.Temperature1SamplingEnabled,
                             value: true,
                             displayName: $"Temperature1 Sampling",
                             deviceType: DeviceType.Main,
@@ -1350,13 +1350,13 @@ namespace BelsaRio.InherentViscosity.Data.Seeding
                             userSettingOptionValues: enableUserSettingOptionValues.Select(x => new global::BelsaRio.InherentViscosity.Data.Entities.UserSettingOptionValue(x)).ToList()
                         ),
                         GetUserSetting<int>(
-                            userSettingKey: UserSettingKey.Temperature2SampleRate,
+                            userSettingKey: UserSettingKey.Temperature2SamplingPeriod,
                             value: 10,
                             displayName: $"Temperature2 Sampling Period (seconds)",
                             deviceType: DeviceType.Main
                         ),
                         GetUserSetting<bool>(
-                            userSettingKey: UserSettingKey.Temperature2Sampling,
+                            userSettingKey: UserSettingKey.Temperature2SamplingEnabled,
                             value: true,
                             displayName: $"Temperature2 Sampling",
                             deviceType: DeviceType.Main,
@@ -1366,13 +1366,13 @@ namespace BelsaRio.InherentViscosity.Data.Seeding
                             userSettingOptionValues: enableUserSettingOptionValues.Select(x => new global::BelsaRio.InherentViscosity.Data.Entities.UserSettingOptionValue(x)).ToList()
                         ),
                         GetUserSetting<int>(
-                            userSettingKey: UserSettingKey.Temperature3SampleRate,
+                            userSettingKey: UserSettingKey.Temperature3SamplingPeriod,
                             value: 10,
                             displayName: $"Temperature3 Sampling Period (seconds)",
                             deviceType: DeviceType.Main
                         ),
                         GetUserSetting<bool>(
-                            userSettingKey: UserSettingKey.Temperature3Sampling,
+                            userSettingKey: UserSettingKey.Temperature3SamplingEnabled,
                             value: true,
                             displayName: $"Temperature3 Sampling",
                             deviceType: DeviceType.Main,
@@ -1382,13 +1382,13 @@ namespace BelsaRio.InherentViscosity.Data.Seeding
                             userSettingOptionValues: enableUserSettingOptionValues.Select(x => new global::BelsaRio.InherentViscosity.Data.Entities.UserSettingOptionValue(x)).ToList()
                         ),
                         GetUserSetting<int>(
-                            userSettingKey: UserSettingKey.Temperature4SampleRate,
+                            userSettingKey: UserSettingKey.Temperature4SamplingPeriod,
                             value: 10,
                             displayName: $"Temperature4 Sampling Period (seconds)",
                             deviceType: DeviceType.Main
                         ),
                         GetUserSetting<bool>(
-                            userSettingKey: UserSettingKey.Temperature4Sampling,
+                            userSettingKey: UserSettingKey.Temperature4SamplingEnabled,
                             value: true,
                             displayName: $"Temperature4 Sampling",
                             deviceType: DeviceType.Main,
@@ -1415,7 +1415,7 @@ namespace BelsaRio.InherentViscosity.Data.Seeding
                             userSettingOptionValues: solvent102UserSettingOptionValues.Select(x => new global::BelsaRio.InherentViscosity.Data.Entities.UserSettingOptionValue(x)).ToList()
                         ),
                         GetUserSetting<string>(
-                            userSettingKey: UserSettingKey.StirrerHeaterDuty,
+                            userSettingKey: UserSettingKey.StirrerHeaterDutyCycle,
                             value: 100.ToString(),
                             displayName: "Default Stirrer Heater Duty Cycle",
                             deviceType: DeviceType.Stirrer,
@@ -1443,7 +1443,7 @@ namespace BelsaRio.InherentViscosity.Data.Seeding
                             deviceType: DeviceType.Stirrer
                         ),
                         GetUserSetting<double>(
-                            userSettingKey: UserSettingKey.StirrerHeaterSetPointTempC,
+                            userSettingKey: UserSettingKey.StirrerHeaterSetPoint,
                             value: 1,
                             displayName: $"Stirrer Heater Set Point (°C)",
                             deviceType: DeviceType.Stirrer
@@ -1471,13 +1471,13 @@ namespace BelsaRio.InherentViscosity.Data.Seeding
                             deviceType: DeviceType.Stirrer
                         ),
                         GetUserSetting<int>(
-                            userSettingKey: UserSettingKey.StirrerTempRate,
+                            userSettingKey: UserSettingKey.StirrerHeaterTempSamplingPeriod,
                             value: 10,
                             displayName: $"Stirrer Heater Temp Sampling Period (seconds)",
                             deviceType: DeviceType.Stirrer
                         ),
                         GetUserSetting<bool>(
-                            userSettingKey: UserSettingKey.StirrerTempSampling,
+                            userSettingKey: UserSettingKey.StirrerHeaterTempSamplingEnabled,
                             value: false,
                             displayName: $"Stirrer Heater Temp Sampling",
                             deviceType: DeviceType.Stirrer,
@@ -1524,7 +1524,7 @@ namespace BelsaRio.InherentViscosity.Data.Seeding
                     UserSettings = new[]
                     {
                         GetUserSetting<int>(
-                            userSettingKey: UserSettingKey.PrepareSystemForUse,
+                            userSettingKey: UserSettingKey.PrepareSystemForUseMethod,
                             value: 0,
                             displayName: $"Prepare System for Use Method",
                             deviceType: DeviceType.Main,
@@ -1533,7 +1533,7 @@ namespace BelsaRio.InherentViscosity.Data.Seeding
                             isHidden: false
                         ),
                         GetUserSetting<int>(
-                            userSettingKey: UserSettingKey.QuickPrep,
+                            userSettingKey: UserSettingKey.QuickPrepMethod,
                             value: 0,
                             displayName: $"Quick Prep Method",
                             deviceType: DeviceType.Main,
@@ -1559,7 +1559,7 @@ namespace BelsaRio.InherentViscosity.Data.Seeding
                             userSettingOptionValues: solvent102UserSettingOptionValues.Select(x => new global::BelsaRio.InherentViscosity.Data.Entities.UserSettingOptionValue(x)).ToList()
                         ),
                         GetUserSetting<string>(
-                            userSettingKey: UserSettingKey.HtlDuty,
+                            userSettingKey: UserSettingKey.HtlDutyCycle,
                             value: 100.ToString(),
                             displayName: "Default HTL Duty Cycle",
                             deviceType: DeviceType.Main,
@@ -1587,7 +1587,7 @@ namespace BelsaRio.InherentViscosity.Data.Seeding
                             deviceType: DeviceType.Main
                         ),
                         GetUserSetting<double>(
-                            userSettingKey: UserSettingKey.HtlSetPointTempC,
+                            userSettingKey: UserSettingKey.HtlSetPoint,
                             value: 1,
                             displayName: $"HTL Set Point (°C)",
                             deviceType: DeviceType.Main

@@ -126,7 +126,7 @@ namespace BelsaRio.InherentViscosity.Wpf
 			loggingService.LogInfo("Connecting embedded devices.");
 
 			var hardwareService = Container.Resolve<IHardwareService>();
-			hardwareService.Connect(DeviceType.Both);
+			hardwareService.Connect(DeviceType.All);
 		}
 
 		protected override void OnExit(ExitEventArgs e)
@@ -142,7 +142,7 @@ namespace BelsaRio.InherentViscosity.Wpf
 			{
 				// Blocks until both boards are disconnected so the ports are released before the
 				// process ends.
-				hardwareService.Disconnect(DeviceType.Both).Wait();
+				hardwareService.Disconnect(DeviceType.All).Wait();
 			}
 			catch (Exception exception)
 			{
@@ -213,7 +213,7 @@ namespace BelsaRio.InherentViscosity.Wpf
 			loggingService.LogError(message);
 			try
 			{
-				hardwareService.Disconnect(DeviceType.Both).Wait();
+				hardwareService.Disconnect(DeviceType.All).Wait();
 			}
 			catch (Exception exception2)
 			{

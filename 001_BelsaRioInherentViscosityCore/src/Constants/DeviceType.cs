@@ -9,5 +9,6 @@ public enum DeviceType
     SolventPump,
     Stirrer,
     All,
-    None
+    None,
+    LegacyStirrer
 }

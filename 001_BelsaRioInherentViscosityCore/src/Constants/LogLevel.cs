@@ -9,5 +9,7 @@ public enum LogLevel
     Debug,
     Info,
     Warn,
-    Error
+    Error,
+    Fatal,
+    Off
 }

@@ -6,5 +6,6 @@ namespace BelsaRio.InherentViscosity.Core.Constants;
 public enum PeltierHtl
 {
     Peltier,
-    HTL
+    HTL,
+    Off
 }

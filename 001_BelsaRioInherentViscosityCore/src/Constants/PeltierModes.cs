@@ -7,5 +7,6 @@ public enum PeltierModes
 {
     CoolOnly,
     HeatOnly,
-    HeatAndCool
+    HeatAndCool,
+    Off
 }

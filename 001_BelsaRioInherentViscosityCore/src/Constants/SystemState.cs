@@ -18,5 +18,6 @@ public enum SystemState
     RunningPostInjectionMethod,
     RunningLoadingMethod,
     RunAnalysis,
-    CalculateSampleStatistics
+    CalculateSampleStatistics,
+    NotConfigured
 }

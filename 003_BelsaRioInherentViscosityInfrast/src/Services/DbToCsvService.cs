@@ -66,7 +66,7 @@ namespace BelsaRio.InherentViscosity.Infrastructure.Services
         /// </summary>
         public async Task WriteSampleStatistics(Sample sample)
         {
-            bool success = userSettingService.TryGetValue(UserSettingKey.ResultsFolderPath, out string resultsFolderPath);
+            bool success = userSettingService.TryGetValue(UserSettingKey.SampleCSVResultsPath, out string resultsFolderPath);
             
             if(success)
             {
@@ -162,7 +162,7 @@ namespace BelsaRio.InherentViscosity.Infrastructure.Services
         /// </summary>
         public void WriteLinearityStatistic(LinearityStatistic linearityStatistic)
         {
-            bool success = userSettingService.TryGetValue(UserSettingKey.LinearitySummaryPath, out string filePath);
+            bool success = userSettingService.TryGetValue(UserSettingKey.LinearityCSVResultsPath, out string filePath);
 
             if(success)
             {

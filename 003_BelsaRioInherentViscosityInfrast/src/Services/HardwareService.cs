@@ -123,7 +123,7 @@ namespace BelsaRio.InherentViscosity.Infrastructure.Services
 
         private async void MainDataSender_Connected(object sender, System.EventArgs e)
         {
-            await GetBoardNumber(DeviceType.Master);
+            await GetBoardNumber(DeviceType.Main);
         }
 
         private async void StirrerDataSender_Connected(object sender, System.EventArgs e)
@@ -163,7 +163,7 @@ namespace BelsaRio.InherentViscosity.Infrastructure.Services
                     // the position HardwareInfo starts with, and the command's ack moves
                     // HardwareInfo to A and raises ValveStateChanged.
                     await InjectionValveToPositionA();
-                    await DisableLogging(DeviceType.Master);
+                    await DisableLogging(DeviceType.Main);
                 }
             }
         }
@@ -185,7 +185,7 @@ namespace BelsaRio.InherentViscosity.Infrastructure.Services
                     stirrerDataSender.OnConnectedAndVerified();
                     isVerifyingStirrerBoard = false;
                     await SendStirrerHeartbeat();
-                    await DisableLogging(DeviceType.Master);
+                    await DisableLogging(DeviceType.Main);
                 }
             }
         }
@@ -247,13 +247,13 @@ namespace BelsaRio.InherentViscosity.Infrastructure.Services
         {
             Task masterConnectTask = Task.CompletedTask;
             Task stirrerConnectTask = Task.CompletedTask;
-            if (deviceType == DeviceType.Master || deviceType == DeviceType.Both)
+            if (deviceType == DeviceType.Main || deviceType == DeviceType.All)
             {
                 masterConnectTask = mainDataSender.Connect(false);
                 isVerifyingMainBoard = true;
             }
 
-            if (deviceType == DeviceType.Stirrer || deviceType == DeviceType.Both)
+            if (deviceType == DeviceType.Stirrer || deviceType == DeviceType.All)
             {
                 stirrerConnectTask = stirrerDataSender.Connect(false);
                 isVerifyingStirrerBoard = true;
@@ -272,20 +272,20 @@ namespace BelsaRio.InherentViscosity.Infrastructure.Services
         /// </summary>
         public async Task Disconnect(DeviceType deviceType)
         {
-            if (deviceType == DeviceType.Both)
+            if (deviceType == DeviceType.All)
             {
                 systemHeartbeatTimer.Stop();
             }
 
             // The stirrer disconnects straight away. The main board first needs shutdown commands
             // queued while its link is still open.
-            if (deviceType == DeviceType.Stirrer || deviceType == DeviceType.Both)
+            if (deviceType == DeviceType.Stirrer || deviceType == DeviceType.All)
             {
                 stirrerDataSender.Disconnect();
                 loggingService.LogInfo("Disconnected heater stirrer board.", false);
             }
 
-            if (deviceType == DeviceType.Master || deviceType == DeviceType.Both)
+            if (deviceType == DeviceType.Main || deviceType == DeviceType.All)
             {
                 // Outstanding main board work is cancelled before the shutdown commands are
                 // queued, so those commands are not stuck behind it.
@@ -348,12 +348,12 @@ namespace BelsaRio.InherentViscosity.Infrastructure.Services
         /// </summary>
         public async Task QueueCommand(EmbeddedCommand command, object[] parameters, bool waitForCompletion = false, bool shouldWaitUntilQueueEmpty = false)
         {
-            if (command.DeviceType == DeviceType.Master || command.DeviceType == DeviceType.Both)
+            if (command.DeviceType == DeviceType.Main || command.DeviceType == DeviceType.All)
             {
                 await mainDataSender.QueueCommand(command, waitForCompletion, shouldWaitUntilQueueEmpty, parameters);
             }
 
-            if (command.DeviceType == DeviceType.Stirrer || command.DeviceType == DeviceType.Both)
+            if (command.DeviceType == DeviceType.Stirrer || command.DeviceType == DeviceType.All)
             {
                 await stirrerDataSender.QueueCommand(command, waitForCompletion, shouldWaitUntilQueueEmpty, parameters);
             }
@@ -361,12 +361,12 @@ namespace BelsaRio.InherentViscosity.Infrastructure.Services
 
         public async Task ResetDevice(DeviceType deviceType)
         {
-            if (deviceType == DeviceType.Master || deviceType == DeviceType.Both)
+            if (deviceType == DeviceType.Main || deviceType == DeviceType.All)
             {
                 await mainDataSender.QueueCommand(Commands.ResetDevice);
             }
 
-            if (deviceType == DeviceType.Stirrer || deviceType == DeviceType.Both)
+            if (deviceType == DeviceType.Stirrer || deviceType == DeviceType.All)
             {
                 await stirrerDataSender.QueueCommand(Commands.ResetDevice);
             }
@@ -486,12 +486,12 @@ namespace BelsaRio.InherentViscosity.Infrastructure.Services
 
         public async Task GetCalibrationValues(DeviceType deviceType)
         {
-            if (deviceType == DeviceType.Master || deviceType == DeviceType.Both)
+            if (deviceType == DeviceType.Main || deviceType == DeviceType.All)
             {
                 await mainDataSender.QueueCommand(Commands.GetCalibrationValues);
             }
 
-            if (deviceType == DeviceType.Stirrer || deviceType == DeviceType.Both)
+            if (deviceType == DeviceType.Stirrer || deviceType == DeviceType.All)
             {
                 await stirrerDataSender.QueueCommand(Commands.GetCalibrationValues);
             }
@@ -499,12 +499,12 @@ namespace BelsaRio.InherentViscosity.Infrastructure.Services
 
         public async Task EnableLogging(DeviceType device)
         {
-            if (device == DeviceType.Master || device == DeviceType.Both)
+            if (device == DeviceType.Main || device == DeviceType.All)
             {
                 await mainDataSender.QueueCommand(Commands.EnableMessages, false, false, (int)this.HardwareInfo.LogLevel);
             }
 
-            if (device == DeviceType.Stirrer || device == DeviceType.Both)
+            if (device == DeviceType.Stirrer || device == DeviceType.All)
             {
                 await stirrerDataSender.QueueCommand(Commands.EnableMessages, false, false, (int)this.HardwareInfo.LogLevel);
             }
@@ -512,12 +512,12 @@ namespace BelsaRio.InherentViscosity.Infrastructure.Services
 
         public async Task DisableLogging(DeviceType device)
         {
-            if (device == DeviceType.Master || device == DeviceType.Both)
+            if (device == DeviceType.Main || device == DeviceType.All)
             {
                 await mainDataSender.QueueCommand(Commands.DisableMessages);
             }
 
-            if (device == DeviceType.Stirrer || device == DeviceType.Both)
+            if (device == DeviceType.Stirrer || device == DeviceType.All)
             {
                 await stirrerDataSender.QueueCommand(Commands.DisableMessages);
             }
@@ -898,12 +898,12 @@ namespace BelsaRio.InherentViscosity.Infrastructure.Services
 
         public async Task GetPidConstants(DeviceType deviceType)
         {
-            if (deviceType == DeviceType.Master || deviceType == DeviceType.Both)
+            if (deviceType == DeviceType.Main || deviceType == DeviceType.All)
             {
                 await mainDataSender.QueueCommand(Commands.GetPidConstants);
             }
 
-            if (deviceType == DeviceType.Stirrer || deviceType == DeviceType.Both)
+            if (deviceType == DeviceType.Stirrer || deviceType == DeviceType.All)
             {
                 await stirrerDataSender.QueueCommand(Commands.GetPidConstants);
             }
@@ -988,9 +988,9 @@ namespace BelsaRio.InherentViscosity.Infrastructure.Services
 
             if (position != null)
             {
-                if (userSettingService.TryGetValue(UserSettingKey.MotorZTopPosition, out int zTopPosition) &&
-                    userSettingService.TryGetValue(UserSettingKey.MotorXyMaximumSpeed, out int xySpeed) &&
-                    userSettingService.TryGetValue(UserSettingKey.MotorZMaximumSpeed, out int zSpeed))
+                if (userSettingService.TryGetValue(UserSettingKey.AutoSamplerNeedleUpPosition, out int zTopPosition) &&
+                    userSettingService.TryGetValue(UserSettingKey.AutoSamplerXYSpeeds, out int xySpeed) &&
+                    userSettingService.TryGetValue(UserSettingKey.AutoSamplerZSpeeds, out int zSpeed))
                 {
                     // The needle is raised to the Z top position before the XY move, so it does
                     // not travel across the tray while lowered.
@@ -1010,12 +1010,12 @@ namespace BelsaRio.InherentViscosity.Infrastructure.Services
         /// </summary>
         public async Task MoveAutoSamplerToWash(bool shouldWaitForCompletion = false, bool shouldWaitUntilQueueEmpty = false)
         {
-            if (userSettingService.TryGetValue(UserSettingKey.MotorZTopPosition, out int zTopPosition) &&
-                userSettingService.TryGetValue(UserSettingKey.MotorXWashPosition, out int washXPosition) &&
-                userSettingService.TryGetValue(UserSettingKey.MotorYWashPosition, out int washYPosition) &&
-                userSettingService.TryGetValue(UserSettingKey.MotorZWashPosition, out int washZPosition) &&
-                userSettingService.TryGetValue(UserSettingKey.MotorXyMaximumSpeed, out int xySpeed) &&
-                userSettingService.TryGetValue(UserSettingKey.MotorZMaximumSpeed, out int zSpeed))
+            if (userSettingService.TryGetValue(UserSettingKey.AutoSamplerNeedleUpPosition, out int zTopPosition) &&
+                userSettingService.TryGetValue(UserSettingKey.AutoSamplerWashNeedleXPosition, out int washXPosition) &&
+                userSettingService.TryGetValue(UserSettingKey.AutoSamplerWashNeedleYPosition, out int washYPosition) &&
+                userSettingService.TryGetValue(UserSettingKey.AutoSamplerWashNeedleDownPosition, out int washZPosition) &&
+                userSettingService.TryGetValue(UserSettingKey.AutoSamplerXYSpeeds, out int xySpeed) &&
+                userSettingService.TryGetValue(UserSettingKey.AutoSamplerZSpeeds, out int zSpeed))
             {
                 await MoveAutoSamplerZPosition(zTopPosition, zSpeed, shouldWaitForCompletion);
                 await MoveAutoSamplerXYPosition(washXPosition, washYPosition, xySpeed, shouldWaitForCompletion);
@@ -1035,9 +1035,9 @@ namespace BelsaRio.InherentViscosity.Infrastructure.Services
 
                 if (pos != null)
                 {
-                    if (userSettingService.TryGetValue(UserSettingKey.MotorZTopPosition, out int zTopPosition) &&
-                        userSettingService.TryGetValue(UserSettingKey.MotorXyMaximumSpeed, out int xySpeed) &&
-                        userSettingService.TryGetValue(UserSettingKey.MotorZMaximumSpeed, out int zSpeed))
+                    if (userSettingService.TryGetValue(UserSettingKey.AutoSamplerNeedleUpPosition, out int zTopPosition) &&
+                        userSettingService.TryGetValue(UserSettingKey.AutoSamplerXYSpeeds, out int xySpeed) &&
+                        userSettingService.TryGetValue(UserSettingKey.AutoSamplerZSpeeds, out int zSpeed))
                     {
                         await MoveAutoSamplerZPosition(zTopPosition, zSpeed, shouldWaitForCompletion);
                         await MoveAutoSamplerXYPosition(pos.X, pos.Y, xySpeed, shouldWaitForCompletion);
@@ -1059,9 +1059,9 @@ namespace BelsaRio.InherentViscosity.Infrastructure.Services
         {
             if (position != null)
             {
-                if (userSettingService.TryGetValue(UserSettingKey.MotorZTopPosition, out int zTopPosition) &&
-                    userSettingService.TryGetValue(UserSettingKey.MotorXyMaximumSpeed, out int xySpeed) &&
-                    userSettingService.TryGetValue(UserSettingKey.MotorZMaximumSpeed, out int zSpeed))
+                if (userSettingService.TryGetValue(UserSettingKey.AutoSamplerNeedleUpPosition, out int zTopPosition) &&
+                    userSettingService.TryGetValue(UserSettingKey.AutoSamplerXYSpeeds, out int xySpeed) &&
+                    userSettingService.TryGetValue(UserSettingKey.AutoSamplerZSpeeds, out int zSpeed))
                 {
                     await MoveAutoSamplerZPosition(zTopPosition, zSpeed, shouldWaitForCompletion);
                     await MoveAutoSamplerXYPosition(position.X, position.Y, xySpeed, shouldWaitForCompletion);
@@ -1077,8 +1077,8 @@ namespace BelsaRio.InherentViscosity.Infrastructure.Services
 
         public async Task AutoSamplerNeedleUp(bool shouldWaitForCompletion = false, bool shouldWaitUntilQueueEmpty = false)
         {
-            if (userSettingService.TryGetValue(UserSettingKey.MotorZTopPosition, out int zTopPosition) &&
-                userSettingService.TryGetValue(UserSettingKey.MotorZMaximumSpeed, out int zSpeed))
+            if (userSettingService.TryGetValue(UserSettingKey.AutoSamplerNeedleUpPosition, out int zTopPosition) &&
+                userSettingService.TryGetValue(UserSettingKey.AutoSamplerZSpeeds, out int zSpeed))
             {
                 await MoveAutoSamplerZPosition(zTopPosition, zSpeed, shouldWaitForCompletion);
             }
@@ -1089,8 +1089,8 @@ namespace BelsaRio.InherentViscosity.Infrastructure.Services
         /// </summary>
         public async Task AutoSamplerNeedleDown(bool shouldWaitForCompletion = false, bool shouldWaitUntilQueueEmpty = false)
         {
-            if (userSettingService.TryGetValue(UserSettingKey.MotorZVialPosition, out int zVialPosition) &&
-                userSettingService.TryGetValue(UserSettingKey.MotorZMaximumSpeed, out int zSpeed))
+            if (userSettingService.TryGetValue(UserSettingKey.AutoSamplerNeedleDownPosition, out int zVialPosition) &&
+                userSettingService.TryGetValue(UserSettingKey.AutoSamplerZSpeeds, out int zSpeed))
             {
                 await MoveAutoSamplerZPosition(zVialPosition, zSpeed, shouldWaitForCompletion);
             }
@@ -1098,12 +1098,12 @@ namespace BelsaRio.InherentViscosity.Infrastructure.Services
 
         public async Task GetMemoryUsage(DeviceType device)
         {
-            if (device == DeviceType.Master || device == DeviceType.Both)
+            if (device == DeviceType.Main || device == DeviceType.All)
             {
                 await mainDataSender.QueueCommand(Commands.GetMemoryUsage);
             }
 
-            if (device == DeviceType.Stirrer || device == DeviceType.Both)
+            if (device == DeviceType.Stirrer || device == DeviceType.All)
             {
                 await stirrerDataSender.QueueCommand(Commands.GetMemoryUsage);
             }
@@ -1111,12 +1111,12 @@ namespace BelsaRio.InherentViscosity.Infrastructure.Services
 
         public async Task TogglePeriodicMemoryMessages(DeviceType device)
         {
-            if (device == DeviceType.Master || device == DeviceType.Both)
+            if (device == DeviceType.Main || device == DeviceType.All)
             {
                 await mainDataSender.QueueCommand(Commands.TogglePeriodicMemoryMessages);
             }
 
-            if (device == DeviceType.Stirrer || device == DeviceType.Both)
+            if (device == DeviceType.Stirrer || device == DeviceType.All)
             {
                 await stirrerDataSender.QueueCommand(Commands.TogglePeriodicMemoryMessages);
             }
@@ -1124,12 +1124,12 @@ namespace BelsaRio.InherentViscosity.Infrastructure.Services
 
         public async Task GetBoardNumber(DeviceType device)
         {
-            if (device == DeviceType.Master || device == DeviceType.Both)
+            if (device == DeviceType.Main || device == DeviceType.All)
             {
                 await mainDataSender.QueueCommand(Commands.GetBoardNumber);
             }
 
-            if (device == DeviceType.Stirrer || device == DeviceType.Both)
+            if (device == DeviceType.Stirrer || device == DeviceType.All)
             {
                 await stirrerDataSender.QueueCommand(Commands.GetBoardNumber);
             }
@@ -1137,12 +1137,12 @@ namespace BelsaRio.InherentViscosity.Infrastructure.Services
 
         public async Task SetBoardNumber(DeviceType device, int boardNumber)
         {
-            if (device == DeviceType.Master || device == DeviceType.Both)
+            if (device == DeviceType.Main || device == DeviceType.All)
             {
                 await mainDataSender.QueueCommand(Commands.SetBoardNumber, false, false, boardNumber);
             }
 
-            if (device == DeviceType.Stirrer || device == DeviceType.Both)
+            if (device == DeviceType.Stirrer || device == DeviceType.All)
             {
                 await stirrerDataSender.QueueCommand(Commands.SetBoardNumber, false, false, boardNumber);
             }
@@ -1395,20 +1395,20 @@ namespace BelsaRio.InherentViscosity.Infrastructure.Services
                     case UserSettingKey.YComp:
                     case UserSettingKey.XComp:
                     case UserSettingKey.MotorZCleaningPosition:
-                    case UserSettingKey.MotorZVialPosition:
-                    case UserSettingKey.MotorZTopPosition:
-                    case UserSettingKey.MotorZWashPosition:
+                    case UserSettingKey.AutoSamplerNeedleDownPosition:
+                    case UserSettingKey.AutoSamplerNeedleUpPosition:
+                    case UserSettingKey.AutoSamplerWashNeedleDownPosition:
                     case UserSettingKey.MotorZWashDispensePosition:
                     case UserSettingKey.MotorZOverVialPosition:
                     case UserSettingKey.MotorZCleaningSuctionPosition:
-                    case UserSettingKey.MotorYWashPosition:
+                    case UserSettingKey.AutoSamplerWashNeedleYPosition:
                     case UserSettingKey.MotorZWashSuctionPosition:
-                    case UserSettingKey.MotorXyMaximumSpeed:
-                    case UserSettingKey.MotorZMaximumSpeed:
+                    case UserSettingKey.AutoSamplerXYSpeeds:
+                    case UserSettingKey.AutoSamplerZSpeeds:
                     case UserSettingKey.MotorXVialOffset:
                     case UserSettingKey.MotorYVialOffset:
                     case UserSettingKey.MotorXCleaningPosition:
-                    case UserSettingKey.MotorXWashPosition:
+                    case UserSettingKey.AutoSamplerWashNeedleXPosition:
                     case UserSettingKey.AutosamplerPolling:
                     case UserSettingKey.AutosamplerDebug:
                     case UserSettingKey.AutosamplerSerialBaud:
@@ -1432,7 +1432,7 @@ namespace BelsaRio.InherentViscosity.Infrastructure.Services
                     case UserSettingKey.AutosamplerPumpMinSpeed:
                     case UserSettingKey.AutosamplerPumpMaxSpeed:
                         break;
-                    case UserSettingKey.PressureSlope1:
+                    case UserSettingKey.Pressure1Gain:
                         // The local calibration copy is updated before the board is told, so
                         // HardwareInfo shows the new value even if the send fails.
                         if (double.TryParse(value, out double slope1))
@@ -1441,77 +1441,77 @@ namespace BelsaRio.InherentViscosity.Infrastructure.Services
                             await SetPressure1Gain(slope1);
                         }
                         break;
-                    case UserSettingKey.PressureSlope2:
+                    case UserSettingKey.Pressure2Gain:
                         if (double.TryParse(value, out double slope2))
                         {
                             HardwareInfo.CalibrationValues.Pressure2Gain = slope2;
                             await SetPressure2Gain(slope2);
                         }
                         break;
-                    case UserSettingKey.TemperatureSlopeCell:
+                    case UserSettingKey.Temperature1Gain:
                         if (double.TryParse(value, out double temperatureSlope1))
                         {
                             HardwareInfo.CalibrationValues.Temperature1Gain = temperatureSlope1;
                             await SetTemperature1Gain(temperatureSlope1);
                         }
                         break;
-                    case UserSettingKey.TemperatureOffsetCell:
+                    case UserSettingKey.Temperature1Offset:
                         if (double.TryParse(value, out double temperatureOffset1))
                         {
                             HardwareInfo.CalibrationValues.Temperature1Offset = temperatureOffset1;
                             await SetTemperature1Offset(temperatureOffset1);
                         }
                         break;
-                    case UserSettingKey.TemperatureSlopeMixingTank:
+                    case UserSettingKey.Temperature2Gain:
                         if (double.TryParse(value, out double temperatureSlope2))
                         {
                             HardwareInfo.CalibrationValues.Temperature2Gain = temperatureSlope2;
                             await SetTemperature2Gain(temperatureSlope2);
                         }
                         break;
-                    case UserSettingKey.TemperatureOffsetMixingTank:
+                    case UserSettingKey.Temperature2Offset:
                         if (double.TryParse(value, out double temperatureOffset2))
                         {
                             HardwareInfo.CalibrationValues.Temperature2Offset = temperatureOffset2;
                             await SetTemperature2Offset(temperatureOffset2);
                         }
                         break;
-                    case UserSettingKey.TemperatureSlopeAmbient:
+                    case UserSettingKey.Temperature3Gain:
                         if (double.TryParse(value, out double temperatureSlope3))
                         {
                             HardwareInfo.CalibrationValues.Temperature3Gain = temperatureSlope3;
                             await SetTemperature3Gain(temperatureSlope3);
                         }
                         break;
-                    case UserSettingKey.TemperatureOffsetAmbient:
+                    case UserSettingKey.Temperature3Offset:
                         if (double.TryParse(value, out double temperatureOffset3))
                         {
                             HardwareInfo.CalibrationValues.Temperature3Offset = temperatureOffset3;
                             await SetTemperature3Offset(temperatureOffset3);
                         }
                         break;
-                    case UserSettingKey.TemperatureSlopePeltierCooler:
+                    case UserSettingKey.Temperature4Gain:
                         if (double.TryParse(value, out double temperatureSlope4))
                         {
                             HardwareInfo.CalibrationValues.Temperature4Gain = temperatureSlope4;
                             await SetTemperature4Gain(temperatureSlope4);
                         }
                         break;
-                    case UserSettingKey.TemperatureOffsetPeltierCooler:
+                    case UserSettingKey.Temperature4Offset:
                         if (double.TryParse(value, out double temperatureOffset4))
                         {
                             HardwareInfo.CalibrationValues.Temperature4Offset = temperatureOffset4;
                             await SetTemperature4Offset(temperatureOffset4);
                         }
                         break;
-                    case UserSettingKey.PressureOffset1:
+                    case UserSettingKey.Pressure1Offset:
                         if (double.TryParse(value, out double pressureOffset1))
                         {
                             HardwareInfo.CalibrationValues.Pressure1Offset = pressureOffset1;
                             await SetPressure1Offset(pressureOffset1);
                         }
                         break;
-                    case UserSettingKey.PressureOffset2:
+                    case UserSettingKey.Pressure2Offset:
                         if (double.TryParse(value, out double pressureOffset2))
                         {
                             HardwareInfo.CalibrationValues.Pressure2Offset = pressureOffset2;
@@ -1572,7 +1572,7 @@ namespace BelsaRio.InherentViscosity.Infrastructure.Services
                             await SetHeaterSetPoint(heaterSetPoint);
                         }
                         break;
-                    case UserSettingKey.HeaterMaximumAcceptableTempDiff:
+                    case UserSettingKey.MaximumAcceptableTempDiff:
                         if (double.TryParse(value, out double heaterMaximumAcceptableTempDiff))
                         {
                             await SetMaximumAcceptableTempDiff(heaterMaximumAcceptableTempDiff);
@@ -1608,7 +1608,7 @@ namespace BelsaRio.InherentViscosity.Infrastructure.Services
                             await SetPeltierSetPoint(peltierSetPoint);
                         }
                         break;
-                    case UserSettingKey.PressureUnit:
+                    case UserSettingKey.PressureUnits:
                         // Enabled and option settings are read from optionValue.Value, not from
                         // value. The option name is parsed without regard to case.
                         if (Enum.TryParse(optionValue.Value, true, out PressureUnit unit))
@@ -1628,7 +1628,7 @@ namespace BelsaRio.InherentViscosity.Infrastructure.Services
                             }
                         }
                         break;
-                    case UserSettingKey.Tempreature1SamplingPeriod:
+                    case UserSettingKey.Temperature1SamplingPeriod:
                         if (double.TryParse(value, out double tempSamplePeriod))
                         {
                             this.SystemInfo.Temperature1SamplingPeriod = tempSamplePeriod;
@@ -1642,7 +1642,7 @@ namespace BelsaRio.InherentViscosity.Infrastructure.Services
                             }
                         }
                         break;
-                    case UserSettingKey.Tempreature1SamplingEnabled:
+                    case UserSettingKey.Temperature1SamplingEnabled:
                         if (bool.TryParse(optionValue.Value, out bool tempSampleEnabled))
                         {
                             this.SystemInfo.IsTemperature1SamplingEnabled = tempSampleEnabled;
@@ -1657,7 +1657,7 @@ namespace BelsaRio.InherentViscosity.Infrastructure.Services
                             }
                         }
                         break;
-                    case UserSettingKey.Tempreature2SamplingPeriod:
+                    case UserSettingKey.Temperature2SamplingPeriod:
                         // Reuses the out variable from the Temperature1 case. Switch sections
                         // share one scope, so declaring it again would not compile.
                         if (double.TryParse(value, out tempSamplePeriod))
@@ -1670,7 +1670,7 @@ namespace BelsaRio.InherentViscosity.Infrastructure.Services
                             }
                         }
                         break;
-                    case UserSettingKey.Tempreature2SamplingEnabled:
+                    case UserSettingKey.Temperature2SamplingEnabled:
                         if (bool.TryParse(optionValue.Value, out tempSampleEnabled))
                         {
                             this.SystemInfo.IsTemperature2SamplingEnabled = tempSampleEnabled;
@@ -1685,7 +1685,7 @@ namespace BelsaRio.InherentViscosity.Infrastructure.Services
                             }
                         }
                         break;
-                    case UserSettingKey.Tempreature3SamplingPeriod:
+                    case UserSettingKey.Temperature3SamplingPeriod:
                         if (double.TryParse(value, out tempSamplePeriod))
                         {
                             this.SystemInfo.Temperature3SamplingPeriod = tempSamplePeriod;
@@ -1696,7 +1696,7 @@ namespace BelsaRio.InherentViscosity.Infrastructure.Services
                             }
                         }
                         break;
-                    case UserSettingKey.Tempreature3SamplingEnabled:
+                    case UserSettingKey.Temperature3SamplingEnabled:
                         if (bool.TryParse(optionValue.Value, out tempSampleEnabled))
                         {
                             this.SystemInfo.IsTemperature3SamplingEnabled = tempSampleEnabled;
@@ -1711,7 +1711,7 @@ namespace BelsaRio.InherentViscosity.Infrastructure.Services
                             }
                         }
                         break;
-                    case UserSettingKey.Tempreature4SamplingPeriod:
+                    case UserSettingKey.Temperature4SamplingPeriod:
                         if (double.TryParse(value, out tempSamplePeriod))
                         {
                             this.SystemInfo.Temperature4SamplingPeriod = tempSamplePeriod;
@@ -1722,7 +1722,7 @@ namespace BelsaRio.InherentViscosity.Infrastructure.Services
                             }
                         }
                         break;
-                    case UserSettingKey.Tempreature4SamplingEnabled:
+                    case UserSettingKey.Temperature4SamplingEnabled:
                         if (bool.TryParse(optionValue.Value, out tempSampleEnabled))
                         {
                             this.SystemInfo.IsTemperature4SamplingEnabled = tempSampleEnabled;
@@ -1863,7 +1863,7 @@ namespace BelsaRio.InherentViscosity.Infrastructure.Services
                             await SetStirrerHeaterSetPoint(stirrerHeaterSetPoint);
                         }
                         break;
-                    case UserSettingKey.StirrerMotorSpeed:
+                    case UserSettingKey.StirrerDefaultMotorSpeed:
                         if (int.TryParse(value, out int stirrerMotorSpeed))
                         {
                             await SetStirrerMotorSpeed(stirrerMotorSpeed);
@@ -1893,7 +1893,7 @@ namespace BelsaRio.InherentViscosity.Infrastructure.Services
                             await SetStirrerMotorOffset(4, stirrerMotor4Offset);
                         }
                         break;
-                    case UserSettingKey.MaxSolventPumpSafetyPressure:
+                    case UserSettingKey.MaxSolventPumpSafetyPressureReading:
                         if (double.TryParse(value, out double maxSolventPumpSafetyPressure))
                         {
                             SystemInfo.MaxSolventPumpSafetyPressure = maxSolventPumpSafetyPressure;
@@ -1941,7 +1941,7 @@ namespace BelsaRio.InherentViscosity.Infrastructure.Services
                             HardwareInfo.LogLevel = logLevel;
                         }
                         break;
-                    case UserSettingKey.PeltierHtl:
+                    case UserSettingKey.PeltierOrHtl:
                         if (Enum.TryParse(value, out PeltierHtl peltierHtl))
                         {
                             // The type must be set before the branch, because HasHtl and

@@ -322,7 +322,7 @@ namespace BelsaRio.InherentViscosity.Infrastructure.Services
                             hardwareService.SystemInfo.TransducerMaxPsi = transducerMaxPsi;
                         }
                         break;
-                    case UserSettingKey.NumberOfMeasurementsToEnsureSolventPump:
+                    case UserSettingKey.NumberOfMeasurementsToEnsureSolventPumpIsRunning:
                         if (int.TryParse(value, out int numberOfMeasurementsToEnsureSolventPump))
                         {
                             hardwareService.SystemInfo.NumberOfMeasurementsToEnsureSolventPumpIsRunning = numberOfMeasurementsToEnsureSolventPump;
@@ -364,37 +364,37 @@ namespace BelsaRio.InherentViscosity.Infrastructure.Services
                             hardwareService.SystemInfo.PercentOfPlateauUsedInCalculation = percentOfPlateauUsedInCalculation;
                         }
                         break;
-                    case UserSettingKey.MaxTimeToAchieveAnyState:
+                    case UserSettingKey.MaximumLengthOfTimeToAchieveAnyState:
                         if (int.TryParse(value, out int maximumLengthOfTimeToAchieveAnyState))
                         {
                             hardwareService.SystemInfo.MaximumLengthOfTimeToAchieveAnyState = maximumLengthOfTimeToAchieveAnyState;
                         }
                         break;
-                    case UserSettingKey.MaxPercentDiffBtwLinearitySets:
+                    case UserSettingKey.MaximumPercentDifferenceBetweenLinearitySets:
                         if (int.TryParse(value, out int maxPercentDiffBtwLinearitySets))
                         {
                             hardwareService.SystemInfo.MaxPercentDiffBtwLinearitySets = maxPercentDiffBtwLinearitySets;
                         }
                         break;
-                    case UserSettingKey.SolventPumpSpeed20:
+                    case UserSettingKey.PumpSpeedAt20Percent:
                         if (float.TryParse(value, out float solventPump20Speed))
                         {
                             hardwareService.SystemInfo.SolventPump20Speed = solventPump20Speed;
                         }
                         break;
-                    case UserSettingKey.SolventPumpSpeed40:
+                    case UserSettingKey.PumpSpeedAt40Percent:
                         if (float.TryParse(value, out float solventPump40Speed))
                         {
                             hardwareService.SystemInfo.SolventPump40Speed = solventPump40Speed;
                         }
                         break;
-                    case UserSettingKey.SolventPumpSpeed60:
+                    case UserSettingKey.PumpSpeedAt60Percent:
                         if (float.TryParse(value, out float solventPump60Speed))
                         {
                             hardwareService.SystemInfo.SolventPump60Speed = solventPump60Speed;
                         }
                         break;
-                    case UserSettingKey.SolventPumpSpeed80:
+                    case UserSettingKey.PumpSpeedAt80Percent:
                         if (float.TryParse(value, out float solventPump80Speed))
                         {
                             hardwareService.SystemInfo.SolventPump80Speed = solventPump80Speed;
@@ -430,13 +430,13 @@ namespace BelsaRio.InherentViscosity.Infrastructure.Services
                             AnalyzerInfo.SystemTestsResetTime = new TimeSpan(6, 0, 0);
                         }
                         break;
-                    case UserSettingKey.AutomaticallyRunSamplePrepWithGuidedWeighing:
+                    case UserSettingKey.AutomaticallyRunSamplePrepWithGuidedWeighingEnabled:
                         if (bool.TryParse(optionValue.Value, out bool automaticallyRunSamplePrepWithGuidedWeighing))
                         {
                             AnalyzerInfo.AutomaticallyRunSamplePrepWithGuidedWeighingEnabled = automaticallyRunSamplePrepWithGuidedWeighing;
                         }
                         break;
-                    case UserSettingKey.MaxTransducerValueAtPleateau:
+                    case UserSettingKey.MaximumPercentageP2OfMaxTransducerValueAtPleateau:
                         // The percentage is read from the option key and stored as a fraction.
                         // Example: "85 %" becomes 0.85.
                         if (double.TryParse(optionValue.Key.TrimEnd('%', ' '), out double maxTransducerValueAtPleateau))
@@ -592,7 +592,7 @@ namespace BelsaRio.InherentViscosity.Infrastructure.Services
                                 AnalyzerInfo.IsRunningPreInjectionMethod = false;
                                 AnalyzerInfo.PreInjectionMethodCompleted = true;
                                 AnalyzerInfo.IsAnalyzingFirstSample = true;
-                                AnalyzerInfo.CurrentState = SystemState.RunFirstLoadingMethod;
+                                AnalyzerInfo.CurrentState = SystemState.RunningLoadingMethod;
                                 await RunFirstLoadingMethod();
                             }
                             else if (AnalyzerInfo.IsRunningPostInjectionMethod)
@@ -623,7 +623,7 @@ namespace BelsaRio.InherentViscosity.Infrastructure.Services
                                     hardwareService.HardwareInfo.IsIdleSamplingStarted = false;
                                     AnalyzerInfo.IsRunningAnalysis = true;
                                     await CreateInjection(1);
-                                    AnalyzerInfo.CurrentState = SystemState.FirstInjectionAcquisitionStart;
+                                    AnalyzerInfo.CurrentState = SystemState.RunAnalysis;
                                     OnProductionSamplingStarted();
                                     loggingService.SendUIMessage($"Started collecting injection {AnalyzerInfo.CurrentInjectionNumber} measurements for {sample.Name}.");
                                 }
@@ -741,14 +741,14 @@ namespace BelsaRio.InherentViscosity.Infrastructure.Services
                 AnalyzerInfo.SamplePrepSample = samplePrepSample;
                 await sampleService.SampleToNextStage(samplePrepSample.Id);
                 OnSampleStatusUpdated();
-                var method = embeddedCommandMethodService.GetEmbeddedCommandMethod(UserSettingKey.QueuedSamplePrepMethod);
+                var method = embeddedCommandMethodService.GetEmbeddedCommandMethod(UserSettingKey.SamplePrepMethod);
                 loggingService.SendUIMessage($"Preparing {samplePrepSample.Name} sample.");
                 await ExecuteMethod(method, samplePrepSample);
             }
             else
             {
                 loggingService.SendUIMessage($"Finished preparing all samples.");
-                var method = embeddedCommandMethodService.GetEmbeddedCommandMethod(UserSettingKey.QueuedSamplePrepCompletedMethod);
+                var method = embeddedCommandMethodService.GetEmbeddedCommandMethod(UserSettingKey.SamplePrepCompletedMethod);
                 AnalyzerInfo.IsRunningSamplePrepCompletedMethod = true;
                 await ExecuteMethod(method, samplePrepSample);
             }
@@ -844,10 +844,10 @@ namespace BelsaRio.InherentViscosity.Infrastructure.Services
                     {
                         AnalyzerInfo.IsRunningRatioStabilityTest = false;
                         loggingService.SendUIMessage("Skipping ratio stability check.");
-                        await RunSystemPreChecks(SystemState.EnsureLinearity);
+                        await RunSystemPreChecks(SystemState.EnsureLinearityAt20);
                     }
                     break;
-                case SystemState.EnsureLinearity:
+                case SystemState.EnsureLinearityAt20:
                     AnalyzerInfo.IsEnsuringSolventPumpRunning = false;
                     if (AnalyzerUtils.ShouldRunLinearityTest(systemTestService.SystemTestLastRan("Linearity"), AnalyzerInfo))
                     {
@@ -862,14 +862,14 @@ namespace BelsaRio.InherentViscosity.Infrastructure.Services
                         loggingService.SendUIMessage("Skipping linearity check.");
                         AnalyzerInfo.IsRunningLinearityTest = false;
                         await hardwareService.StopAcquisition();
-                        AnalyzerInfo.CurrentState = SystemState.RunPreInjectionMethod;
+                        AnalyzerInfo.CurrentState = SystemState.RunningPreInjectionMethod;
                         await RunPreInjectionMethod();
                     }
                     break;
                 // This state enters linearity right after ratio stability has passed. Despite the
                 // name, it sets the pump to the 40 speed. Each later state sets the next speed,
                 // and state 80 returns the pump to 20.
-                case SystemState.EnsureRatioStabilitySpeed20:
+                case SystemState.EnsureLinearityAt40:
                     AnalyzerInfo.IsEnsuringSolventPumpRunning = false;
                     if (AnalyzerUtils.ShouldRunLinearityTest(systemTestService.SystemTestLastRan("Linearity"), AnalyzerInfo))
                     {
@@ -882,11 +882,11 @@ namespace BelsaRio.InherentViscosity.Infrastructure.Services
                     else
                     {
                         AnalyzerInfo.IsRunningLinearityTest = false;
-                        AnalyzerInfo.CurrentState = SystemState.RunPreInjectionMethod;
+                        AnalyzerInfo.CurrentState = SystemState.RunningPreInjectionMethod;
                         await RunPreInjectionMethod();
                     }
                     break;
-                case SystemState.EnsureRatioStabilitySpeed40:
+                case SystemState.EnsureLinearityAt60:
                     await hardwareService.StartSolventPump(hardwareService.SystemInfo.SolventPump60Speed);
                     AnalyzerInfo.IsRunningAnalysis = false;
                     AnalyzerInfo.IsRunningRatioStabilityTest = false;
@@ -894,7 +894,7 @@ namespace BelsaRio.InherentViscosity.Infrastructure.Services
                     AnalyzerInfo.IsEnsuringSolventPumpRunning = false;
                     await hardwareService.StartAcquisition();
                     break;
-                case SystemState.EnsureRatioStabilitySpeed60:
+                case SystemState.EnsureLinearityAt80:
                     await hardwareService.StartSolventPump(hardwareService.SystemInfo.SolventPump80Speed);
                     AnalyzerInfo.IsRunningAnalysis = false;
                     AnalyzerInfo.IsRunningRatioStabilityTest = false;
@@ -902,7 +902,7 @@ namespace BelsaRio.InherentViscosity.Infrastructure.Services
                     AnalyzerInfo.IsEnsuringSolventPumpRunning = false;
                     await hardwareService.StartAcquisition();
                     break;
-                case SystemState.EnsureRatioStabilitySpeed80:
+                case SystemState.EnsureLinearityAt20_SecondTime:
                     await hardwareService.StartSolventPump(hardwareService.SystemInfo.SolventPump20Speed);
                     AnalyzerInfo.IsRunningAnalysis = false;
                     AnalyzerInfo.IsRunningRatioStabilityTest = false;
@@ -1015,7 +1015,7 @@ namespace BelsaRio.InherentViscosity.Infrastructure.Services
                             // Index 0 holds the ratio stability set, so the linearity speeds fill
                             // slots 1 to 4.
                             AnalyzerInfo.IndexOfLinearityMeasurement = 1;
-                            await RunSystemPreChecks(SystemState.EnsureRatioStabilitySpeed20);
+                            await RunSystemPreChecks(SystemState.EnsureLinearityAt40);
                         }
                         else
                         {
@@ -1055,19 +1055,19 @@ namespace BelsaRio.InherentViscosity.Infrastructure.Services
             {
                 switch (AnalyzerInfo.CurrentState)
                 {
-                    case SystemState.EnsureLinearity:
-                        await RunSystemPreChecks(SystemState.EnsureRatioStabilitySpeed20);
+                    case SystemState.EnsureLinearityAt20:
+                        await RunSystemPreChecks(SystemState.EnsureLinearityAt40);
                         break;
-                    case SystemState.EnsureRatioStabilitySpeed20:
-                        await RunSystemPreChecks(SystemState.EnsureRatioStabilitySpeed40);
+                    case SystemState.EnsureLinearityAt40:
+                        await RunSystemPreChecks(SystemState.EnsureLinearityAt60);
                         break;
-                    case SystemState.EnsureRatioStabilitySpeed40:
-                        await RunSystemPreChecks(SystemState.EnsureRatioStabilitySpeed60);
+                    case SystemState.EnsureLinearityAt60:
+                        await RunSystemPreChecks(SystemState.EnsureLinearityAt80);
                         break;
-                    case SystemState.EnsureRatioStabilitySpeed60:
-                        await RunSystemPreChecks(SystemState.EnsureRatioStabilitySpeed80);
+                    case SystemState.EnsureLinearityAt80:
+                        await RunSystemPreChecks(SystemState.EnsureLinearityAt20_SecondTime);
                         break;
-                    case SystemState.EnsureRatioStabilitySpeed80:
+                    case SystemState.EnsureLinearityAt20_SecondTime:
                         await CalculateLinearity();
                         break;
                     default:
@@ -1092,7 +1092,7 @@ namespace BelsaRio.InherentViscosity.Infrastructure.Services
                 await linearityStatisticService.CreateLinearityStatistic(AnalyzerInfo.LinearityStatistic);
                 if (!AnalyzerInfo.IsRunningSystemTestsStandalone)
                 {
-                    AnalyzerInfo.CurrentState = SystemState.RunPreInjectionMethod;
+                    AnalyzerInfo.CurrentState = SystemState.RunningPreInjectionMethod;
                     await RunPreInjectionMethod();
                 }
                 else
@@ -1240,7 +1240,7 @@ namespace BelsaRio.InherentViscosity.Infrastructure.Services
                 await sampleService.SampleToNextStage(firstInjectionSample.Id);
                 OnSampleStatusUpdated();
                 var method = firstInjectionSample.IsAWashSample
-                ? embeddedCommandMethodService.GetEmbeddedCommandMethod(UserSettingKey.InjectWashMethod)
+                ? embeddedCommandMethodService.GetEmbeddedCommandMethod(UserSettingKey.WashMethod)
                 : embeddedCommandMethodService.GetEmbeddedCommandMethod(UserSettingKey.FirstLoadingMethod);
                 if (method == null)
                 {
@@ -1266,7 +1266,7 @@ namespace BelsaRio.InherentViscosity.Infrastructure.Services
         {
             AnalyzerInfo.SecondInjectionSample = AnalyzerInfo.FirstInjectionSample;
             var method = AnalyzerInfo.SecondInjectionSample.IsAWashSample
-                ? embeddedCommandMethodService.GetEmbeddedCommandMethod(UserSettingKey.InjectWashMethod)
+                ? embeddedCommandMethodService.GetEmbeddedCommandMethod(UserSettingKey.WashMethod)
                 : embeddedCommandMethodService.GetEmbeddedCommandMethod(UserSettingKey.SecondLoadingMethod);
             if (method == null)
             {
@@ -1370,7 +1370,7 @@ namespace BelsaRio.InherentViscosity.Infrastructure.Services
                     AnalyzerInfo.IsRunningAnalysis = true;
                     hardwareService.HardwareInfo.IsIdleSamplingStarted = false;
                     await CreateInjection(2);
-                    AnalyzerInfo.CurrentState = SystemState.FirstInjectionAcquisitionStart;
+                    AnalyzerInfo.CurrentState = SystemState.RunAnalysis;
                     OnProductionSamplingStarted();
                     if (AnalyzerInfo.IsRapidFireMode)
                     {
@@ -1402,7 +1402,7 @@ namespace BelsaRio.InherentViscosity.Infrastructure.Services
                 AnalyzerInfo.SecondInjectionMeasurements.Count() == AnalyzerUtils.GetFullSecondInjectionMeasurementCount(hardwareService.SystemInfo))
             {
                 AnalyzerInfo.IsRunningAnalysis = false;
-                AnalyzerInfo.CurrentState = SystemState.SecondInjectionAcquisitionEnd;
+                AnalyzerInfo.CurrentState = SystemState.CalculateSampleStatistics;
                 loggingService.SendUIMessage($"{AnalyzerInfo.SecondInjectionSample.Name} sample's injection {AnalyzerInfo.CurrentInjectionNumber} " +
                                                         $"completed.");
                 await sampleService.SampleToNextStage(AnalyzerInfo.SecondInjectionSample.Id);
@@ -1415,12 +1415,12 @@ namespace BelsaRio.InherentViscosity.Infrastructure.Services
                     loggingService.SendUIMessage("Toggled injection valve.");
                     await hardwareService.ToggleInjectionValve();
                     AnalyzerInfo.IsRunningFirstLoadingMethod = true;
-                    AnalyzerInfo.CurrentState = SystemState.RunFirstLoadingMethod;
+                    AnalyzerInfo.CurrentState = SystemState.RunningLoadingMethod;
                     await RunFirstLoadingMethod();
                 }
                 else
                 {
-                    AnalyzerInfo.CurrentState = SystemState.FirstInjectionAcquisitionStart;
+                    AnalyzerInfo.CurrentState = SystemState.RunAnalysis;
                     AnalyzerInfo.IsRunningAnalysis = true;
                 }
                 return;
@@ -1430,7 +1430,7 @@ namespace BelsaRio.InherentViscosity.Infrastructure.Services
                 if (AnalyzerInfo.IsAnalyzingLastSample)
                 {
                     AnalyzerInfo.IsRunningAnalysis = false;
-                    AnalyzerInfo.CurrentState = SystemState.RunPostInjectionMethod;
+                    AnalyzerInfo.CurrentState = SystemState.RunningPostInjectionMethod;
                     loggingService.SendUIMessage("No more ready samples to analyze.");
                     await RunPostInjectionMethod();
                     return;
@@ -1447,7 +1447,7 @@ namespace BelsaRio.InherentViscosity.Infrastructure.Services
                         OnProductionSamplingStarted();
                         loggingService.SendUIMessage($"Started collecting injection {AnalyzerInfo.CurrentInjectionNumber} measurements for {AnalyzerInfo.FirstInjectionSample.Name}.");
 
-                        AnalyzerInfo.CurrentState = SystemState.FirstInjectionAcquisitionStart;
+                        AnalyzerInfo.CurrentState = SystemState.RunAnalysis;
                         AnalyzerInfo.IsRunningAnalysis = true;
                     }
                 }
@@ -1503,14 +1503,14 @@ namespace BelsaRio.InherentViscosity.Infrastructure.Services
                         case SystemState.EnsureRatioStability:
                             await EnsureRatioStability(measurement);
                             break;
-                        case SystemState.EnsureRatioStabilitySpeed20:
-                        case SystemState.EnsureRatioStabilitySpeed40:
-                        case SystemState.EnsureRatioStabilitySpeed60:
-                        case SystemState.EnsureRatioStabilitySpeed80:
-                        case SystemState.EnsureLinearity:
+                        case SystemState.EnsureLinearityAt40:
+                        case SystemState.EnsureLinearityAt60:
+                        case SystemState.EnsureLinearityAt80:
+                        case SystemState.EnsureLinearityAt20_SecondTime:
+                        case SystemState.EnsureLinearityAt20:
                             await EnsureLinearity(measurement);
                             break;
-                        case SystemState.FirstInjectionAcquisitionStart:
+                        case SystemState.RunAnalysis:
                             await RunAnalysis(measurement);
                             break;
                     }

@@ -74,7 +74,7 @@ namespace BelsaRio.InherentViscosity.Infrastructure.Services
                 // the flashing tool needs to open.
                 hardwareService.Disconnect(DeviceType.All).Wait();
                 string comPort = null;
-                if (deviceType == DeviceType.Mainframe)
+                if (deviceType == DeviceType.Main)
                 {
                     comPort = userSettingService.GetMainComPort();
                 }

@@ -50,15 +50,15 @@ namespace BelsaRio.InherentViscosity.Infrastructure.Services
 
             // A setting that cannot be read leaves its field at the default for its type, such as
             // 0 or false.
-            userSettingService.TryGetValue(UserSettingKey.MinimumVolumeInVial, out minViaVolume);
-            userSettingService.TryGetValue(UserSettingKey.MaximumVolumeInVial, out maxVialVolume);
+            userSettingService.TryGetValue(UserSettingKey.MinVialVolume, out minViaVolume);
+            userSettingService.TryGetValue(UserSettingKey.MaxVialVolume, out maxVialVolume);
             userSettingService.TryGetValue(UserSettingKey.DefaultConcentration, out defaultConcentration);
-            userSettingService.TryGetValue(UserSettingKey.PercentSolidsCorrectionEnabled, out percentSolidsCorrectionEnabled);
+            userSettingService.TryGetValue(UserSettingKey.PercentSolidsCorrection, out percentSolidsCorrectionEnabled);
             userSettingService.TryGetValue(UserSettingKey.DefaultPercentSolids, out defaultPercentSolids);
-            userSettingService.TryGetValue(UserSettingKey.SamplePreparationEnabled, out samplePrepEnabled);
+            userSettingService.TryGetValue(UserSettingKey.SamplePrepEnabled, out samplePrepEnabled);
             userSettingService.TryGetValue(UserSettingKey.GuidedWeighingEnabled, out guidedWeighingEnabled);
-            userSettingService.TryGetValue(UserSettingKey.AutoIncrementAutoSamplerPostionEnabled, out autoIncrementAutoSamplerPostionEnabled);
-            userSettingService.TryGetValue(UserSettingKey.PointsForAveragingMeasurements, out numberOfPointsForAveragingMeasurements);
+            userSettingService.TryGetValue(UserSettingKey.AutoIncrementAutoSamplerPositionEnable, out autoIncrementAutoSamplerPostionEnabled);
+            userSettingService.TryGetValue(UserSettingKey.NumberOfPointsForAveragingMeasurements, out numberOfPointsForAveragingMeasurements);
             userSettingService.TryGetValue(UserSettingKey.NumberOfWashesBeforeFirstSampleIsRun, out numberOfWashesBeforeFirstSampleIsRun);
             userSettingService.TryGetValue(UserSettingKey.NumberOfWashesAfterAllSamplesHaveRun, out numberOfWashesAfterAllSamplesHaveRun);
             userSettingService.TryGetValue(UserSettingKey.AdditionalWashesAfterEveryNthSample, out additionalWashesAfterEveryNthSample);
@@ -93,31 +93,31 @@ namespace BelsaRio.InherentViscosity.Infrastructure.Services
             {
                 switch (settingKey)
                 {
-                    case UserSettingKey.MinimumVolumeInVial:
+                    case UserSettingKey.MinVialVolume:
                         double.TryParse(value, out minViaVolume);
                         break;
-                    case UserSettingKey.MaximumVolumeInVial:
+                    case UserSettingKey.MaxVialVolume:
                         double.TryParse(value, out maxVialVolume);
                         break;
                     case UserSettingKey.DefaultConcentration:
                         double.TryParse(value, out defaultConcentration);
                         break;
-                    case UserSettingKey.PercentSolidsCorrectionEnabled:
+                    case UserSettingKey.PercentSolidsCorrection:
                         bool.TryParse(value, out percentSolidsCorrectionEnabled);
                         break;
                     case UserSettingKey.DefaultPercentSolids:
                         double.TryParse(value, out defaultPercentSolids);
                         break;
-                    case UserSettingKey.SamplePreparationEnabled:
+                    case UserSettingKey.SamplePrepEnabled:
                         bool.TryParse(value, out samplePrepEnabled);
                         break;
                     case UserSettingKey.GuidedWeighingEnabled:
                         bool.TryParse(value, out guidedWeighingEnabled);
                         break;
-                    case UserSettingKey.AutoIncrementAutoSamplerPostionEnabled:
+                    case UserSettingKey.AutoIncrementAutoSamplerPositionEnable:
                         bool.TryParse(value, out autoIncrementAutoSamplerPostionEnabled);
                         break;
-                    case UserSettingKey.PointsForAveragingMeasurements:
+                    case UserSettingKey.NumberOfPointsForAveragingMeasurements:
                         int.TryParse(value, out numberOfPointsForAveragingMeasurements);
                         break;
                     case UserSettingKey.NumberOfWashesBeforeFirstSampleIsRun:

@@ -90,7 +90,7 @@ namespace BelsaRio.InherentViscosity.Infrastructure.Services
 
 		public async Task UpdateStirrerComPort(string comPort)
 		{
-			await UpdateUserSettingValue(UserSettingKey.StirrerControllerComPort, comPort);
+			await UpdateUserSettingValue(UserSettingKey.StirrerComPort, comPort);
 		}
 
 		public bool TryGetValue<T>(UserSettingKey userSettingKey, out T value)
@@ -123,7 +123,7 @@ namespace BelsaRio.InherentViscosity.Infrastructure.Services
 		{
 			bool idleSampling;
 
-			if (!this.TryGetValue(UserSettingKey.IdleSampling, out idleSampling))
+			if (!this.TryGetValue(UserSettingKey.IdleSamplingEnabled, out idleSampling))
 			{
 				return false;
 			}
@@ -159,7 +159,7 @@ namespace BelsaRio.InherentViscosity.Infrastructure.Services
 		{
 			string stirrerComPortValue;
 
-			if (!this.TryGetValue(UserSettingKey.StirrerControllerComPort, out stirrerComPortValue))
+			if (!this.TryGetValue(UserSettingKey.StirrerComPort, out stirrerComPortValue))
 			{
 				return string.Empty;
 			}
@@ -184,7 +184,7 @@ namespace BelsaRio.InherentViscosity.Infrastructure.Services
 			CoreModels.Solvent solvent = null;
 			int selectedSolventIdValue;
 
-			if (this.TryGetValue(UserSettingKey.SelectedSolvent, out selectedSolventIdValue))
+			if (this.TryGetValue(UserSettingKey.SolventBeingUsed, out selectedSolventIdValue))
 			{
 				solvent = solventService.GetSolvent(selectedSolventIdValue);
 			}
@@ -194,7 +194,7 @@ namespace BelsaRio.InherentViscosity.Infrastructure.Services
 
 		public PeltierHtl GetPeltierOrHtlSetting()
 		{
-			TryGetValue(UserSettingKey.HeaterBathSettings, out PeltierHtl peltierOrHtl);
+			TryGetValue(UserSettingKey.PeltierOrHtl, out PeltierHtl peltierOrHtl);
 			return peltierOrHtl;
 		}
 	}

@@ -457,14 +457,14 @@ namespace BelsaRio.InherentViscosity.Wpf.ViewModels
 
             switch (settingKey)
             {
-                case UserSettingKey.PressureUnit:
+                case UserSettingKey.PressureUnits:
                     {
                         pressureUnits = value;
                         ChartYAxisTitle = "Pressure (" + pressureUnits + ")";
 
                         break;
                     }
-                case UserSettingKey.AcquisitionSampleRate:
+                case UserSettingKey.AcquisitionSamplingPeriod:
                     {
                         // If parsing fails the value becomes 0, which makes the system-checks axis
                         // length a division by zero.
@@ -503,7 +503,7 @@ namespace BelsaRio.InherentViscosity.Wpf.ViewModels
 
                         break;
                     }
-                case UserSettingKey.MaximumLengthOfTimeToAchieveAnyStateInSecs:
+                case UserSettingKey.MaximumLengthOfTimeToAchieveAnyState:
                     {
                         double.TryParse(value, out maximumLengthOfTimeToAchieveAnyState);
 

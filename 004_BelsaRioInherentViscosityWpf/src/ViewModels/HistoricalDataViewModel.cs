@@ -289,7 +289,7 @@ namespace BelsaRio.InherentViscosity.Wpf.ViewModels {
                         ViscosityCalculationMethod = optionValue.Key + " (dL/g)";
                         break;
                     }
-                    case UserSettingKey.AletheaInjectionMode: {
+                    case UserSettingKey.InjectionScheme: {
                         if (int.TryParse(value, out int index)) {
                             // Index 1 selects classic mode. Any other parsable integer selects
                             // rapid-fire mode.
@@ -310,7 +310,7 @@ namespace BelsaRio.InherentViscosity.Wpf.ViewModels {
                         }
                         break;
                     }
-                    case UserSettingKey.PercentSolidsCorrectionEnabled: {
+                    case UserSettingKey.PercentSolidsCorrection: {
                         if (bool.TryParse(value, out bool isEnabled)) {
                             IsPercentSolidsCorrectionEnabled = isEnabled;
                         }

@@ -567,7 +567,7 @@ namespace BelsaRio.InherentViscosity.Wpf.ViewModels
             {
                 switch (userSettingKey)
                 {
-                    case UserSettingKey.EnableSolventPumpSafetyInfo:
+                    case UserSettingKey.SolventPumpSafetySamplingEnabled:
                         // The visibility flags are read from the option value, while the font
                         // size, log level and Peltier settings below are read from the plain value
                         // string.
@@ -577,35 +577,35 @@ namespace BelsaRio.InherentViscosity.Wpf.ViewModels
                         }
 
                         break;
-                    case UserSettingKey.EnableTemp1Utility:
+                    case UserSettingKey.Temperature1SamplingEnabled:
                         if (bool.TryParse(optionValue.Value, out var showTemp1))
                         {
                             Temp1Visibility = showTemp1 ? Visibility.Visible : Visibility.Collapsed;
                         }
 
                         break;
-                    case UserSettingKey.EnableTemp2Utility:
+                    case UserSettingKey.Temperature2SamplingEnabled:
                         if (bool.TryParse(optionValue.Value, out var showTemp2))
                         {
                             Temp2Visibility = showTemp2 ? Visibility.Visible : Visibility.Collapsed;
                         }
 
                         break;
-                    case UserSettingKey.EnableTemp3Utility:
+                    case UserSettingKey.Temperature3SamplingEnabled:
                         if (bool.TryParse(optionValue.Value, out var showTemp3))
                         {
                             Temp3Visibility = showTemp3 ? Visibility.Visible : Visibility.Collapsed;
                         }
 
                         break;
-                    case UserSettingKey.EnableTemp4Utility:
+                    case UserSettingKey.Temperature4SamplingEnabled:
                         if (bool.TryParse(optionValue.Value, out var showTemp4))
                         {
                             Temp4Visibility = showTemp4 ? Visibility.Visible : Visibility.Collapsed;
                         }
 
                         break;
-                    case UserSettingKey.EnableHeaterStirrerTemp:
+                    case UserSettingKey.StirrerHeaterTempSamplingEnabled:
                         if (bool.TryParse(optionValue.Value, out var showHeaterStirrerTemp))
                         {
                             HeaterStirrerTempVisibility = showHeaterStirrerTemp ? Visibility.Visible : Visibility.Collapsed;
@@ -619,7 +619,7 @@ namespace BelsaRio.InherentViscosity.Wpf.ViewModels
                         }
 
                         break;
-                    case UserSettingKey.LoggingLevel:
+                    case UserSettingKey.LogLevel:
                         if (Enum.TryParse(value, out LogLevel logLevel))
                         {
                             // Update Logging
@@ -634,7 +634,7 @@ namespace BelsaRio.InherentViscosity.Wpf.ViewModels
                         }
 
                         break;
-                    case UserSettingKey.PeltierHtl:
+                    case UserSettingKey.PeltierOrHtl:
 
                         // The Temp3 label shows the parsed Peltier status name; it starts out as
                         // Off.

@@ -393,10 +393,10 @@ namespace BelsaRio.InherentViscosity.Wpf.ViewModels
             // Assigning AcquisitionSamplingPeriod restarts maintenance acquisition. This happens
             // only when the setting exists; otherwise the period stays 0 and acquisition is not
             // restarted here.
-            if (userSettingService.TryGetValue(UserSettingKey.MaintenanceAcquisitionPollingPeriod, out double result)) AcquisitionSamplingPeriod = result;
+            if (userSettingService.TryGetValue(UserSettingKey.AcquisitionSamplingPeriod, out double result)) AcquisitionSamplingPeriod = result;
 
-            AutoSamplerXYSpeed = new List<UserSettingOptionValue>(userSettingService.GetUserSetting(UserSettingKey.MaintenanceAutoSamplerXYSpeed).UserSettingOptionValues);
-            AutoSamplerZSpeed = new List<UserSettingOptionValue>(userSettingService.GetUserSetting(UserSettingKey.MaintenanceAutoSamplerZSpeed).UserSettingOptionValues);
+            AutoSamplerXYSpeed = new List<UserSettingOptionValue>(userSettingService.GetUserSetting(UserSettingKey.AutoSamplerXYSpeeds).UserSettingOptionValues);
+            AutoSamplerZSpeed = new List<UserSettingOptionValue>(userSettingService.GetUserSetting(UserSettingKey.AutoSamplerZSpeeds).UserSettingOptionValues);
 
             // The quoted names are lookup keys for embedded command parameters and must match the
             // stored parameter names exactly.
@@ -406,7 +406,7 @@ namespace BelsaRio.InherentViscosity.Wpf.ViewModels
             MotorNumbers = new List<EmbeddedCommandParameterOptionValue>(embeddedCmdParamService.GetEmbeddedCommandParameter("Motor Number").EmbeddedCommandParameterOptionValues);
             // DeviceTypes holds enum names so that SelectedDeviceType can turn the chosen string
             // back into a DeviceType with Enum.Parse.
-            DeviceTypes = new List<string>() { Enum.GetName(typeof(DeviceType), DeviceType.Pump), Enum.GetName(typeof(DeviceType), DeviceType.Stirrer), Enum.GetName(typeof(DeviceType), DeviceType.Balance) };
+            DeviceTypes = new List<string>() { Enum.GetName(typeof(DeviceType), DeviceType.Main), Enum.GetName(typeof(DeviceType), DeviceType.Stirrer), Enum.GetName(typeof(DeviceType), DeviceType.Main) };
 
             // Loads the vial list last. If SelectedAutoSamplerPosition is already set, the
             // AutoSamplerPositions setter re-selects the matching entry.
@@ -1030,12 +1030,12 @@ namespace BelsaRio.InherentViscosity.Wpf.ViewModels
             {
                 switch (userSettingKey)
                 {
-                    case UserSettingKey.StirrerMotorSpeed:
+                    case UserSettingKey.StirrerDefaultMotorSpeed:
                         // A value that does not parse leaves the speed unchanged; a parsed value
                         // still goes through the MotorSpeed validation.
                         if (int.TryParse(value, out int intValue)) StirrerMotorSpeed = intValue;
                         break;
-                    case UserSettingKey.StirrerPeltierHtlOption:
+                    case UserSettingKey.PeltierOrHtl:
                         if (Enum.TryParse(value, out PeltierHtl peltierHtl)) 
                         {
                             // Peltier and HTL exclude each other: any PeltierHtl value other than

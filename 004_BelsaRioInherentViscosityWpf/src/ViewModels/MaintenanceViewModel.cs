@@ -30,7 +30,7 @@ namespace BelsaRio.InherentViscosity.Wpf.ViewModels
         /// <summary>
         /// Starts at INFO, so trace messages stay hidden until a loglevel setting arrives.
         /// </summary>
-        private LogLevel logLevel = LogLevel.INFO;
+        private LogLevel logLevel = LogLevel.Info;
         public string Password { 
             get => password;
             set 
@@ -136,7 +136,7 @@ namespace BelsaRio.InherentViscosity.Wpf.ViewModels
 
             // Trace messages are shown only when the log level is TRACE; every other message is
             // always shown.
-            if (logLevel == LogLevel.TRACE || !e.HardwareMessage.IsTraceMessage)
+            if (logLevel == LogLevel.Trace || !e.HardwareMessage.IsTraceMessage)
             {
                 // Environment.NewLine is CRLF on .NET Framework under Windows, which matches the
                 // pattern the trim counts.
@@ -160,7 +160,7 @@ namespace BelsaRio.InherentViscosity.Wpf.ViewModels
             // ignored, so the current level is kept.
             if (Enum.TryParse<UserSettingKey>(key, out userSettingKey))
             {
-                if (userSettingKey == UserSettingKey.loglevel)
+                if (userSettingKey == UserSettingKey.LogLevel)
                 {
                     LogLevel newLogLevel;
                     if (Enum.TryParse<LogLevel>(optionValue.Value, out newLogLevel))

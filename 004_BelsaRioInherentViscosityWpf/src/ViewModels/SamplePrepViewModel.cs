@@ -270,50 +270,50 @@ namespace BelsaRio.InherentViscosity.Wpf.ViewModels
             {
                 switch (settingKey)
                 {
-                    case UserSettingKey.ManualJuliabetSamplePrepEnabled:
+                    case UserSettingKey.SamplePrepEnabled:
                         if (bool.TryParse(optionValue.Value, out bool isEnabled))
                         {
                             SamplePrepEnabled = isEnabled;
                         }
                         break;
 
-                    case UserSettingKey.ConventionalOrAutomatedWeighingSelection:
+                    case UserSettingKey.GuidedWeighingEnabled:
                         // If parsing fails, TryParse writes false into the field, and a failed
                         // numeric parse writes zero. The boolean cases above instead keep the old
                         // value when parsing fails.
                         bool.TryParse(optionValue.Value, out guidedWeightingEnabled);
                         break;
 
-                    case UserSettingKey.AutomaticSamplePrepJuliabetEnabled:
+                    case UserSettingKey.AutomaticallyRunSamplePrepWithGuidedWeighingEnabled:
                         bool.TryParse(optionValue.Value, out automaticallyRunSamplePrepWithGuidedWeighingEnabled);
                         break;
 
-                    case UserSettingKey.MinimumVialVolume:
+                    case UserSettingKey.MinVialVolume:
                         double.TryParse(value, out minimumVialVolume);
                         break;
 
-                    case UserSettingKey.MaximumVialVolume:
+                    case UserSettingKey.MaxVialVolume:
                         double.TryParse(value, out maximumVialVolume);
                         break;
 
-                    case UserSettingKey.MinimumWeight:
+                    case UserSettingKey.MinimumVialWeight:
                         double.TryParse(value, out minimumVialWeight);
                         break;
 
-                    case UserSettingKey.NumberOfBalanceReadingsDuringPrepping:
+                    case UserSettingKey.NumberOfBalanceReadingsToEnsureStabilityDuringPrepping:
                         // A zero or negative count means stability needs only more readings than
                         // that count. Every retained reading must then still be in range.
                         int.TryParse(value, out numberOfBalanceReadingsToEnsureStabilityDuringPrepping);
                         break;
 
-                    case UserSettingKey.IsPercentSolidsCorrectionEnabled:
+                    case UserSettingKey.PercentSolidsCorrection:
                         if (bool.TryParse(optionValue.Value, out isEnabled))
                         {
                             IsPercentSolidsCorrectionEnabled = isEnabled;
                         }
                         break;
 
-                    case UserSettingKey.PercentSolids:
+                    case UserSettingKey.DefaultPercentSolids:
                         double.TryParse(value, out percentSolids);
                         break;
                 }
@@ -331,7 +331,7 @@ namespace BelsaRio.InherentViscosity.Wpf.ViewModels
         private async void SetupProperties()
         {
             await PopulateSamples();
-            SamplePrepState = SamplePrepState.WeighVialPromptSentToBalance;
+            SamplePrepState = SamplePrepState.NotStarted;
         }
 
         /// <summary>
@@ -385,7 +385,7 @@ namespace BelsaRio.InherentViscosity.Wpf.ViewModels
             {
                 // Resetting to WeighVialPromptSentToBalance is the idle state that lets the
                 // analyzer events start the next weighing.
-                SamplePrepState = SamplePrepState.WeighVialPromptSentToBalance;
+                SamplePrepState = SamplePrepState.NotStarted;
                 SamplesToWeigh.Clear();
                 SampleWeighing = null;
                 isWeighingFirstSample = false;
@@ -400,7 +400,7 @@ namespace BelsaRio.InherentViscosity.Wpf.ViewModels
             SampleWeighing = SamplesToWeigh.FirstOrDefault();
             if (SampleWeighing != null)
             {
-                SamplePrepState = SamplePrepState.VialPromptAcceptedByUser;
+                SamplePrepState = SamplePrepState.Zero;
                 ZeroBalanceCompleted = false;
                 EmptyVialPlacementCompleted = false;
                 TareBalanceCompleted = false;
@@ -439,7 +439,7 @@ namespace BelsaRio.InherentViscosity.Wpf.ViewModels
                         // of OnGuidedSampleWeighingStatusChanged, which clears the list and
                         // restarts idle sampling.
                         inherentViscosityAnalyzer.AnalyzerInfo.HasStartedGuidedSampleWeighing = false;
-                        SamplePrepState = SamplePrepState.WeighVialPromptSentToBalance;
+                        SamplePrepState = SamplePrepState.NotStarted;
                         await hardwareService.StopPercentWeighting();
                         eventAggregator.GetEvent<GuidedSampleWeighingStatusChanged>().Publish(false);
                     }
@@ -453,7 +453,7 @@ namespace BelsaRio.InherentViscosity.Wpf.ViewModels
             else
             {
                 inherentViscosityAnalyzer.AnalyzerInfo.HasStartedGuidedSampleWeighing = false;
-                SamplePrepState = SamplePrepState.WeighVialPromptSentToBalance;
+                SamplePrepState = SamplePrepState.NotStarted;
                 await hardwareService.StopPercentWeighting();
                 eventAggregator.GetEvent<GuidedSampleWeighingStatusChanged>().Publish(false);
                 // When automatic prep is on and samples were weighed this session, running out of
@@ -470,17 +470,17 @@ namespace BelsaRio.InherentViscosity.Wpf.ViewModels
         {
             // Responses count only in the matching state, so a zero or tare reply that arrives at
             // any other point in the sequence is ignored.
-            if ((e.CommandResponse.Command == Commands.ZeroBalance.CommandId) && (SamplePrepState == SamplePrepState.VialPromptAcceptedByUser))
+            if ((e.CommandResponse.Command == Commands.ZeroBalance.CommandId) && (SamplePrepState == SamplePrepState.Zero))
             {
                 ZeroBalanceCompleted = true;
-                SamplePrepState = SamplePrepState.BalanceZeroCompleted;
+                SamplePrepState = SamplePrepState.PlaceEmptyVial;
                 if (isWeighingFirstSample)
                 {
                     if (System.Windows.MessageBox.Show($"Place empty vial on the balance.", "Confirm", System.Windows.MessageBoxButton.OK,
                         System.Windows.MessageBoxImage.Exclamation, System.Windows.MessageBoxResult.OK, System.Windows.MessageBoxOptions.DefaultDesktopOnly)
                         is System.Windows.MessageBoxResult.OK)
                     {
-                        SamplePrepState = SamplePrepState.WeighingEmptyVial;
+                        SamplePrepState = SamplePrepState.EnsureEmptyVialPlaced;
                         // The stored readings are cleared whenever weighing restarts, so readings
                         // from the previous phase never count toward the empty-vial or stability
                         // checks.
@@ -491,7 +491,7 @@ namespace BelsaRio.InherentViscosity.Wpf.ViewModels
                     else
                     {
                         inherentViscosityAnalyzer.AnalyzerInfo.HasStartedGuidedSampleWeighing = false;
-                        SamplePrepState = SamplePrepState.WeighVialPromptSentToBalance;
+                        SamplePrepState = SamplePrepState.NotStarted;
                         await hardwareService.StopPercentWeighting();
                         eventAggregator.GetEvent<GuidedSampleWeighingStatusChanged>().Publish(false);
                     }
@@ -499,15 +499,15 @@ namespace BelsaRio.InherentViscosity.Wpf.ViewModels
                 else
                 {
                     WeighingInstructions = string.Empty;
-                    SamplePrepState = SamplePrepState.WeighingEmptyVial;
+                    SamplePrepState = SamplePrepState.EnsureEmptyVialPlaced;
                     balanceReadings.Clear();
                     await hardwareService.StartPercentWeighting();
                 }
             }
-            else if ((e.CommandResponse.Command == Commands.TareBalance.CommandId) && (SamplePrepState == SamplePrepState.BalanceTareRequestSentToHardware))
+            else if ((e.CommandResponse.Command == Commands.TareBalance.CommandId) && (SamplePrepState == SamplePrepState.Tare))
             {
                 TareBalanceCompleted = true;
-                SamplePrepState = SamplePrepState.WeighingSample;
+                SamplePrepState = SamplePrepState.SampleWeigh;
                 // After the tare the balance reads net weight, so earlier empty-vial readings must
                 // not remain in the window.
                 balanceReadings.Clear();
@@ -523,7 +523,7 @@ namespace BelsaRio.InherentViscosity.Wpf.ViewModels
             {
                 // Readings are used only while the empty vial or the sample is being weighed.
                 // Readings in any other state are dropped.
-                if (SamplePrepState == SamplePrepState.WeighingEmptyVial || SamplePrepState == SamplePrepState.WeighingSample)
+                if (SamplePrepState == SamplePrepState.EnsureEmptyVialPlaced || SamplePrepState == SamplePrepState.SampleWeigh)
                 {
                     BalanceWeight = weight;
                     balanceReadings.Add(weight);
@@ -534,7 +534,7 @@ namespace BelsaRio.InherentViscosity.Wpf.ViewModels
                     {
                         balanceReadings.RemoveAt(0);
                     }
-                    if (SamplePrepState == SamplePrepState.WeighingEmptyVial)
+                    if (SamplePrepState == SamplePrepState.EnsureEmptyVialPlaced)
                     {
                         // The empty vial counts as placed only once at least ten readings exist
                         // and none of the first ten in the window is below the minimum vial
@@ -545,13 +545,13 @@ namespace BelsaRio.InherentViscosity.Wpf.ViewModels
                             // The state changes before the hardware calls are awaited, so later
                             // readings skip this branch. The tare response handler also only acts
                             // in this state.
-                            SamplePrepState = SamplePrepState.BalanceTareRequestSentToHardware;
+                            SamplePrepState = SamplePrepState.Tare;
                             EmptyVialPlacementCompleted = true;
                             await hardwareService.StopPercentWeighting();
                             await hardwareService.TareBalance();
                         }
                     }
-                    else if (SamplePrepState == SamplePrepState.WeighingSample)
+                    else if (SamplePrepState == SamplePrepState.SampleWeigh)
                     {
                         // The instruction points toward the allowed range. Stability is checked
                         // only while the current reading is inside it.
@@ -580,7 +580,7 @@ namespace BelsaRio.InherentViscosity.Wpf.ViewModels
                                     // The state leaves WeighingSample before any await. Readings
                                     // that arrive while the dialog is open no longer pass the
                                     // state check and do not start this block again.
-                                    SamplePrepState = SamplePrepState.SamplePrepped;
+                                    SamplePrepState = SamplePrepState.AddStirBarAndCap;
                                     await hardwareService.StopPercentWeighting();
                                     SampleWeighingCompleted = true;
                                     WeighingInstructions = "Perfect.";
@@ -602,7 +602,7 @@ namespace BelsaRio.InherentViscosity.Wpf.ViewModels
                                         System.Windows.MessageBoxImage.Exclamation, System.Windows.MessageBoxResult.OK, System.Windows.MessageBoxOptions.DefaultDesktopOnly)
                                         is System.Windows.MessageBoxResult.OK)
                                     {
-                                        SamplePrepState = SamplePrepState.StirBarAndCapCompleted;
+                                        SamplePrepState = SamplePrepState.Completed;
                                         StirBarAndCapCompleted = true;
                                         // The sample must be saved before it moves to the next
                                         // stage, so that stage sees the recorded weights. The list
@@ -629,7 +629,7 @@ namespace BelsaRio.InherentViscosity.Wpf.ViewModels
                                     else
                                     {
                                         inherentViscosityAnalyzer.AnalyzerInfo.HasStartedGuidedSampleWeighing = false;
-                                        SamplePrepState = SamplePrepState.WeighVialPromptSentToBalance;
+                                        SamplePrepState = SamplePrepState.NotStarted;
                                         await hardwareService.StopPercentWeighting();
                                         eventAggregator.GetEvent<GuidedSampleWeighingStatusChanged>().Publish(false);
                                     }
@@ -645,7 +645,7 @@ namespace BelsaRio.InherentViscosity.Wpf.ViewModels
         {
             // Analyzer events start weighing only while no weighing is in progress and automatic
             // prep is enabled.
-            if (SamplePrepState == SamplePrepState.WeighVialPromptSentToBalance && inherentViscosityAnalyzer.AnalyzerInfo.AutomaticallyRunSamplePrepWithGuidedWeighingEnabled)
+            if (SamplePrepState == SamplePrepState.NotStarted && inherentViscosityAnalyzer.AnalyzerInfo.AutomaticallyRunSamplePrepWithGuidedWeighingEnabled)
             {
                 await WeighNextSample();
             }
@@ -655,7 +655,7 @@ namespace BelsaRio.InherentViscosity.Wpf.ViewModels
         {
             // Analyzer events start weighing only while no weighing is in progress and automatic
             // prep is enabled.
-            if (SamplePrepState == SamplePrepState.WeighVialPromptSentToBalance && inherentViscosityAnalyzer.AnalyzerInfo.AutomaticallyRunSamplePrepWithGuidedWeighingEnabled)
+            if (SamplePrepState == SamplePrepState.NotStarted && inherentViscosityAnalyzer.AnalyzerInfo.AutomaticallyRunSamplePrepWithGuidedWeighingEnabled)
             {
                 await WeighNextSample();
             }

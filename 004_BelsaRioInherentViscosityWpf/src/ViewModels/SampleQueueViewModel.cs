@@ -439,12 +439,12 @@ namespace BelsaRio.InherentViscosity.Wpf.ViewModels
             {
                 switch (userSettingKey)
                 {
-                    case UserSettingKey.DefaultViscosityCalculationMethod:
+                    case UserSettingKey.ViscosityCalculationMethod:
                         // The option key is shown with the unit appended. For example, a key K
                         // becomes "K (dL/g)".
                         ViscosityCalculationMethod = $"{optionValue.Key} (dL/g)";
                         break;
-                    case UserSettingKey.EnableSamplePrep:
+                    case UserSettingKey.SamplePrepEnabled:
                         _ = bool.TryParse(optionValue.Value, out bool samplePrepEnabled);
                         SamplePrepEnabled = samplePrepEnabled;
                         break;
@@ -452,15 +452,15 @@ namespace BelsaRio.InherentViscosity.Wpf.ViewModels
                         _ = bool.TryParse(optionValue.Value, out bool autoRun);
                         AutomaticallyRunSamplesWhenReady = autoRun;
                         break;
-                    case UserSettingKey.EnableGuidedWeighing:
+                    case UserSettingKey.GuidedWeighingEnabled:
                         _ = bool.TryParse(optionValue.Value, out bool guidedWeighingEnabled);
                         GuidedWeighingEnabled = guidedWeighingEnabled;
                         break;
-                    case UserSettingKey.EnablePercentSolidsCorrection:
+                    case UserSettingKey.PercentSolidsCorrection:
                         _ = bool.TryParse(optionValue.Value, out bool isPercentSolidsCorrectionEnabled);
                         IsPercentSolidsCorrectionEnabled = isPercentSolidsCorrectionEnabled;
                         break;
-                    case UserSettingKey.NumberOfSamples:
+                    case UserSettingKey.DefaultPrepopulatedNumberOfSamples:
                         // This setting is read from the raw value string, not from optionValue. A
                         // non-numeric value gives 0.
                         _ = int.TryParse(value, out int numberOfSamples);
@@ -738,7 +738,7 @@ namespace BelsaRio.InherentViscosity.Wpf.ViewModels
         {
             DisableButtonControls();
 
-            var embeddedCommandMethod = embeddedCmdMethodService.GetEmbeddedCommandMethod(UserSettingKey.DefaultPrepareSystemForUseMethod);
+            var embeddedCommandMethod = embeddedCmdMethodService.GetEmbeddedCommandMethod(UserSettingKey.PrepareSystemForUseMethod);
             if (embeddedCommandMethod != null)
             {
                 // The running flag is set before the method starts so that the analyzer state
@@ -758,7 +758,7 @@ namespace BelsaRio.InherentViscosity.Wpf.ViewModels
         {
             DisableButtonControls();
 
-            var embeddedCommandMethod = embeddedCmdMethodService.GetEmbeddedCommandMethod(UserSettingKey.DefaultQuickPrepMethod);
+            var embeddedCommandMethod = embeddedCmdMethodService.GetEmbeddedCommandMethod(UserSettingKey.QuickPrepMethod);
             if (embeddedCommandMethod != null)
             {
                 inherentViscosityAnalyzer.AnalyzerInfo.IsRunningQuickPrepMethod = true;

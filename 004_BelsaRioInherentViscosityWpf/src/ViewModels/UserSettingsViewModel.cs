@@ -290,7 +290,7 @@ namespace BelsaRio.InherentViscosity.Wpf.ViewModels
                 // This expects exactly one setting keyed SolventId across all groups. If none
                 // exists, FirstOrDefault returns null and the call throws inside the background
                 // task.
-                userSettingGroups.SelectMany(x => x.UserSettings).FirstOrDefault(y => y.Key == nameof(UserSettingKey.SolventId)).UserSettingOptionValues.AddRange(solventOptions);
+                userSettingGroups.SelectMany(x => x.UserSettings).FirstOrDefault(y => y.Key == nameof(UserSettingKey.SolventBeingUsed)).UserSettingOptionValues.AddRange(solventOptions);
             });
         }
 
@@ -354,7 +354,7 @@ namespace BelsaRio.InherentViscosity.Wpf.ViewModels
             // FirstOrDefault returns null and the assignment throws.
             if (dialog.ShowDialog() == DialogResult.OK && !string.IsNullOrWhiteSpace(dialog.SelectedPath))
                 UserSettingGroups.Where(x => x.Name == "Sample Execution Settings").FirstOrDefault().UserSettings
-                    .Where(x => x.Key == nameof(UserSettingKey.SampleResultsPath)).FirstOrDefault().Value = dialog.SelectedPath;
+                    .Where(x => x.Key == nameof(UserSettingKey.SampleCSVResultsPath)).FirstOrDefault().Value = dialog.SelectedPath;
         }
 
         private async Task OnRemoveSelectedSolvent()
@@ -418,7 +418,7 @@ namespace BelsaRio.InherentViscosity.Wpf.ViewModels
         /// </summary>
         public override void SetLocalUserSettingValue(string key, string value, bool hasOptionValues, UserSettingOptionValue optionValue)
         {
-            if (Enum.TryParse(key, out UserSettingKey userSettingKey) && userSettingKey == UserSettingKey.PeltierOrHTL &&
+            if (Enum.TryParse(key, out UserSettingKey userSettingKey) && userSettingKey == UserSettingKey.PeltierOrHtl &&
                 Enum.TryParse(value, out PeltierHtl peltierHtl) && UserSettingGroups.Any())
             {
                 // The groups are matched by a case-insensitive name substring. Both groups must

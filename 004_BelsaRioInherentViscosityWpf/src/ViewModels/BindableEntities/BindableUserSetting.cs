@@ -78,7 +78,7 @@ namespace BelsaRio.InherentViscosity.Wpf.ViewModels.BindableEntities
         {
             ClearErrors("Value");
 
-            if (Key == UserSettingKey.MOTOR_SPEED.ToString())
+            if (Key == UserSettingKey.StirrerDefaultMotorSpeed.ToString())
             {
                 int x;
                 if (int.TryParse(value, out x))

@@ -1,0 +1,6 @@
+namespace BelsaRio.InherentViscosity.Core.Services
+{
+    public interface IStirrerSerialPort : ISerialPort
+    {
+    }
+}
