@@ -44,7 +44,7 @@ namespace BelsaRio.InherentViscosity.Core.Services
         /// <param name="start">The first date and time from which to return archived samples.</param>
         /// <param name="end">The last date and time from which to return archived samples.</param>
         /// <returns>A List of <see cref="Sample"/>.</returns>
-        Task<List<Sample>> GetArchivedSamples(DateTime? start, DateTime? end);
+        Task<List<Sample>> GetArchivedSamples(DateTime? start = null, DateTime? end = null);
 
         /// <summary>
         /// Gets the list of non-archived samples from the database.

@@ -184,11 +184,11 @@ namespace BelsaRio.InherentViscosity.Infrastructure.Services
 
             // Keys other than Pressure1 and Pressure2 get no calibration and return only the
             // scaled value.
-            if (pressureKey == PressureKey.Pressure1)
+            if (pressureKey == PressureKey.P1)
             {
                 pressure = (pressure * calibrationValues.Pressure1Gain) + calibrationValues.Pressure1Offset;
             }
-            else if (pressureKey == PressureKey.Pressure2)
+            else if (pressureKey == PressureKey.P2)
             {
                 pressure = (pressure * calibrationValues.Pressure2Gain) + calibrationValues.Pressure2Offset;
             }

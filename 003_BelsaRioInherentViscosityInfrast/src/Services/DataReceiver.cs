@@ -13,7 +13,7 @@ namespace BelsaRio.InherentViscosity.Infrastructure.Services
     /// objectType field, and raises the matching typed event. Any exception during parsing, routing
     /// or a handler is logged, never rethrown.
     /// </summary>
-    public class DataReceiver<T> : DeviceBasedCommon, IMainDataReceiver where T : ISerialPort
+    public class DataReceiver<T> : DeviceBasedCommon, IMainDataReceiver, IStirrerDataReceiver where T : ISerialPort
 
     {
         private readonly ISerialPort serialPort;

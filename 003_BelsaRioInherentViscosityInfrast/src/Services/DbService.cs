@@ -31,7 +31,7 @@ namespace BelsaRio.InherentViscosity.Infrastructure.Services
 			}
 			catch (System.Exception ex)
 			{
-				this.loggingService.LogError(ex, writeToUi: false);
+				this.loggingService.LogError(ex, logToUI: false);
 			}
 		}
 	}

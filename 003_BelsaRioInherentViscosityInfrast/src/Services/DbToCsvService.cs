@@ -101,7 +101,7 @@ namespace BelsaRio.InherentViscosity.Infrastructure.Services
             }
             else
             {
-                loggingService.LogError("Failed to parse results file path. Fix user setting for it", alert: false);
+                loggingService.LogError("Failed to parse results file path. Fix user setting for it", logToUI: false);
             }
         }
 

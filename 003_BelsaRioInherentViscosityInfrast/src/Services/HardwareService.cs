@@ -185,7 +185,7 @@ namespace BelsaRio.InherentViscosity.Infrastructure.Services
                     stirrerDataSender.OnConnectedAndVerified();
                     isVerifyingStirrerBoard = false;
                     await SendStirrerHeartbeat();
-                    await DisableLogging(DeviceType.Main);
+                    await DisableLogging(DeviceType.Stirrer);
                 }
             }
         }
@@ -215,7 +215,7 @@ namespace BelsaRio.InherentViscosity.Infrastructure.Services
             {
                 IdleSamplingPeriod = 0,
                 IsIdleSamplingEnabled = false,
-                PressureUnit = PressureUnit.PSI,
+                PressureUnit = PressureUnit.psi,
                 Temperature1SamplingPeriod = 0,
                 IsTemperature1SamplingEnabled = false,
                 Temperature2SamplingPeriod = 0,
@@ -1389,48 +1389,13 @@ namespace BelsaRio.InherentViscosity.Infrastructure.Services
                 {
                     // These settings need no action here. Whoever reads them reads them from the
                     // user settings when needed, for example the autosampler move methods above.
-                    case UserSettingKey.InjectionValveCalibrationMaxPressure:
-                    case UserSettingKey.BackflushValvePosition:
-                    case UserSettingKey.ZComp:
-                    case UserSettingKey.YComp:
-                    case UserSettingKey.XComp:
-                    case UserSettingKey.MotorZCleaningPosition:
                     case UserSettingKey.AutoSamplerNeedleDownPosition:
                     case UserSettingKey.AutoSamplerNeedleUpPosition:
                     case UserSettingKey.AutoSamplerWashNeedleDownPosition:
-                    case UserSettingKey.MotorZWashDispensePosition:
-                    case UserSettingKey.MotorZOverVialPosition:
-                    case UserSettingKey.MotorZCleaningSuctionPosition:
                     case UserSettingKey.AutoSamplerWashNeedleYPosition:
-                    case UserSettingKey.MotorZWashSuctionPosition:
                     case UserSettingKey.AutoSamplerXYSpeeds:
                     case UserSettingKey.AutoSamplerZSpeeds:
-                    case UserSettingKey.MotorXVialOffset:
-                    case UserSettingKey.MotorYVialOffset:
-                    case UserSettingKey.MotorXCleaningPosition:
                     case UserSettingKey.AutoSamplerWashNeedleXPosition:
-                    case UserSettingKey.AutosamplerPolling:
-                    case UserSettingKey.AutosamplerDebug:
-                    case UserSettingKey.AutosamplerSerialBaud:
-                    case UserSettingKey.AutosamplerXStepDisableStartupHoming:
-                    case UserSettingKey.AutosamplerXStepDisableStartupHomingMicroSteps:
-                    case UserSettingKey.AutosamplerXStepDisableStartupHomingFullSpeed:
-                    case UserSettingKey.AutosamplerXStepDisableStartupHomingHoldCurrent:
-                    case UserSettingKey.AutosamplerXStepDisableStartupHomingAcceleration:
-                    case UserSettingKey.AutosamplerYStepDisableStartupHoming:
-                    case UserSettingKey.AutosamplerYStepDisableStartupHomingMicroSteps:
-                    case UserSettingKey.AutosamplerYStepDisableStartupHomingFullSpeed:
-                    case UserSettingKey.AutosamplerYStepDisableStartupHomingHoldCurrent:
-                    case UserSettingKey.AutosamplerYStepDisableStartupHomingAcceleration:
-                    case UserSettingKey.AutosamplerZStepDisableStartupHoming:
-                    case UserSettingKey.AutosamplerZStepDisableStartupHomingMicroSteps:
-                    case UserSettingKey.AutosamplerZStepDisableStartupHomingFullSpeed:
-                    case UserSettingKey.AutosamplerZStepDisableStartupHomingHoldCurrent:
-                    case UserSettingKey.AutosamplerZStepDisableStartupHomingAcceleration:
-                    case UserSettingKey.AutosamplerPumpMinVol:
-                    case UserSettingKey.AutosamplerPumpMaxVol:
-                    case UserSettingKey.AutosamplerPumpMinSpeed:
-                    case UserSettingKey.AutosamplerPumpMaxSpeed:
                         break;
                     case UserSettingKey.Pressure1Gain:
                         // The local calibration copy is updated before the board is told, so

@@ -538,7 +538,7 @@ namespace BelsaRio.InherentViscosity.Infrastructure.Services
                         }
                         else if(embeddedCmdStep.EmbeddedCommand.CommandId == Commands.MoveAutoSamplerToCurrentSample.CommandId)
                         {
-                            await hardwareService.MoveAutoSamplerToCurrentSample(sample, embeddedCmdStep.ShouldWaitForCompletion, shouldWaitForCompletion);
+                            await hardwareService.MoveAutoSamplerToCurrentSample(sample, shouldWaitForCompletion);
                         }
                         else if (embeddedCmdStep.EmbeddedCommand.CommandId == Commands.StartMotorsWhereSamplesPresent.CommandId)
                         {
@@ -550,19 +550,19 @@ namespace BelsaRio.InherentViscosity.Infrastructure.Services
                         }
                         else if (embeddedCmdStep.EmbeddedCommand.CommandId == Commands.MoveAutoSamplerToWash.CommandId)
                         {
-                            await hardwareService.MoveAutoSamplerToWash(embeddedCmdStep.ShouldWaitForCompletion, shouldWaitForCompletion);
+                            await hardwareService.MoveAutoSamplerToWash(shouldWaitForCompletion);
                         }
                         else if (embeddedCmdStep.EmbeddedCommand.CommandId == Commands.AutoSamplerNeedleUp.CommandId)
                         {
-                            await hardwareService.AutoSamplerNeedleUp(embeddedCmdStep.ShouldWaitForCompletion, shouldWaitForCompletion);
+                            await hardwareService.AutoSamplerNeedleUp(shouldWaitForCompletion);
                         }
                         else if (embeddedCmdStep.EmbeddedCommand.CommandId == Commands.AutoSamplerNeedleDown.CommandId)
                         {
-                            await hardwareService.AutoSamplerNeedleDown(embeddedCmdStep.ShouldWaitForCompletion, shouldWaitForCompletion);
+                            await hardwareService.AutoSamplerNeedleDown(shouldWaitForCompletion);
                         }
                         else if (embeddedCmdStep.EmbeddedCommand.CommandId == Commands.MoveAutoSamplerToPosition.CommandId)
                         {
-                            await hardwareService.MoveAutoSamplerToVial(parameters[0], embeddedCmdStep.ShouldWaitForCompletion, shouldWaitForCompletion);
+                            await hardwareService.MoveAutoSamplerToVial(parameters[0], shouldWaitForCompletion);
                         }
                         else if (embeddedCmdStep.EmbeddedCommand.CommandId == Commands.SyringePullHalfCalcVolume.CommandId)
                         {
@@ -570,12 +570,12 @@ namespace BelsaRio.InherentViscosity.Infrastructure.Services
                             // of 10 sends "5" as the third parameter. This needs a non-null
                             // sample, so the step only fits methods that are run with a sample.
                             parameters = new string[] { parameters[0], parameters[1], (sample.Volume / 2).ToString() };
-                            await hardwareService.QueueCommand(Commands.SyringePull, parameters, embeddedCmdStep.ShouldWaitForCompletion, shouldWaitForCompletion);
+                            await hardwareService.QueueCommand(Commands.SyringePull, parameters, shouldWaitForCompletion);
                         }
                         else
                         {
                             await hardwareService.QueueCommand(embeddedCmdStep.EmbeddedCommand, parameters,
-                                embeddedCmdStep.ShouldWaitForCompletion, shouldWaitForCompletion);
+                                shouldWaitForCompletion);
                         }
 
                         // Only one completion branch runs, chosen by the first matching flag in
@@ -977,7 +977,7 @@ namespace BelsaRio.InherentViscosity.Infrastructure.Services
                     AnalyzerInfo.IsRunningRatioStabilityTest = false;
                     await hardwareService.StartIdleSampling();
                     await hardwareService.StopSolventPump();
-                    await systemTestService.CreateSystemTest("Ratio Stability", passed: false);
+                    await systemTestService.CreateSystemTest("Ratio Stability", hasPassed: false);
                     var result = new SystemChecksResult
                     {
                         IsSuccessful = false,
@@ -995,7 +995,7 @@ namespace BelsaRio.InherentViscosity.Infrastructure.Services
                     {
                         await hardwareService.StopAcquisition();
                         AnalyzerInfo.IsRunningRatioStabilityTest = false;
-                        await systemTestService.CreateSystemTest("Ratio Stability", passed: true);
+                        await systemTestService.CreateSystemTest("Ratio Stability", hasPassed: true);
                         // The ratio stability result becomes Speed1 of a new linearity statistic,
                         // so the linearity speeds that follow are recorded next to it.
                         AnalyzerInfo.LinearityStatistic = new LinearityStatistic
@@ -1037,7 +1037,7 @@ namespace BelsaRio.InherentViscosity.Infrastructure.Services
             {
                 AnalyzerInfo.IsRunningRatioStabilityTest = false;
                 await hardwareService.StopSolventPump();
-                await systemTestService.CreateSystemTest("Ratio Stability", passed: false);
+                await systemTestService.CreateSystemTest("Ratio Stability", hasPassed: false);
                 var result = new SystemChecksResult
                 {
                     IsSuccessful = false,
@@ -1088,7 +1088,7 @@ namespace BelsaRio.InherentViscosity.Infrastructure.Services
                 await hardwareService.StopAcquisition();
                 AnalyzerInfo.IsRunningLinearityTest = false;
                 AnalyzerInfo.LinearityStatistic.HasPassed = true;
-                await systemTestService.CreateSystemTest("Linearity", passed: AnalyzerInfo.LinearityStatistic.HasPassed);
+                await systemTestService.CreateSystemTest("Linearity", hasPassed: AnalyzerInfo.LinearityStatistic.HasPassed);
                 await linearityStatisticService.CreateLinearityStatistic(AnalyzerInfo.LinearityStatistic);
                 if (!AnalyzerInfo.IsRunningSystemTestsStandalone)
                 {
@@ -1116,7 +1116,7 @@ namespace BelsaRio.InherentViscosity.Infrastructure.Services
                 await hardwareService.StopAcquisition();
                 await hardwareService.StartIdleSampling();
                 await hardwareService.StopSolventPump();
-                await systemTestService.CreateSystemTest("Linearity", passed: false);
+                await systemTestService.CreateSystemTest("Linearity", hasPassed: false);
                 var result = new SystemChecksResult
                 {
                     IsSuccessful = false,
@@ -1141,7 +1141,7 @@ namespace BelsaRio.InherentViscosity.Infrastructure.Services
                     await hardwareService.StopAcquisition();
                     AnalyzerInfo.IsRunningLinearityTest = false;
                     await hardwareService.StopSolventPump();
-                    await systemTestService.CreateSystemTest("Linearity", passed: false);
+                    await systemTestService.CreateSystemTest("Linearity", hasPassed: false);
                     var result = new SystemChecksResult
                     {
                         IsSuccessful = false,
@@ -1170,7 +1170,7 @@ namespace BelsaRio.InherentViscosity.Infrastructure.Services
                 await hardwareService.StopAcquisition();
                 AnalyzerInfo.IsRunningLinearityTest = false;
                 await hardwareService.StopSolventPump();
-                await systemTestService.CreateSystemTest("Linearity", passed: false);
+                await systemTestService.CreateSystemTest("Linearity", hasPassed: false);
                 var result = new SystemChecksResult
                 {
                     IsSuccessful = false,

@@ -16,13 +16,13 @@ namespace BelsaRio.InherentViscosity.Infrastructure.Services
         public Injection GetInjection(int injectionId)
         {
             // Returns null when no injection has this id; measurements are not loaded here.
-            return GetDb(readOnly: false).Injections.FirstOrDefault(x => x.Id == injectionId)?.ToModel();
+            return GetDb(enableLazyLoading: false).Injections.FirstOrDefault(x => x.Id == injectionId)?.ToModel();
         }
 
         public async Task<List<Injection>> GetAllInjections(int sampleId)
         {
             // Oldest first, with their measurements loaded.
-            var injections = await GetDb(readOnly: false).Injections.Include(x => x.Measurements)
+            var injections = await GetDb(enableLazyLoading: false).Injections.Include(x => x.Measurements)
                                                                     .Where(x => x.SampleId == sampleId)
                                                                     .OrderBy(x => x.DateTime)
                                                                     .ToListAsync();
@@ -41,7 +41,7 @@ namespace BelsaRio.InherentViscosity.Infrastructure.Services
                 InjectionNumber = injectionNumber
             };
 
-            var db = GetDb(readOnly: false);
+            var db = GetDb(enableLazyLoading: false);
             db.Injections.Add(injection);
             await Save(db);
 

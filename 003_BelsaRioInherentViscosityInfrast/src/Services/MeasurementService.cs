@@ -19,7 +19,7 @@ namespace BelsaRio.InherentViscosity.Infrastructure.Services
         /// </summary>
         public List<Measurement> GetMeasurements(int injectionId)
         {
-            var db = GetDb(readOnly: false);
+            var db = GetDb(enableLazyLoading: false);
             // Lazy loading is off so only the measurements pulled in by Include are loaded.
             db.Configuration.LazyLoadingEnabled = false;
             var injection = db.Injections.Include(x => x.Measurements).FirstOrDefault(x => x.Id == injectionId)?.ToModel();
@@ -39,7 +39,7 @@ namespace BelsaRio.InherentViscosity.Infrastructure.Services
         /// </summary>
         public List<Measurement> GetMeasurements(int sampleId, bool isFirstInjection)
         {
-            var db = GetDb(readOnly: false);
+            var db = GetDb(enableLazyLoading: false);
             db.Configuration.LazyLoadingEnabled = false;
 
             var injection = db.Injections
@@ -75,7 +75,7 @@ namespace BelsaRio.InherentViscosity.Infrastructure.Services
                 P2AdcCounts = x.P2AdcCounts
             }));
 
-            var db = GetDb(readOnly: false);
+            var db = GetDb(enableLazyLoading: false);
             db.Measurements.AddRange(entities);
             await Save(db);
         }

@@ -663,7 +663,7 @@ namespace BelsaRio.InherentViscosity.Infrastructure.Services
                     // the wash takes that slot. Later washes in this loop therefore land directly
                     // after the earlier ones.
                     ShiftSampleSequence(samples, sequenceValue);
-                    var entity = CreateWashSample(sampleReadyStatusId, defaultConcentration, WashSampleType.PreSamples, sequenceValue);
+                    var entity = CreateWashSample(sampleReadyStatusId, defaultConcentration, WashSampleType.PreSamplesWash, sequenceValue);
                     db.Samples.Add(entity);
                     sequenceValue += 1;
                 }
@@ -682,7 +682,7 @@ namespace BelsaRio.InherentViscosity.Infrastructure.Services
                     var startingSequenceValue = samples[i].SequenceValue;
 
                     ShiftSampleSequence(samples, startingSequenceValue);
-                    var entity = CreateWashSample(sampleReadyStatusId, defaultConcentration, WashSampleType.Additional, startingSequenceValue);
+                    var entity = CreateWashSample(sampleReadyStatusId, defaultConcentration, WashSampleType.AdditionalWash, startingSequenceValue);
                     db.Samples.Add(entity);
                 }
             }
@@ -694,7 +694,7 @@ namespace BelsaRio.InherentViscosity.Infrastructure.Services
             {
                 for (int i = 0; i < numberOfWashesAfterAllSamplesHaveRun; i++)
                 {
-                    var entity = CreateWashSample(sampleReadyStatusId, defaultConcentration, WashSampleType.PostSamples, lastSampleSequenceValue);
+                    var entity = CreateWashSample(sampleReadyStatusId, defaultConcentration, WashSampleType.PostSamplesWash, lastSampleSequenceValue);
                     db.Samples.Add(entity);
                     lastSampleSequenceValue += 1;
                 }
@@ -863,15 +863,15 @@ namespace BelsaRio.InherentViscosity.Infrastructure.Services
         {
             // An unlisted wash type keeps an empty name.
             string name = string.Empty;
-            if (washSampleType == WashSampleType.PreSamples)
+            if (washSampleType == WashSampleType.PreSamplesWash)
             {
                 name = "Wash - PreSamples";
             }
-            else if (washSampleType == WashSampleType.Additional)
+            else if (washSampleType == WashSampleType.AdditionalWash)
             {
                 name = "Wash - Additional";
             }
-            else if (washSampleType == WashSampleType.PostSamples)
+            else if (washSampleType == WashSampleType.PostSamplesWash)
             {
                 name = "Wash - PostSamples";
             }

@@ -74,7 +74,7 @@ namespace BelsaRio.InherentViscosity.Infrastructure.Services
 			var entity = db.Users.FirstOrDefault(x => x.Id == userId);
 
 			// You aren't allowed to delete the Super User account
-			if (entity != null && entity.UserName != "Superuser")
+			if (entity != null && entity.UserName != "Superuser".ToLower())
 			{
 				db.Users.Remove(entity);
 			}

@@ -62,7 +62,7 @@ namespace BelsaRio.InherentViscosity.Infrastructure.Services
 			}
 			else
 			{
-				loggingService.LogError(string.Format("Unable to parse UserSettingKey instance from {0}", userSetting.Key), writeToUi: false);
+				loggingService.LogError(string.Format("Unable to parse UserSettingKey instance from {0}", userSetting.Key), logToUI: false);
 			}
 		}
 

@@ -19,7 +19,7 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Media;
 using BelsaRio.InherentViscosity.Infrastructure.Services;
-using static BelsaRio.InherentViscosity.Wpf.PubSubEvents;
+using BelsaRio.InherentViscosity.Wpf.PubSubEvents;
 using LineSeries = LiveCharts.Wpf.LineSeries;
 using LineSeriesType = BelsaRio.InherentViscosity.Core.Constants.LineSeries;
 using InjectionSelectionConstants = BelsaRio.InherentViscosity.Core.Constants.InjectionSelections;
@@ -533,8 +533,8 @@ namespace BelsaRio.InherentViscosity.Wpf.ViewModels
         }
         private void SetupSeriesCollection()
         {
-            lineSeriesP1 = new List<LineSeries> { CreateLineSeries(LineSeriesType.Primary, "P1") };
-            lineSeriesP2 = new List<LineSeries> { CreateLineSeries(LineSeriesType.Secondary, "P2") };
+            lineSeriesP1 = new List<LineSeries> { CreateLineSeries(LineSeriesType.P1, "P1") };
+            lineSeriesP2 = new List<LineSeries> { CreateLineSeries(LineSeriesType.P2, "P2") };
             lineSeriesRatio = new List<LineSeries> { CreateLineSeries(LineSeriesType.Ratio, "Ratio (P2/P1)") };
 
             LineSeriesCollection = new SeriesCollection();
@@ -844,24 +844,24 @@ namespace BelsaRio.InherentViscosity.Wpf.ViewModels
 
             if (selectedSamples.Count == 1 && selectedInjection == InjectionSelectionConstants.AllInjections)
             {
-                lineSeriesP1.AddRange(new List<LineSeries> { CreateLineSeries(LineSeriesType.Primary, "P1 Inj 1"), CreateLineSeries(LineSeriesType.Primary, "P1 Inj 2") });
-                lineSeriesP2.AddRange(new List<LineSeries> { CreateLineSeries(LineSeriesType.Secondary, "P2 Inj 1"), CreateLineSeries(LineSeriesType.Secondary, "P2 Inj 2") });
+                lineSeriesP1.AddRange(new List<LineSeries> { CreateLineSeries(LineSeriesType.P1, "P1 Inj 1"), CreateLineSeries(LineSeriesType.P1, "P1 Inj 2") });
+                lineSeriesP2.AddRange(new List<LineSeries> { CreateLineSeries(LineSeriesType.P2, "P2 Inj 1"), CreateLineSeries(LineSeriesType.P2, "P2 Inj 2") });
                 lineSeriesRatio.AddRange(new List<LineSeries> { CreateLineSeries(LineSeriesType.Ratio, "Ratio Inj 1"), CreateLineSeries(LineSeriesType.Ratio, "Ratio Inj 2") });
             }
             else if (selectedSamples.Count == 1)
             {
-                lineSeriesP1.Add(CreateLineSeries(LineSeriesType.Primary, "P1"));
-                lineSeriesP2.Add(CreateLineSeries(LineSeriesType.Secondary, "P2"));
+                lineSeriesP1.Add(CreateLineSeries(LineSeriesType.P1, "P1"));
+                lineSeriesP2.Add(CreateLineSeries(LineSeriesType.P2, "P2"));
                 lineSeriesRatio.Add(CreateLineSeries(LineSeriesType.Ratio, "Ratio"));
             }
             else if (selectedInjection == InjectionSelectionConstants.AllInjections)
             {
                 foreach (var item in selectedSamples)
                 {
-                    lineSeriesP1.Add(CreateLineSeries(LineSeriesType.Primary, "P1 Inj 1 - " + ((BindableSample)item).Name));
-                    lineSeriesP1.Add(CreateLineSeries(LineSeriesType.Primary, "P1 Inj 2 - " + ((BindableSample)item).Name));
-                    lineSeriesP2.Add(CreateLineSeries(LineSeriesType.Secondary, "P2 Inj 1 - " + ((BindableSample)item).Name));
-                    lineSeriesP2.Add(CreateLineSeries(LineSeriesType.Secondary, "P2 Inj 2 - " + ((BindableSample)item).Name));
+                    lineSeriesP1.Add(CreateLineSeries(LineSeriesType.P1, "P1 Inj 1 - " + ((BindableSample)item).Name));
+                    lineSeriesP1.Add(CreateLineSeries(LineSeriesType.P1, "P1 Inj 2 - " + ((BindableSample)item).Name));
+                    lineSeriesP2.Add(CreateLineSeries(LineSeriesType.P2, "P2 Inj 1 - " + ((BindableSample)item).Name));
+                    lineSeriesP2.Add(CreateLineSeries(LineSeriesType.P2, "P2 Inj 2 - " + ((BindableSample)item).Name));
                     lineSeriesRatio.Add(CreateLineSeries(LineSeriesType.Ratio, "Ratio Inj 1 - " + ((BindableSample)item).Name));
                     lineSeriesRatio.Add(CreateLineSeries(LineSeriesType.Ratio, "Ratio Inj 2 - " + ((BindableSample)item).Name));
                 }
@@ -870,8 +870,8 @@ namespace BelsaRio.InherentViscosity.Wpf.ViewModels
             {
                 foreach (var item in selectedSamples)
                 {
-                    lineSeriesP1.Add(CreateLineSeries(LineSeriesType.Primary, "P1 - " + ((BindableSample)item).Name));
-                    lineSeriesP2.Add(CreateLineSeries(LineSeriesType.Secondary, "P2 - " + ((BindableSample)item).Name));
+                    lineSeriesP1.Add(CreateLineSeries(LineSeriesType.P1, "P1 - " + ((BindableSample)item).Name));
+                    lineSeriesP2.Add(CreateLineSeries(LineSeriesType.P2, "P2 - " + ((BindableSample)item).Name));
                     lineSeriesRatio.Add(CreateLineSeries(LineSeriesType.Ratio, "Ratio - " + ((BindableSample)item).Name));
                 }
             }

@@ -406,7 +406,7 @@ namespace BelsaRio.InherentViscosity.Wpf.ViewModels
             MotorNumbers = new List<EmbeddedCommandParameterOptionValue>(embeddedCmdParamService.GetEmbeddedCommandParameter("Motor Number").EmbeddedCommandParameterOptionValues);
             // DeviceTypes holds enum names so that SelectedDeviceType can turn the chosen string
             // back into a DeviceType with Enum.Parse.
-            DeviceTypes = new List<string>() { Enum.GetName(typeof(DeviceType), DeviceType.Main), Enum.GetName(typeof(DeviceType), DeviceType.Stirrer), Enum.GetName(typeof(DeviceType), DeviceType.Main) };
+            DeviceTypes = new List<string>() { Enum.GetName(typeof(DeviceType), DeviceType.Main), Enum.GetName(typeof(DeviceType), DeviceType.Stirrer) };
 
             // Loads the vial list last. If SelectedAutoSamplerPosition is already set, the
             // AutoSamplerPositions setter re-selects the matching entry.

@@ -1,11 +1,8 @@
 using BelsaRio.InherentViscosity.Core.Constants;
 using BelsaRio.InherentViscosity.Core.EventArgs;
 using BelsaRio.InherentViscosity.Core.Models;
-using BelsaRio.InherentViscosity.Core.Models.StepSetup;
-using BelsaRio.InherentViscosity.Core.PubSubEvents;
 using BelsaRio.InherentViscosity.Core.Providers;
 using BelsaRio.InherentViscosity.Core.Services;
-using BelsaRio.InherentViscosity.Core.Utilities;
 using BelsaRio.InherentViscosity.Wpf.PubSubEvents;
 using Prism.Commands;
 using Prism.Events;

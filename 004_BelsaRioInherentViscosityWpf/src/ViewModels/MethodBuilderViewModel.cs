@@ -20,8 +20,6 @@ using BelsaRio.InherentViscosity.Wpf.ViewModels.BindableEntities;
 using BelsaRio.InherentViscosity.Wpf.PubSubEvents;
 using System.Reflection;
 using System.IO;
-using BelsaRio.InherentViscosity.Infrastructure.Dto.Enums;
-using BelsaRio.InherentViscosity.Infrastructure.Dto;
 using MahApps.Metro.Controls;
 
 

@@ -85,13 +85,12 @@ namespace BelsaRio.InherentViscosity.Wpf.ViewModels
 
         private void SetupProperties()
         {
-            // Atmega328p and Atmega328P are separate enum members that differ only in case, so an
-            // exact, case-sensitive parse tells them apart.
+            // The boards ReflashService can flash, as enum names for Enum.Parse.
             DeviceTypes = new List<string>()
             {
-                Enum.GetName(typeof(DeviceType), DeviceType.Atmega328p),
-                Enum.GetName(typeof(DeviceType), DeviceType.Atmega328P),
-                Enum.GetName(typeof(DeviceType), DeviceType.Atmega32A)
+                Enum.GetName(typeof(DeviceType), DeviceType.Main),
+                Enum.GetName(typeof(DeviceType), DeviceType.Stirrer),
+                Enum.GetName(typeof(DeviceType), DeviceType.SolventPump)
             };
         }
 

@@ -267,16 +267,16 @@ namespace BelsaRio.InherentViscosity.Wpf.ViewModels
 
                 var methodKeys = new List<string>
                 {
-                    nameof(UserSettingKey.ViscosityCmdMethod),
-                    nameof(UserSettingKey.FiltrationCmdMethod),
-                    nameof(UserSettingKey.SamplePreparationCmdMethod),
-                    nameof(UserSettingKey.ViscosityCmdMethodManual),
-                    nameof(UserSettingKey.StopMethod),
-                    nameof(UserSettingKey.StartMethod),
-                    nameof(UserSettingKey.StartComplete),
-                    nameof(UserSettingKey.AutoImportAutoSampler),
-                    nameof(UserSettingKey.AutoImportFiltration),
-                    nameof(UserSettingKey.AutoImportManualViscosity)
+                    nameof(UserSettingKey.FirstLoadingMethod),
+                    nameof(UserSettingKey.SecondLoadingMethod),
+                    nameof(UserSettingKey.PreInjectionMethod),
+                    nameof(UserSettingKey.PostInjectionMethod),
+                    nameof(UserSettingKey.WashMethod),
+                    nameof(UserSettingKey.SamplePrepInitMethod),
+                    nameof(UserSettingKey.SamplePrepMethod),
+                    nameof(UserSettingKey.SamplePrepCompletedMethod),
+                    nameof(UserSettingKey.PrepareSystemForUseMethod),
+                    nameof(UserSettingKey.QuickPrepMethod)
                 };
                 // These are the settings whose value selects an embedded command method. Each
                 // receives one option per method, and all of them share the same option instance.
