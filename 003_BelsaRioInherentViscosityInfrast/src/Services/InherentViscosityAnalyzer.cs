@@ -1078,8 +1078,8 @@ namespace BelsaRio.InherentViscosity.Infrastructure.Services
         }
 
         /// <summary>
-        /// The statistic is written to CSV whatever the outcome and then set to null, so a new
-        /// ratio stability pass must build a new one before linearity runs again.
+        /// The statistic is written to CSV whatever the outcome and then replaced by an empty one,
+        /// which a later linearity run fills when no ratio stability pass builds a new one.
         /// </summary>
         private async Task CalculateLinearity()
         {
@@ -1126,7 +1126,7 @@ namespace BelsaRio.InherentViscosity.Infrastructure.Services
                 OnLinearityCheckCompleted(new SystemChecksResultEventArgs(result));
             }
             dbToCsvService.WriteLinearityStatistic(AnalyzerInfo.LinearityStatistic);
-            AnalyzerInfo.LinearityStatistic = null;
+            AnalyzerInfo.LinearityStatistic = new LinearityStatistic();
         }
 
         private async Task EnsureLinearity(Measurement measurement)
