@@ -362,10 +362,10 @@ namespace BelsaRio.InherentViscosity.Wpf.ViewModels
                 ratioStabilityTestResult
             };
 
-            // The whole collection is replaced rather than updated in place, and SystemTests
-            // raises no change notification, so a binding picks up a new collection only if it
-            // reads the property again.
+            // The whole collection is replaced rather than updated in place, so the change is
+            // raised for bindings to read the new collection.
             SystemTests = new ObservableCollection<SystemTestDetails>(systemTestDetails);
+            RaisePropertyChanged(nameof(SystemTests));
         }
 
         /// <summary>

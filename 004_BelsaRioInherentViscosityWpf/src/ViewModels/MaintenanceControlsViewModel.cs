@@ -420,6 +420,7 @@ namespace BelsaRio.InherentViscosity.Wpf.ViewModels
             // command from running again while the previous call is still pending.
             StartAcquisition = new DelegateCommand(async () => await OnStartAcquisition());
             PauseAcquisition = new DelegateCommand(async () => await OnPauseAcquisition());
+            StopAcquisition = new DelegateCommand(async () => await hardwareService.StopAcquisition());
             GetCalibrationValues = new DelegateCommand(async () => await OnGetCalibrationValues());
             DisableLogging = new DelegateCommand(async () => await OnDisableLogging());
             EnableLogging = new DelegateCommand(async () => await OnEnableLogging());
