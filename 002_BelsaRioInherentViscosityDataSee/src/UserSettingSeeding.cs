@@ -267,7 +267,7 @@ namespace BelsaRio.InherentViscosity.Data.Seeding
             };
 
             // Key and Value are the same text, from "25" to "100". This list is used by the
-            // HeaterDuty, StirrerHeaterDuty and HtlDuty settings, whose default 100.ToString()
+            // HeaterDutyCycle, StirrerHeaterDutyCycle and HtlDutyCycle settings, whose default 100.ToString()
             // matches the last entry.
             var solvent59UserSettingOptionValues = new System.Collections.Generic.List<UserSettingOptionValue>
             {
@@ -317,7 +317,7 @@ namespace BelsaRio.InherentViscosity.Data.Seeding
             };
 
             // Built the same way as the Peltier modes: the name is the label and the integer is
-            // the stored value. LogLevel defaults to the Service entry.
+            // the stored value. LogLevel defaults to the Info entry.
             var logLevelUserSettingOptionValues = new System.Collections.Generic.List<UserSettingOptionValue>
             {
                 new UserSettingOptionValue
@@ -342,7 +342,7 @@ namespace BelsaRio.InherentViscosity.Data.Seeding
                 },
             };
 
-            // The Values run "0" to "3" from fastest to slowest. The StartupSpeed default "3"
+            // The Values run "0" to "3" from fastest to slowest. The AutoSamplerXYSpeeds default "3"
             // selects "80 mm/s".
             var startupSpeedUserSettingOptionValue = new System.Collections.Generic.List<UserSettingOptionValue>
             {
@@ -368,7 +368,7 @@ namespace BelsaRio.InherentViscosity.Data.Seeding
                 },
             };
 
-            // The Values run downwards from "5" to "1" as the speed drops. The StartupBFrequency
+            // The Values run downwards from "5" to "1" as the speed drops. The AutoSamplerZSpeeds
             // default "3" therefore selects "61.8 mm/s", the middle entry.
             var stirrerFrequencyUserSettingOptionValue = new System.Collections.Generic.List<UserSettingOptionValue>
             {
@@ -427,7 +427,7 @@ namespace BelsaRio.InherentViscosity.Data.Seeding
             };
 
             // The member name is the label and the integer is the value. InjectionScheme defaults
-            // to Manual.
+            // to Classic.
             var injectionSchemeUserSettingOptionValues = new System.Collections.Generic.List<UserSettingOptionValue>
             {
                 new UserSettingOptionValue
@@ -443,7 +443,7 @@ namespace BelsaRio.InherentViscosity.Data.Seeding
             };
 
             // Range(start: 0, count: 2) yields "0" and "1", each used as both Key and Value. This
-            // list is attached to PerFirstSampleWashes, whose default is "0".
+            // list is attached to NumberOfWashesBeforeFirstSampleIsRun, whose default is "0".
             var washMethodUserSettingOptionValues = Enumerable.Range(start: 0, count: 2).Select(i => new UserSettingOptionValue
             {
                 Key = i.ToString(),
@@ -451,7 +451,7 @@ namespace BelsaRio.InherentViscosity.Data.Seeding
             }).ToList();
 
             // Range(start: 0, count: 3) yields "0" to "2". This list is attached to
-            // PostSampleWashes, whose default is "0".
+            // NumberOfWashesAfterAllSamplesHaveRun, whose default is "0".
             var perAdditionalWashPerSampleUserSettingOptionValues = Enumerable.Range(start: 0, count: 3).Select(i => new UserSettingOptionValue
             {
                 Key = i.ToString(),
@@ -459,14 +459,14 @@ namespace BelsaRio.InherentViscosity.Data.Seeding
             }).ToList();
 
             // Range(start: 0, count: 11) yields "0" to "10", eleven entries. This list is attached
-            // to PerNSampleWashes, whose default is "0".
+            // to AdditionalWashesAfterEveryNthSample, whose default is "0".
             var perFirstSampleWashUserSettingOptionValues = Enumerable.Range(start: 0, count: 11).Select(i => new UserSettingOptionValue
             {
                 Key = i.ToString(),
                 Value = i.ToString(),
             }).ToList();
 
-            // The member name is the label and the integer is the value. PeltierHtlMode defaults
+            // The member name is the label and the integer is the value. PeltierOrHtl defaults
             // to Peltier.
             var htlModeUserSettingOptionValues = new System.Collections.Generic.List<UserSettingOptionValue>
             {

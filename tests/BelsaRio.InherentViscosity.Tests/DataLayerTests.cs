@@ -41,7 +41,7 @@ namespace BelsaRio.InherentViscosity.Tests
             Assert.Equal(12, syringePull.EmbeddedCommandParameters[1].EmbeddedCommandParameterOptionValues.Count);
             // One "Auto Sampler Position" option per seeded position, valued with the position's Id.
             var positionOptions = commands.Single(x => x.Data == Commands.MoveAutoSamplerToPosition.CommandId).EmbeddedCommandParameters.Single().EmbeddedCommandParameterOptionValues;
-            Assert.Equal(db.AutoSamplerPositions.OrderBy(x => x.Position).Select(x => x.Id.ToString()).ToList(), positionOptions.Select(x => x.Value));
+            Assert.Equal(db.AutoSamplerPositions.OrderBy(x => x.Position).ToList().Select(x => x.Id.ToString()), positionOptions.Select(x => x.Value));
         }
 
         [Fact]
