@@ -1024,14 +1024,15 @@ namespace BelsaRio.InherentViscosity.Infrastructure.Services
         }
 
         /// <summary>
-        /// The vial number comes in as text. Text that is not an integer and numbers with no known
-        /// position are both logged as errors, with the given text included.
+        /// The position row's Id, the value of a method step's "Auto Sampler Position" option,
+        /// comes in as text. Text that is not an integer and ids with no known position are both
+        /// logged as errors, with the given text included.
         /// </summary>
         public async Task MoveAutoSamplerToVial(string position, bool shouldWaitForCompletion = false, bool shouldWaitUntilQueueEmpty = false)
         {
             if (int.TryParse(position, out int intPosition))
             {
-                AutoSamplerPosition pos = autoSamplerVialPositionService.GetAutoSamplerPosition(intPosition);
+                AutoSamplerPosition pos = (await autoSamplerVialPositionService.GetAutoSamplerPositions()).Find(x => x.Id == intPosition);
 
                 if (pos != null)
                 {

@@ -289,6 +289,7 @@ namespace BelsaRio.InherentViscosity.Infrastructure.Services
                 entity.TimeSampleAnalyzed = DateTime.Now;
                 entity.SampleStatistic = new Data.Entities.SampleStatistic
                 {
+                    SampleId = sampleId,
                     AverageBaseline = sampleStatistic.AverageBaseline1,
                     AverageBaseline2 = sampleStatistic.AverageBaseline2,
                     AveragePlateau1 = sampleStatistic.AveragePlateau1,
@@ -298,7 +299,17 @@ namespace BelsaRio.InherentViscosity.Infrastructure.Services
                     IntrinsicViscosity1 = sampleStatistic.IntrinsicViscosity1,
                     IntrinsicViscosity2 = sampleStatistic.IntrinsicViscosity2,
                     RelativeViscosity1 = sampleStatistic.RelativeViscosity1,
-                    RelativeViscosity2 = sampleStatistic.RelativeViscosity2
+                    RelativeViscosity2 = sampleStatistic.RelativeViscosity2,
+                    AverageP2AtPlateau1 = sampleStatistic.AverageP2AtPlateau1,
+                    AverageP2AtPlateau2 = sampleStatistic.AverageP2AtPlateau2,
+                    P2AtPlateau1ExceededMaxTransducer = sampleStatistic.P2AtPlateau1ExceededMaxTransducer,
+                    P2AtPlateau2ExceededMaxTransducer = sampleStatistic.P2AtPlateau2ExceededMaxTransducer,
+                    ConcentrationAtAnalysis = sampleStatistic.ConcentrationAtAnalysis,
+                    DensityAt25C = sampleStatistic.DensityAt25C,
+                    TemperatureCoefficient = sampleStatistic.TemperatureCoefficient,
+                    SolventName = sampleStatistic.SolventName,
+                    IvOutputGain = sampleStatistic.IvOutputGain,
+                    IvOutputOffset = sampleStatistic.IvOutputOffset
                 };
                 await Save(db);
             }
