@@ -1313,15 +1313,16 @@ namespace BelsaRio.InherentViscosity.Infrastructure.Services
         }
 
         /// <summary>
-        /// Only starts when safety sampling is enabled. The started flag is set only after the
-        /// command has been queued.
+        /// Only starts when safety sampling is enabled. The started flag is set before the command
+        /// is queued, as for the temperature monitors, so a period setting applied while the start
+        /// is still waiting for its ack restarts the monitor with that period.
         /// </summary>
         public async Task StartSolventPumpSafety()
         {
             if (SystemInfo.IsSolventPumpSafetySamplingEnabled)
             {
-                await QueueCommand(Commands.StartSolventPumpSafety, SystemInfo.SolventPumpSafetySamplingPeriodInMs);
                 HardwareInfo.IsSolventPumpSafetySamplingStarted = true;
+                await QueueCommand(Commands.StartSolventPumpSafety, SystemInfo.SolventPumpSafetySamplingPeriodInMs);
             }
         }
 

@@ -647,6 +647,9 @@ namespace BelsaRio.InherentViscosity.Infrastructure.Services
                             }
                             else if (AnalyzerInfo.IsPreparingSample)
                             {
+                                // Read back first: the copy held here still has the status from before
+                                // PrepareNextQueuedSample moved it on, and UpdateSample writes the status.
+                                AnalyzerInfo.SamplePrepSample = sampleService.GetSample(AnalyzerInfo.SamplePrepSample.Id);
                                 AnalyzerInfo.SamplePrepSample.AmbientTemperature = hardwareService.HardwareInfo.LastTemp4Reading;
                                 await sampleService.UpdateSample(AnalyzerInfo.SamplePrepSample);
                                 await sampleService.SampleToNextStage(AnalyzerInfo.SamplePrepSample.Id);
@@ -1089,7 +1092,8 @@ namespace BelsaRio.InherentViscosity.Infrastructure.Services
                 AnalyzerInfo.IsRunningLinearityTest = false;
                 AnalyzerInfo.LinearityStatistic.HasPassed = true;
                 await systemTestService.CreateSystemTest("Linearity", hasPassed: AnalyzerInfo.LinearityStatistic.HasPassed);
-                await linearityStatisticService.CreateLinearityStatistic(AnalyzerInfo.LinearityStatistic);
+                // The row's id goes with the statistic into the CSV row written below.
+                AnalyzerInfo.LinearityStatistic.Id = (await linearityStatisticService.CreateLinearityStatistic(AnalyzerInfo.LinearityStatistic)).Id;
                 if (!AnalyzerInfo.IsRunningSystemTestsStandalone)
                 {
                     AnalyzerInfo.CurrentState = SystemState.RunningPreInjectionMethod;
