@@ -10,7 +10,6 @@ namespace BelsaRio.InherentViscosity.Core.Models
         public string Name { get; set; }
         public string Type { get; set; }
         public bool HasOptionValues { get; set; }
-        public int EmbeddedCommandId { get; set; }
         public List<EmbeddedCommandParameterOptionValue> EmbeddedCommandParameterOptionValues { get; set; } = new List<EmbeddedCommandParameterOptionValue>();
     }
 }

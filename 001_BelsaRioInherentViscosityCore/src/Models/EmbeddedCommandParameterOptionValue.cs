@@ -7,6 +7,5 @@ namespace BelsaRio.InherentViscosity.Core.Models
     {
         public string Name { get; set; }
         public string Value { get; set; }
-        public int EmbeddedCommandParameterId { get; set; }
     }
 }

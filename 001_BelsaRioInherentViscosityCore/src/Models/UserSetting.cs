@@ -16,7 +16,6 @@ namespace BelsaRio.InherentViscosity.Core.Models
         public bool IsRestricted { get; set; }
         public bool IsHidden { get; set; }
         public int DeviceType { get; set; }
-        public int UserSettingGroupId { get; set; }
         public List<UserSettingOptionValue> UserSettingOptionValues { get; set; } = new List<UserSettingOptionValue>();
     }
 }

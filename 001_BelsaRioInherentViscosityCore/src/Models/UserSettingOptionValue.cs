@@ -7,6 +7,5 @@ namespace BelsaRio.InherentViscosity.Core.Models
     {
         public string Key { get; set; }
         public string Value { get; set; }
-        public int UserSettingId { get; set; }
     }
 }

@@ -38,7 +38,6 @@ namespace BelsaRio.InherentViscosity.Data.Entities
                 Name = Name,
                 Type = Type,
                 HasOptionValues = HasOptionValues,
-                EmbeddedCommandId = EmbeddedCommandId,
                 EmbeddedCommandParameterOptionValues = (EmbeddedCommandParameterOptionValues ?? new List<EmbeddedCommandParameterOptionValue>()).OrderBy(x => x.Id).Select(x => x.ToModel()).ToList()
             };
         }

@@ -13,8 +13,7 @@ namespace BelsaRio.InherentViscosity.Data.Entities
             {
                 Id = Id,
                 Name = Name,
-                Value = Value,
-                EmbeddedCommandParameterId = EmbeddedCommandParameterId
+                Value = Value
             };
         }
     }

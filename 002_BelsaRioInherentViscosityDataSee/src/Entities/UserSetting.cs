@@ -30,7 +30,6 @@ namespace BelsaRio.InherentViscosity.Data.Entities
                 IsRestricted = IsRestricted,
                 IsHidden = IsHidden,
                 DeviceType = DeviceType,
-                UserSettingGroupId = UserSettingGroupId,
                 UserSettingOptionValues = (UserSettingOptionValues ?? new List<UserSettingOptionValue>()).OrderBy(x => x.Id).Select(x => x.ToModel()).ToList()
             };
         }

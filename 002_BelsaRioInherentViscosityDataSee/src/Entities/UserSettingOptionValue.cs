@@ -26,8 +26,7 @@ namespace BelsaRio.InherentViscosity.Data.Entities
             {
                 Id = Id,
                 Key = Key,
-                Value = Value,
-                UserSettingId = UserSettingId
+                Value = Value
             };
         }
     }
