@@ -160,7 +160,7 @@ namespace BelsaRio.InherentViscosity.Tests
             }
 
             // With the reset time at 00:00 a sample run skips ratio stability (ShouldRunRatioStabilityTest);
-            // linearity is told to run. CalculateLinearity used to leave the statistic null, and this threw.
+            // linearity is told to run. CalculateLinearity leaves the statistic null, so this run starts its own.
             await rig.Set(UserSettingKey.AlwaysRunLinearityCheck, "True");
             await analyzer.RunAllSamples();
             await rig.Until(() => linearity.Count == 2, 120, "second linearity check");
@@ -174,6 +174,7 @@ namespace BelsaRio.InherentViscosity.Tests
                 Assert.Equal((2, 2), (db.SystemTests.Count(x => x.Name == "Linearity" && x.HasPassed), db.SystemTests.Count(x => x.Name == "Ratio Stability")));
                 var second = db.LinearityStatistics.OrderBy(x => x.Id).ToList().Last();
                 Assert.True(second.HasPassed);
+                Assert.Equal((DateTime.Today, 1.0), (second.Date.Date, second.P1Gain));
                 Assert.StartsWith($"{second.Id},", File.ReadAllLines(csv)[2]);
                 Assert.Equal((MainBoard.BaselineRatio, MainBoard.BaselineRatio), (Math.Round(second.Speed1.RatioMean, 3), Math.Round(second.Speed5.RatioMean, 3)));
             }

@@ -857,6 +857,18 @@ namespace BelsaRio.InherentViscosity.Infrastructure.Services
                         AnalyzerInfo.IsRunningAnalysis = false;
                         AnalyzerInfo.IsRunningRatioStabilityTest = false;
                         AnalyzerInfo.IsRunningLinearityTest = true;
+                        // Ratio stability was skipped, so this run starts its own statistic, with
+                        // the same header a ratio stability pass gives it.
+                        AnalyzerInfo.LinearityStatistic = new LinearityStatistic
+                        {
+                            Date = System.DateTime.Now,
+                            P1Gain = hardwareService.HardwareInfo.CalibrationValues.Pressure1Gain,
+                            P1Offset = hardwareService.HardwareInfo.CalibrationValues.Pressure1Offset,
+                            P2Gain = hardwareService.HardwareInfo.CalibrationValues.Pressure2Gain,
+                            P2Offset = hardwareService.HardwareInfo.CalibrationValues.Pressure2Offset,
+                            PassCriteriaPercentDiffRatioMinMax = hardwareService.SystemInfo.PercentDifferenceBetweenMinAndMaxMeasurements,
+                            PassCriteriaPercentageAdditionalWindowsAreWithinBaselineWindow = hardwareService.SystemInfo.PercentageAdditionalWindowsAreWithinBaselineWindow
+                        };
                         loggingService.SendUIMessage("Running linearity check.");
                         await hardwareService.StartAcquisition();
                     }
@@ -1081,8 +1093,8 @@ namespace BelsaRio.InherentViscosity.Infrastructure.Services
         }
 
         /// <summary>
-        /// The statistic is written to CSV whatever the outcome and then replaced by an empty one,
-        /// which a later linearity run fills when no ratio stability pass builds a new one.
+        /// The statistic is written to CSV whatever the outcome and then set to null, so a new
+        /// ratio stability pass, or a linearity run that skips it, must build a new one.
         /// </summary>
         private async Task CalculateLinearity()
         {
@@ -1130,7 +1142,7 @@ namespace BelsaRio.InherentViscosity.Infrastructure.Services
                 OnLinearityCheckCompleted(new SystemChecksResultEventArgs(result));
             }
             dbToCsvService.WriteLinearityStatistic(AnalyzerInfo.LinearityStatistic);
-            AnalyzerInfo.LinearityStatistic = new LinearityStatistic();
+            AnalyzerInfo.LinearityStatistic = null;
         }
 
         private async Task EnsureLinearity(Measurement measurement)
