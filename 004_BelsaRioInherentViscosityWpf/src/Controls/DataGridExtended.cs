@@ -22,9 +22,9 @@ namespace BelsaRio.InherentViscosity.Wpf.Controls
 
         private void CustomDataGrid_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
-            // Runs on every selection change. It passes the grid's own SelectedItems list, not a
-            // copy.
-            SelectedItemsList = this.SelectedItems;
+            // Runs on every selection change. It passes a new list with the selected items, so the
+            // bound property changes each time.
+            SelectedItemsList = new ArrayList(this.SelectedItems);
         }
 
         public IList SelectedItemsList
