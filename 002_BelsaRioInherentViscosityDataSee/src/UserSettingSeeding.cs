@@ -400,7 +400,7 @@ namespace BelsaRio.InherentViscosity.Data.Seeding
             };
 
             // The Values "1" to "4" map to 80% to 95% in steps of 5.
-            // MaximumPercentageP2OfMaxTransducerValueAtPlateau defaults to int 2, which becomes
+            // MaximumPercentageP2OfMaxTransducerValueAtPleateau defaults to int 2, which becomes
             // "2" and selects "85%".
             var percentOfMaxTransducerValueAtPlateau = new System.Collections.Generic.List<UserSettingOptionValue>
             {

@@ -263,7 +263,7 @@ namespace BelsaRio.InherentViscosity.Wpf.ViewModels
         public string ReceivedBoardNumber { get => receivedBoardNumber; set => SetProperty(ref receivedBoardNumber, value); }
         public double? StirrerCurrentDraw { get => stirrerCurrentDraw; set => SetProperty(ref stirrerCurrentDraw, value); }
         /// <summary>
-        /// Validated against "MotorSpeed"; set from the StirrerMotorSpeed user setting in
+        /// Validated against "MotorSpeed"; set from the StirrerDefaultMotorSpeed user setting in
         /// SetLocalUserSettingValue.
         /// </summary>
         public int StirrerMotorSpeed { get => stirrerMotorSpeed; set => UpdateProperty("MotorSpeed", value, nameof(StirrerMotorSpeed), ref stirrerMotorSpeed); }

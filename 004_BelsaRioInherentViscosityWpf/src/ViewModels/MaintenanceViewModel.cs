@@ -25,7 +25,7 @@ namespace BelsaRio.InherentViscosity.Wpf.ViewModels
             set { SetProperty(ref messages, value); }
         }
         /// <summary>
-        /// Starts at INFO, so trace messages stay hidden until a loglevel setting arrives.
+        /// Starts at Info, so trace messages stay hidden until a LogLevel setting arrives.
         /// </summary>
         private LogLevel logLevel = LogLevel.Info;
         public string Password { 
@@ -131,7 +131,7 @@ namespace BelsaRio.InherentViscosity.Wpf.ViewModels
                 messages = messages.Remove(0, newLineIndex + 2);
             }
 
-            // Trace messages are shown only when the log level is TRACE; every other message is
+            // Trace messages are shown only when the log level is Trace; every other message is
             // always shown.
             if (logLevel == LogLevel.Trace || !e.HardwareMessage.IsTraceMessage)
             {

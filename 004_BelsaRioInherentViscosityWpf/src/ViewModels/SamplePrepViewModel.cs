@@ -383,7 +383,7 @@ namespace BelsaRio.InherentViscosity.Wpf.ViewModels
             }
             else
             {
-                // Resetting to WeighVialPromptSentToBalance is the idle state that lets the
+                // Resetting to NotStarted is the idle state that lets the
                 // analyzer events start the next weighing.
                 SamplePrepState = SamplePrepState.NotStarted;
                 SamplesToWeigh.Clear();
@@ -577,7 +577,7 @@ namespace BelsaRio.InherentViscosity.Wpf.ViewModels
                                 var dataToCheckForStability = balanceReadings.Skip(Math.Max(0, (balanceReadings.Count() - numberOfBalanceReadingsToEnsureStabilityDuringPrepping)));
                                 if (!dataToCheckForStability.Any(x => x < MinimumWeight || x > MaximumWeight))
                                 {
-                                    // The state leaves WeighingSample before any await. Readings
+                                    // The state leaves SampleWeigh before any await. Readings
                                     // that arrive while the dialog is open no longer pass the
                                     // state check and do not start this block again.
                                     SamplePrepState = SamplePrepState.AddStirBarAndCap;

@@ -136,7 +136,7 @@ namespace BelsaRio.InherentViscosity.Wpf.ViewModels
         }
 
         /// <summary>
-        /// Shown as a column header. It stays empty until the DefaultViscosityCalculationMethod
+        /// Shown as a column header. It stays empty until the ViscosityCalculationMethod
         /// setting arrives.
         /// </summary>
         private string viscosityCalculationMethod = "";
@@ -190,7 +190,7 @@ namespace BelsaRio.InherentViscosity.Wpf.ViewModels
 
         /// <summary>
         /// The number of samples that PrepopulateSamples creates. It is set only from the
-        /// NumberOfSamples user setting and stays 0 until that setting is applied.
+        /// DefaultPrepopulatedNumberOfSamples user setting and stays 0 until that setting is applied.
         /// </summary>
         int DefaultPrepopulatedNumberOfSamples;
 

@@ -287,7 +287,7 @@ namespace BelsaRio.InherentViscosity.Wpf.ViewModels
                     userSettingMethods.ForEach(method => method.UserSettingOptionValues.Add(optionValue));
                 });
                 var solventOptions = solventService.GetSolvents().Select(x => new UserSettingOptionValue { Key = x.Name, Value = x.Id.ToString() }).ToList();
-                // This expects exactly one setting keyed SolventId across all groups. If none
+                // This expects exactly one setting keyed SolventBeingUsed across all groups. If none
                 // exists, FirstOrDefault returns null and the call throws inside the background
                 // task.
                 userSettingGroups.SelectMany(x => x.UserSettings).FirstOrDefault(y => y.Key == nameof(UserSettingKey.SolventBeingUsed)).UserSettingOptionValues.AddRange(solventOptions);
@@ -413,7 +413,7 @@ namespace BelsaRio.InherentViscosity.Wpf.ViewModels
         }
 
         /// <summary>
-        /// Changing PeltierOrHTL shows only the group matching the new mode and hides the other.
+        /// Changing PeltierOrHtl shows only the group matching the new mode and hides the other.
         /// This only happens after groups have loaded and when the value parses as a PeltierHtl.
         /// </summary>
         public override void SetLocalUserSettingValue(string key, string value, bool hasOptionValues, UserSettingOptionValue optionValue)

@@ -49,19 +49,9 @@ namespace GongSolutions.Wpf.DragDrop
         }
     }
 
-    public class DropTargetInsertionAdorner : DropTargetAdorner
-    {
-        public DropTargetInsertionAdorner(UIElement adornedElement)
-            : base(adornedElement)
-        {
-        }
-    }
-
     public static class DropTargetAdorners
     {
         public static Type Highlight => typeof(DropTargetHighlightAdorner);
-
-        public static Type Insert => typeof(DropTargetInsertionAdorner);
     }
 
     public static class DragDrop

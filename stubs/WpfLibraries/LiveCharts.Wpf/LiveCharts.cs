@@ -28,27 +28,13 @@ namespace LiveCharts
     public enum ZoomingOptions
     {
         None,
-        X,
-        Y,
-        Xy
-    }
-
-    public enum PanningOptions
-    {
-        Unset,
-        None,
-        X,
-        Y,
         Xy
     }
 
     public enum LegendLocation
     {
         None,
-        Top,
-        Bottom,
-        Left,
-        Right
+        Top
     }
 
     public interface IChartValues : IList, INotifyPropertyChanged
@@ -57,22 +43,6 @@ namespace LiveCharts
 
     public class ChartValues<T> : ObservableCollection<T>, IChartValues
     {
-        public ChartValues()
-        {
-        }
-
-        public ChartValues(IEnumerable<T> collection)
-            : base(collection)
-        {
-        }
-
-        public void AddRange(IEnumerable<T> items)
-        {
-            foreach (var item in items)
-            {
-                Add(item);
-            }
-        }
     }
 
     public class SeriesCollection : ObservableCollection<ISeriesView>
@@ -137,9 +107,6 @@ namespace LiveCharts.Definitions.Series
 {
     public interface ISeriesView
     {
-        IChartValues Values { get; set; }
-
-        string Title { get; set; }
     }
 }
 
@@ -148,10 +115,6 @@ namespace LiveCharts.Defaults
     public class ObservableValue : INotifyPropertyChanged
     {
         private double value;
-
-        public ObservableValue()
-        {
-        }
 
         public ObservableValue(double value)
         {
@@ -174,28 +137,14 @@ namespace LiveCharts.Defaults
 
 namespace LiveCharts.Events
 {
-    public delegate void RangeChangedHandler(RangeChangedEventArgs eventArgs);
-
-    public delegate void PreviewRangeChangedHandler(PreviewRangeChangedEventArgs eventArgs);
-
     public class RangeChangedEventArgs
     {
         /// <summary>The axis whose range changed (a LiveCharts.Wpf.Axis).</summary>
         public object Axis { get; set; }
-
-        public double LeftLimitChange { get; set; }
-
-        public double RightLimitChange { get; set; }
-
-        public double Range { get; set; }
     }
 
     public class PreviewRangeChangedEventArgs : RangeChangedEventArgs
     {
-        public double PreviewMinValue { get; set; }
-
-        public double PreviewMaxValue { get; set; }
-
         public bool Cancel { get; set; }
     }
 }

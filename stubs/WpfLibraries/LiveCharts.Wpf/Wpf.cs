@@ -1,8 +1,8 @@
 // Stand-in for LiveCharts.Wpf 0.9 so the WPF app compiles where the real package can't be had; only the members the app uses.
 // CartesianChart, Axis and LineSeries keep their properties and nothing is drawn. A chart hands
 // its Series collection a ChartCore that reaches the chart's axes, and marks each axis in AxisX
-// and AxisY with its orientation. RangeChanged/PreviewRangeChanged (and their commands) come
-// from user zooming or panning, which this stand-in never does, so they are never raised.
+// and AxisY with its orientation. RangeChangedCommand/PreviewRangeChangedCommand are run by user
+// zooming or panning, which this stand-in never does.
 using System;
 using System.Collections.ObjectModel;
 using System.Collections.Specialized;
@@ -14,7 +14,6 @@ using System.Windows.Media;
 using LiveCharts.Charts;
 using LiveCharts.Definitions.Charts;
 using LiveCharts.Definitions.Series;
-using LiveCharts.Events;
 
 namespace LiveCharts.Wpf
 {
@@ -41,29 +40,11 @@ namespace LiveCharts.Wpf
         public static readonly DependencyProperty PositionProperty = DependencyProperty.Register(
             nameof(Position), typeof(AxisPosition), typeof(Axis), new PropertyMetadata(AxisPosition.LeftBottom));
 
-        public static readonly DependencyProperty ShowLabelsProperty = DependencyProperty.Register(
-            nameof(ShowLabels), typeof(bool), typeof(Axis), new PropertyMetadata(true));
-
-        public static readonly DependencyProperty ForegroundProperty = DependencyProperty.Register(
-            nameof(Foreground), typeof(Brush), typeof(Axis), new PropertyMetadata(null));
-
-        public static readonly DependencyProperty FontSizeProperty = DependencyProperty.Register(
-            nameof(FontSize), typeof(double), typeof(Axis), new PropertyMetadata(11.0));
-
-        public static readonly DependencyProperty DisableAnimationsProperty = DependencyProperty.Register(
-            nameof(DisableAnimations), typeof(bool), typeof(Axis), new PropertyMetadata(false));
-
         public static readonly DependencyProperty RangeChangedCommandProperty = DependencyProperty.Register(
             nameof(RangeChangedCommand), typeof(ICommand), typeof(Axis), new PropertyMetadata(null));
 
         public static readonly DependencyProperty PreviewRangeChangedCommandProperty = DependencyProperty.Register(
             nameof(PreviewRangeChangedCommand), typeof(ICommand), typeof(Axis), new PropertyMetadata(null));
-
-#pragma warning disable CS0067 // raised by user zooming or panning, which the stand-in never does
-        public event RangeChangedHandler RangeChanged;
-
-        public event PreviewRangeChangedHandler PreviewRangeChanged;
-#pragma warning restore CS0067
 
         public AxisCore Model => model ?? (model = new AxisCore(this));
 
@@ -101,30 +82,6 @@ namespace LiveCharts.Wpf
             set => SetValue(PositionProperty, value);
         }
 
-        public bool ShowLabels
-        {
-            get => (bool)GetValue(ShowLabelsProperty);
-            set => SetValue(ShowLabelsProperty, value);
-        }
-
-        public Brush Foreground
-        {
-            get => (Brush)GetValue(ForegroundProperty);
-            set => SetValue(ForegroundProperty, value);
-        }
-
-        public double FontSize
-        {
-            get => (double)GetValue(FontSizeProperty);
-            set => SetValue(FontSizeProperty, value);
-        }
-
-        public bool DisableAnimations
-        {
-            get => (bool)GetValue(DisableAnimationsProperty);
-            set => SetValue(DisableAnimationsProperty, value);
-        }
-
         public ICommand RangeChangedCommand
         {
             get => (ICommand)GetValue(RangeChangedCommandProperty);
@@ -155,12 +112,6 @@ namespace LiveCharts.Wpf
         public static readonly DependencyProperty FillProperty = DependencyProperty.Register(
             nameof(Fill), typeof(Brush), typeof(Series), new PropertyMetadata(null));
 
-        public static readonly DependencyProperty StrokeProperty = DependencyProperty.Register(
-            nameof(Stroke), typeof(Brush), typeof(Series), new PropertyMetadata(null));
-
-        public static readonly DependencyProperty ScalesXAtProperty = DependencyProperty.Register(
-            nameof(ScalesXAt), typeof(int), typeof(Series), new PropertyMetadata(0));
-
         public static readonly DependencyProperty ScalesYAtProperty = DependencyProperty.Register(
             nameof(ScalesYAt), typeof(int), typeof(Series), new PropertyMetadata(0));
 
@@ -185,18 +136,6 @@ namespace LiveCharts.Wpf
             set => SetValue(FillProperty, value);
         }
 
-        public Brush Stroke
-        {
-            get => (Brush)GetValue(StrokeProperty);
-            set => SetValue(StrokeProperty, value);
-        }
-
-        public int ScalesXAt
-        {
-            get => (int)GetValue(ScalesXAtProperty);
-            set => SetValue(ScalesXAtProperty, value);
-        }
-
         public int ScalesYAt
         {
             get => (int)GetValue(ScalesYAtProperty);
@@ -212,14 +151,6 @@ namespace LiveCharts.Wpf
 
     public class LineSeries : Series
     {
-        public static readonly DependencyProperty LineSmoothnessProperty = DependencyProperty.Register(
-            nameof(LineSmoothness), typeof(double), typeof(LineSeries), new PropertyMetadata(0.7));
-
-        public double LineSmoothness
-        {
-            get => (double)GetValue(LineSmoothnessProperty);
-            set => SetValue(LineSmoothnessProperty, value);
-        }
     }
 
     public class CartesianChart : UserControl
@@ -246,9 +177,6 @@ namespace LiveCharts.Wpf
 
         public static readonly DependencyProperty ZoomProperty = DependencyProperty.Register(
             nameof(Zoom), typeof(ZoomingOptions), typeof(CartesianChart), new PropertyMetadata(ZoomingOptions.None));
-
-        public static readonly DependencyProperty PanProperty = DependencyProperty.Register(
-            nameof(Pan), typeof(PanningOptions), typeof(CartesianChart), new PropertyMetadata(PanningOptions.Unset));
 
         public static readonly DependencyProperty LegendLocationProperty = DependencyProperty.Register(
             nameof(LegendLocation), typeof(LegendLocation), typeof(CartesianChart), new PropertyMetadata(LegendLocation.None));
@@ -300,12 +228,6 @@ namespace LiveCharts.Wpf
         {
             get => (ZoomingOptions)GetValue(ZoomProperty);
             set => SetValue(ZoomProperty, value);
-        }
-
-        public PanningOptions Pan
-        {
-            get => (PanningOptions)GetValue(PanProperty);
-            set => SetValue(PanProperty, value);
         }
 
         public LegendLocation LegendLocation

@@ -2,9 +2,7 @@
 // No dialog is drawn. ShowMessageAsync completes at once: Affirmative when the dialog has only the
 // affirmative button (the one answer a user could give), otherwise Negative, so nothing the
 // dialog guards is done. ShowLoginAsync never completes, as a login dialog nobody answers.
-// DialogParticipation.Register records which view a context (view model) belongs to.
-using System;
-using System.Collections.Generic;
+// DialogParticipation.Register is the attached property views set to their view model.
 using System.Threading.Tasks;
 using System.Windows;
 
@@ -13,18 +11,13 @@ namespace MahApps.Metro.Controls.Dialogs
     public enum MessageDialogStyle
     {
         Affirmative = 0,
-        AffirmativeAndNegative = 1,
-        AffirmativeAndNegativeAndSingleAuxiliary = 2,
-        AffirmativeAndNegativeAndDoubleAuxiliary = 3
+        AffirmativeAndNegative = 1
     }
 
     public enum MessageDialogResult
     {
-        Canceled = -1,
         Negative = 0,
-        Affirmative = 1,
-        FirstAuxiliary,
-        SecondAuxiliary
+        Affirmative = 1
     }
 
     public class MetroDialogSettings
@@ -42,11 +35,6 @@ namespace MahApps.Metro.Controls.Dialogs
 
     public class LoginDialogSettings : MetroDialogSettings
     {
-        public LoginDialogSettings()
-        {
-            AffirmativeButtonText = "Login";
-        }
-
         public string UsernameWatermark { get; set; } = "Username...";
 
         public string PasswordWatermark { get; set; } = "Password...";
@@ -61,8 +49,6 @@ namespace MahApps.Metro.Controls.Dialogs
         public string Username { get; internal set; }
 
         public string Password { get; internal set; }
-
-        public bool ShouldRemember { get; internal set; }
     }
 
     public interface IDialogCoordinator
@@ -89,10 +75,8 @@ namespace MahApps.Metro.Controls.Dialogs
 
     public static class DialogParticipation
     {
-        private static readonly Dictionary<object, DependencyObject> ContextRegistrationIndex = new Dictionary<object, DependencyObject>();
-
         public static readonly DependencyProperty RegisterProperty = DependencyProperty.RegisterAttached(
-            "Register", typeof(object), typeof(DialogParticipation), new PropertyMetadata(null, RegisterPropertyChangedCallback));
+            "Register", typeof(object), typeof(DialogParticipation), new PropertyMetadata(null));
 
         public static void SetRegister(DependencyObject element, object context)
         {
@@ -102,29 +86,6 @@ namespace MahApps.Metro.Controls.Dialogs
         public static object GetRegister(DependencyObject element)
         {
             return element.GetValue(RegisterProperty);
-        }
-
-        public static bool IsRegistered(object context)
-        {
-            if (context == null)
-            {
-                throw new ArgumentNullException(nameof(context));
-            }
-
-            return ContextRegistrationIndex.ContainsKey(context);
-        }
-
-        private static void RegisterPropertyChangedCallback(DependencyObject d, DependencyPropertyChangedEventArgs e)
-        {
-            if (e.OldValue != null)
-            {
-                ContextRegistrationIndex.Remove(e.OldValue);
-            }
-
-            if (e.NewValue != null)
-            {
-                ContextRegistrationIndex[e.NewValue] = d;
-            }
         }
     }
 }

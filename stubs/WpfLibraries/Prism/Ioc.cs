@@ -19,13 +19,9 @@ namespace Prism.Ioc
 
     public interface IContainerRegistry
     {
-        IContainerRegistry RegisterInstance(Type type, object instance);
-
         IContainerRegistry RegisterSingleton(Type from, Type to);
 
         IContainerRegistry Register(Type from, Type to);
-
-        bool IsRegistered(Type type);
     }
 
     public interface IContainerExtension : IContainerProvider, IContainerRegistry
@@ -42,34 +38,14 @@ namespace Prism.Ioc
 
     public static class IContainerRegistryExtensions
     {
-        public static IContainerRegistry RegisterInstance<TInterface>(this IContainerRegistry containerRegistry, TInterface instance)
-        {
-            return containerRegistry.RegisterInstance(typeof(TInterface), instance);
-        }
-
         public static IContainerRegistry RegisterSingleton<TFrom, TTo>(this IContainerRegistry containerRegistry) where TTo : TFrom
         {
             return containerRegistry.RegisterSingleton(typeof(TFrom), typeof(TTo));
         }
 
-        public static IContainerRegistry RegisterSingleton<T>(this IContainerRegistry containerRegistry)
-        {
-            return containerRegistry.RegisterSingleton(typeof(T), typeof(T));
-        }
-
         public static IContainerRegistry Register<TFrom, TTo>(this IContainerRegistry containerRegistry) where TTo : TFrom
         {
             return containerRegistry.Register(typeof(TFrom), typeof(TTo));
-        }
-
-        public static IContainerRegistry Register<T>(this IContainerRegistry containerRegistry)
-        {
-            return containerRegistry.Register(typeof(T), typeof(T));
-        }
-
-        public static bool IsRegistered<T>(this IContainerRegistry containerRegistry)
-        {
-            return containerRegistry.IsRegistered(typeof(T));
         }
     }
 }
@@ -92,16 +68,6 @@ namespace Prism.DryIoc
         private readonly HashSet<Type> resolving = new HashSet<Type>();
         private readonly object sync = new object();
 
-        public IContainerRegistry RegisterInstance(Type type, object instance)
-        {
-            lock (sync)
-            {
-                registrations[type] = new Registration { To = instance?.GetType() ?? type, IsSingleton = true, Instance = instance, HasInstance = true };
-            }
-
-            return this;
-        }
-
         public IContainerRegistry RegisterSingleton(Type from, Type to)
         {
             lock (sync)
@@ -120,14 +86,6 @@ namespace Prism.DryIoc
             }
 
             return this;
-        }
-
-        public bool IsRegistered(Type type)
-        {
-            lock (sync)
-            {
-                return registrations.ContainsKey(type);
-            }
         }
 
         public object Resolve(Type type)

@@ -1,7 +1,6 @@
 // Stand-in for Prism (Prism.Wpf/Prism.DryIoc) so the WPF app compiles where the real package can't be had; only the members the app uses.
 // Start-up follows Prism's order: OnStartup makes the container (with IEventAggregator as an
-// EventAggregator singleton and the container itself as IContainerProvider/IContainerRegistry/
-// IContainerExtension), calls RegisterTypes, then CreateShell, makes the shell MainWindow
+// EventAggregator singleton), calls RegisterTypes, then CreateShell, makes the shell MainWindow
 // (auto-wiring its view model unless the view says otherwise or already has a DataContext), and
 // calls OnInitialized, whose base shows the shell.
 using System.Windows;
@@ -26,9 +25,6 @@ namespace Prism.DryIoc
         protected virtual void Initialize()
         {
             containerExtension = CreateContainerExtension();
-            containerExtension.RegisterInstance(typeof(IContainerExtension), containerExtension);
-            containerExtension.RegisterInstance(typeof(IContainerProvider), containerExtension);
-            containerExtension.RegisterInstance(typeof(IContainerRegistry), containerExtension);
             containerExtension.RegisterSingleton(typeof(IEventAggregator), typeof(EventAggregator));
 
             ViewModelLocationProvider.SetDefaultViewModelFactory(type => containerExtension.Resolve(type));

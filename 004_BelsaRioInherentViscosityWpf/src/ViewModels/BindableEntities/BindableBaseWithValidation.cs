@@ -136,7 +136,7 @@ namespace BelsaRio.InherentViscosity.Wpf.ViewModels.BindableEntities
                 int x;
                 if (int.TryParse(value, out x))
                 {
-                    // Motor speed is limited to 4–10 inclusive. This matches the MOTOR_SPEED user
+                    // Motor speed is limited to 4–10 inclusive. This matches the StirrerDefaultMotorSpeed user
                     // setting rule.
                     if (x > 10 || x < 4)
                     {
