@@ -190,7 +190,8 @@ namespace BelsaRio.InherentViscosity.Wpf.ViewModels
 
         /// <summary>
         /// The number of samples that PrepopulateSamples creates. It is set only from the
-        /// DefaultPrepopulatedNumberOfSamples user setting and stays 0 until that setting is applied.
+        /// DefaultPrepopulatedNumberOfSamples user setting and stays 0 until that setting is
+        /// applied.
         /// </summary>
         int DefaultPrepopulatedNumberOfSamples;
 

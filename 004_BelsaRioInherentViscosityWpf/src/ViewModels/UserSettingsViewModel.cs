@@ -287,8 +287,8 @@ namespace BelsaRio.InherentViscosity.Wpf.ViewModels
                     userSettingMethods.ForEach(method => method.UserSettingOptionValues.Add(optionValue));
                 });
                 var solventOptions = solventService.GetSolvents().Select(x => new UserSettingOptionValue { Key = x.Name, Value = x.Id.ToString() }).ToList();
-                // This expects exactly one setting keyed SolventBeingUsed across all groups. If none
-                // exists, FirstOrDefault returns null and the call throws inside the background
+                // This expects exactly one setting keyed SolventBeingUsed across all groups. If
+                // none exists, FirstOrDefault returns null and the call throws inside the background
                 // task.
                 userSettingGroups.SelectMany(x => x.UserSettings).FirstOrDefault(y => y.Key == nameof(UserSettingKey.SolventBeingUsed)).UserSettingOptionValues.AddRange(solventOptions);
             });

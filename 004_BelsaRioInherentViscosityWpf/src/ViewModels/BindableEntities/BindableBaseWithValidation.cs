@@ -136,8 +136,8 @@ namespace BelsaRio.InherentViscosity.Wpf.ViewModels.BindableEntities
                 int x;
                 if (int.TryParse(value, out x))
                 {
-                    // Motor speed is limited to 4–10 inclusive. This matches the StirrerDefaultMotorSpeed user
-                    // setting rule.
+                    // Motor speed is limited to 4–10 inclusive. This matches the
+                    // StirrerDefaultMotorSpeed user setting rule.
                     if (x > 10 || x < 4)
                     {
                         AddError(errorKey, string.Format("Motor speed is out of range. {0} - {1}", 4, 10));
