@@ -1,6 +1,6 @@
 // Stand-in for the firmware of the analyzer's boards (a device), so the program's own
 // HardwareService, DataSender, DataReceiver and InherentViscosityAnalyzer can run their jobs here.
-// This file is the wire protocol both boards share (see ../shared/board-standin.md):
+// This file is the wire protocol both boards share:
 // - Write takes newline-terminated JSON packets {"Command":id,"Parameters":[..]|null,"NotifyWhenDone":b}.
 //   Every packet gets one commandAck (ResetDevice 0x1006 gets none: DataSender never waits for
 //   it), then the command's own reply if it has one, then commandIsDone when NotifyWhenDone.

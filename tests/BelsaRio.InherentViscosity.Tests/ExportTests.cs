@@ -10,10 +10,10 @@ using Xunit;
 namespace BelsaRio.InherentViscosity.Tests
 {
     /// <summary>
-    /// The files the program writes: result CSVs (J9, J12, J15) and the JSON exports of methods
-    /// (J7) and settings (J4). The CSV folders come from settings; the service joins folder and
-    /// file name with a backslash (a Windows path), so the folder given here ends with one and a
-    /// file's path is that text plus its name, on any OS.
+    /// The files the program writes: result CSVs (run the queue, historical data, system
+    /// checks) and the JSON exports of methods and settings. The CSV folders come from settings;
+    /// the service joins folder and file name with a backslash (a Windows path), so the folder
+    /// given here ends with one and a file's path is that text plus its name, on any OS.
     /// </summary>
     public class ExportTests
     {

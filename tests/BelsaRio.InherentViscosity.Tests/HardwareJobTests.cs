@@ -16,9 +16,10 @@ using Xunit;
 namespace BelsaRio.InherentViscosity.Tests
 {
     /// <summary>
-    /// The hardware jobs (J0, J2, J9, J10, J14-J16 and J11's balance commands) run through the
-    /// program's own services, wired as App.RegisterTypes wires them, with the boards stand-in
-    /// where the serial ports go and the COM-port settings naming it.
+    /// The hardware jobs (start-up, live read-outs, run the queue, sample prep, instrument panel,
+    /// system checks, maintenance controls and the balance commands of sample weighing) run
+    /// through the program's own services, wired as App.RegisterTypes wires them, with the boards
+    /// stand-in where the serial ports go and the COM-port settings naming it.
     /// </summary>
     public class HardwareJobTests
     {
@@ -255,7 +256,7 @@ namespace BelsaRio.InherentViscosity.Tests
                 "Syringe Clear Queue [2]", "Initialize Syringe [1] notify" });
             Assert.False(analyzer.AnalyzerInfo.IsRunningAMethod);
 
-            // J10: prep init, then the prep method for each queued sample, then the completed method.
+            // Sample prep: prep init, then the prep method for each queued sample, then the completed method.
             await rig.Set(UserSettingKey.SamplePrepEnabled, "True");
             var queued = new[] { await s.SampleService.CreateSample("A"), await s.SampleService.CreateSample("B") };
             await rig.Set(UserSettingKey.SamplePrepInitMethod, await rig.Method("Prep init", Step(Commands.StartStirrerMotor, false, "1")));

@@ -8,7 +8,7 @@ using Xunit;
 
 namespace BelsaRio.InherentViscosity.Tests
 {
-    /// <summary>What a run (J9) stores for a sample: injections, measurements, the IV statistic.</summary>
+    /// <summary>What a run of the queue stores for a sample: injections, measurements, the IV statistic.</summary>
     public class InjectionAndStatisticTests
     {
         internal static List<Measurement> Measurements(int injectionId, params int[] orders) =>
@@ -69,7 +69,7 @@ namespace BelsaRio.InherentViscosity.Tests
             Assert.Equal(read.Id, whole.SampleStatistic.Id);
             Assert.Equal(new[] { 0, 1 }, whole.Injections.Single().Measurements.Select(x => x.Order));
 
-            // As BindableSample saves a recalculated sample (J12).
+            // As BindableSample saves a recalculated sample (historical data).
             whole.SampleStatistic.InherentViscosity1 = 0.4;
             whole.SampleStatistic.SolventName = "THF";
             await services.SampleService.UpdateSample(whole);

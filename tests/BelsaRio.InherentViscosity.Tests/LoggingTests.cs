@@ -8,7 +8,7 @@ using Xunit;
 
 namespace BelsaRio.InherentViscosity.Tests
 {
-    /// <summary>J17 message log, file side: the program's NLog.config with the level the settings give.</summary>
+    /// <summary>Message log, file side: the program's NLog.config with the level the settings give.</summary>
     public class LoggingTests
     {
         [Fact]

@@ -7,7 +7,7 @@ using Xunit;
 
 namespace BelsaRio.InherentViscosity.Tests
 {
-    /// <summary>J7 build methods, as MethodBuilderViewModel and its bindable steps call the services.</summary>
+    /// <summary>Build methods, as MethodBuilderViewModel and its bindable steps call the services.</summary>
     public class MethodBuilderTests
     {
         /// <summary>Adds a step at the end and gives it a command, as the view does; returns the step with its blank values.</summary>

@@ -4,7 +4,7 @@ using Xunit;
 
 namespace BelsaRio.InherentViscosity.Tests
 {
-    /// <summary>J18 reflash: avrdude is started on the chosen board's port and its outcome reported.</summary>
+    /// <summary>Reflash: avrdude is started on the chosen board's port and its outcome reported.</summary>
     public class ReflashTests
     {
         [Fact]

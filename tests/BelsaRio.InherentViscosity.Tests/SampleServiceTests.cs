@@ -8,8 +8,9 @@ using Xunit;
 namespace BelsaRio.InherentViscosity.Tests
 {
     /// <summary>
-    /// J8 queue samples and the status steps of J9/J10. The sample service is made before the
-    /// settings change, so it learns them through the notifier, as in the program.
+    /// Queue samples and the status steps of running the queue and sample prep. The sample
+    /// service is made before the settings change, so it learns them through the notifier, as in
+    /// the program.
     /// </summary>
     public class SampleServiceTests
     {

@@ -5,7 +5,7 @@ using Xunit;
 
 namespace BelsaRio.InherentViscosity.Tests
 {
-    /// <summary>J5 manage solvents and J6 manage auto sampler vial positions.</summary>
+    /// <summary>Manage solvents and manage auto sampler vial positions.</summary>
     public class SolventAndPositionTests
     {
         [Fact]

@@ -3,7 +3,10 @@ using Xunit;
 
 namespace BelsaRio.InherentViscosity.Tests
 {
-    /// <summary>J14/J15 system checks: the runs stored and the "last passed run" the analyzer reads.</summary>
+    /// <summary>
+    /// Instrument panel and system checks: the runs stored and the "last passed run" the analyzer
+    /// reads.
+    /// </summary>
     public class SystemTestServiceTests
     {
         [Fact]

@@ -5,7 +5,7 @@ using Xunit;
 
 namespace BelsaRio.InherentViscosity.Tests
 {
-    /// <summary>J1 log in and J3 manage users, through IUserService and the current user.</summary>
+    /// <summary>Log in and manage users, through IUserService and the current user.</summary>
     public class UserServiceTests
     {
         [Fact]

@@ -6,7 +6,7 @@ using Xunit;
 
 namespace BelsaRio.InherentViscosity.Tests
 {
-    /// <summary>J4 edit settings: reading by key, updating, the notifier, the COM-port helpers.</summary>
+    /// <summary>Edit settings: reading by key, updating, the notifier, the COM-port helpers.</summary>
     public class UserSettingServiceTests
     {
         [Fact]
