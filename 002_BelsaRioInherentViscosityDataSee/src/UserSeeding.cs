@@ -21,6 +21,8 @@ namespace BelsaRio.InherentViscosity.Data.Seeding
 					// missing accounts.
 					if (context.Users.Where(x => x.UserName == demo.UserName).FirstOrDefault() == null)
 					{
+						// Passwords are stored hashed, as UserService stores them.
+						demo.Password = User.HashPassword(demo.Password);
 						context.Users.Add(demo);
 					}
 				}

@@ -1,4 +1,5 @@
 using BelsaRio.InherentViscosity.Core.Models;
+using BelsaRio.InherentViscosity.Data.Contexts;
 using System.Linq;
 using System.Threading.Tasks;
 using Xunit;
@@ -27,9 +28,24 @@ namespace BelsaRio.InherentViscosity.Tests
             // A second user of the same name is not added; the stored one comes back.
             Assert.Equal(created.Id, (await services.UserService.CreateUser(new User("operator", "other") { Role = "Admin" })).Id);
 
+            // A new password is taken; the stored one (a hash) comes back with the user unchanged.
+            created.Password = "changed";
+            created = await services.UserService.UpdateUser(created);
+            created.Role = "Admin";
+            await services.UserService.UpdateUser(created);
+            Assert.True(services.UserService.AuthenticateUser(new User("operator", "changed")).IsAdmin);
+            Assert.Null(services.UserService.AuthenticateUser(new User("operator", "secret")));
+
             created.IsActive = false;
             await services.UserService.UpdateUser(created);
-            Assert.Null(services.UserService.AuthenticateUser(new User("operator", "secret")));
+            Assert.Null(services.UserService.AuthenticateUser(new User("operator", "changed")));
+
+            // No password is stored as typed; one stored so before hashing still logs in.
+            using var db = new DataContext();
+            Assert.DoesNotContain(db.Users.ToList(), x => x.Password == x.UserName || x.Password == "changed" || !x.Password.StartsWith("PBKDF2$"));
+            db.Users.Single(x => x.UserName == "user").Password = "plain";
+            db.SaveChanges();
+            Assert.True(services.UserService.AuthenticateUser(new User("user", "plain")).IsUser);
         }
 
         [Fact]

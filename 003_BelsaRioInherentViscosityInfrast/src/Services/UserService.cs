@@ -56,7 +56,7 @@ namespace BelsaRio.InherentViscosity.Infrastructure.Services
 				entity = new Data.Entities.User
 				{
 					UserName = user.UserName,
-					Password = user.Password,
+					Password = Data.Entities.User.HashPassword(user.Password),
 					Role = user.Role,
 					IsActive = true
 				};
@@ -86,7 +86,7 @@ namespace BelsaRio.InherentViscosity.Infrastructure.Services
 		{
 			var entity = GetDb().Users.FirstOrDefault(x => x.UserName == user.UserName);
 
-			if (entity != null && user.UserName == entity.UserName && user.Password == entity.Password && entity.IsActive)
+			if (entity != null && user.UserName == entity.UserName && entity.HasPassword(user.Password) && entity.IsActive)
 			{
 				return entity.ToModel();
 			}
@@ -102,7 +102,11 @@ namespace BelsaRio.InherentViscosity.Infrastructure.Services
 			if (entity != null)
 			{
 				entity.UserName = user.UserName;
-				entity.Password = user.Password;
+				// The model carries the stored hash back; any other value is a new password.
+				if (user.Password != entity.Password)
+				{
+					entity.Password = Data.Entities.User.HashPassword(user.Password);
+				}
 				entity.Role = user.Role;
 				entity.IsActive = user.IsActive;
 			}
