@@ -94,6 +94,9 @@ namespace BelsaRio.InherentViscosity.Stubs.Boards
 
         public bool IsOpen { get { lock (Sync) return isOpen; } }
 
+        /// <summary>The characters of the lines ReadTo can take now, each with its newline.</summary>
+        public int BytesToRead { get { lock (Sync) return readable.Sum(x => x.Length + 1); } }
+
         /// <summary>How long ReadTo waits for a line before TimeoutException (the real port: 1000).</summary>
         public int ReadTimeoutMs { get; set; } = 1000;
 

@@ -86,6 +86,8 @@ namespace BelsaRio.InherentViscosity.Tests
             var method = await services.EmbeddedCommandMethodService.CreateEmbeddedCommandMethod("Prime");
             await MethodBuilderTests.AddStep(services, method.Id, Commands.SyringePull, "1", "5", "2.5");
             await MethodBuilderTests.AddStep(services, method.Id, Commands.Delay, "3");
+            // A step added in the method builder and given no command yet.
+            await services.EmbeddedCommandStepService.CreateEmbeddedCommandStep(method.Id, 3);
             var file = Path.Combine(database.Folder, "methods.json");
 
             await services.ExportImportService.ExportMethodBuilder(file);
@@ -93,7 +95,8 @@ namespace BelsaRio.InherentViscosity.Tests
 
             var methods = services.EmbeddedCommandMethodService.GetEmbeddedCommandMethods();
             Assert.Equal(new[] { "Prime", "Prime-imported" }, methods.Select(x => x.Name));
-            Assert.Equal(2, MethodBuilderTests.Describe(methods[0]).Length);
+            Assert.Equal(3, MethodBuilderTests.Describe(methods[0]).Length);
+            Assert.Null(methods[1].EmbeddedCommandSteps.Single(x => x.SequenceValue == 3).EmbeddedCommandId);
             Assert.Equal(MethodBuilderTests.Describe(methods[0]), MethodBuilderTests.Describe(methods[1]));
             Assert.Empty(methods[0].EmbeddedCommandSteps.Select(x => x.Id).Intersect(methods[1].EmbeddedCommandSteps.Select(x => x.Id)));
         }

@@ -61,6 +61,23 @@ namespace BelsaRio.InherentViscosity.Tests
             await rig.Until(() => temperatures.Any(x => x.DeviceName == "Temp1Monitor"), 30, "a Temp1 reading");
             Assert.Equal(MainBoard.Temperature1, temperatures.First(x => x.DeviceName == "Temp1Monitor").Temperature);
 
+            // A monitor switched off stays off when its period changes; a change of the cooling
+            // type stops the unit of the old type. The last command shows the ones before it arrived.
+            await rig.Set(UserSettingKey.StirrerHeaterTempSamplingEnabled, "True");
+            Assert.True(rig.Stirrer.WaitForCommand(Commands.StartStirrerHeaterTempMonitor.CommandId));
+            rig.Main.ClearReceivedCommands();
+            rig.Stirrer.ClearReceivedCommands();
+            await rig.Set(UserSettingKey.Temperature1SamplingEnabled, "False");
+            await rig.Set(UserSettingKey.StirrerHeaterTempSamplingEnabled, "False");
+            await rig.Set(UserSettingKey.Temperature1SamplingPeriod, 5);
+            await rig.Set(UserSettingKey.StirrerHeaterTempSamplingPeriod, 5);
+            await rig.Set(UserSettingKey.PeltierOrHtl, (int)PeltierHtl.HTL);
+            await rig.Set(UserSettingKey.Temperature2SamplingPeriod, 5);
+            Assert.True(rig.Main.WaitForCommand(Commands.StartTemperature2Monitor.CommandId));
+            Assert.True(rig.Stirrer.WaitForCommand(Commands.StopStirrerHeaterTempMonitor.CommandId));
+            Assert.Equal(new[] { "Stop Temperature1 Monitor []", "Stop Peltier []", "Start Temperature2 Monitor [5000]" }, Sent(rig.Main));
+            Assert.Equal(new[] { "Stop Stirrer Heater Temp Monitor []" }, Sent(rig.Stirrer));
+
             rig.Main.ClearReceivedCommands();
             await s.HardwareService.Disconnect(DeviceType.All);
 
@@ -197,6 +214,9 @@ namespace BelsaRio.InherentViscosity.Tests
             await rig.Set(UserSettingKey.SecondLoadingMethod, await rig.Method("Load 2", Step(Commands.SetValveToInput, false, "1")));
             await rig.Set(UserSettingKey.PostInjectionMethod, await rig.Method("Post", Step(Commands.ClosePurgeSolenoidValve)));
             var sample = await s.SampleService.CreateSample("PET 1");
+            // Both system checks passed in this shift, so the run goes straight to the sample.
+            await s.SystemTestService.CreateSystemTest("Ratio Stability", hasPassed: true);
+            await s.SystemTestService.CreateSystemTest("Linearity", hasPassed: true);
             await rig.Connect();
             var completed = Watch<EventArgs>(h => s.InherentViscosityAnalyzer.SampleAnalysisCompleted += (o, e) => h(o, e));
 
@@ -273,6 +293,15 @@ namespace BelsaRio.InherentViscosity.Tests
             Assert.Empty(rig.Stirrer.RunningMotors);
             using var db = new DataContext();
             Assert.Equal(new[] { SampleStatuses.Dissolving, SampleStatuses.Dissolving }, queued.Select(x => db.Samples.Find(x.Id).SampleStatus.Name));
+
+            // With no completed method set, sample prep still reports itself completed.
+            await rig.Set(UserSettingKey.SamplePrepCompletedMethod, 0);
+            var third = await s.SampleService.CreateSample("C");
+            prepCompleted = Watch<EventArgs>(h => analyzer.SamplePrepCompleted += (o, e) => h(o, e));
+            await analyzer.RunSamplePrepInit();
+            await rig.Within(prepCompleted, 60, "sample prep without a completed method");
+            Assert.Contains("Sample prep completed method not set.", rig.Messages);
+            Assert.Equal(SampleStatuses.Dissolving, (await s.SampleService.GetSampleWithInjectionMeasurements(third.Id)).SampleStatus.Name);
         }
 
         [Fact]

@@ -27,7 +27,7 @@ namespace BelsaRio.InherentViscosity.Tests
         }
 
         internal static string[] Describe(EmbeddedCommandMethod method) =>
-            method.EmbeddedCommandSteps.Select(x => $"{x.SequenceValue} {x.EmbeddedCommand.Name}: {string.Join(" ", x.EmbeddedCommandStepParameterValues.Select(y => y.Value))}").ToArray();
+            method.EmbeddedCommandSteps.Select(x => $"{x.SequenceValue} {x.EmbeddedCommand?.Name}: {string.Join(" ", x.EmbeddedCommandStepParameterValues.Select(y => y.Value))}").ToArray();
 
         [Fact]
         public async Task Method_IsBuiltReorderedAndDuplicated_AndDeletingItLeavesNoSteps()

@@ -37,6 +37,11 @@ namespace BelsaRio.InherentViscosity.Tests
             b.AutoSamplerPositionId = services.AutoSamplerVialPositionService.GetAutoSamplerPosition(20).Id;
             await samples.UpdateSample(b);
             await samples.CreateSample("C");
+            // Vials 2 and 3 swap rows, so a row's Id is no longer its vial number.
+            var (two, three) = (services.AutoSamplerVialPositionService.GetAutoSamplerPosition(2), services.AutoSamplerVialPositionService.GetAutoSamplerPosition(3));
+            (two.Position, three.Position) = (3, 2);
+            await services.AutoSamplerVialPositionService.UpdateAutoSamplerPosition(two);
+            await services.AutoSamplerVialPositionService.UpdateAutoSamplerPosition(three);
             await samples.CreateSamples("D", 2);
 
             Assert.Equal(new[] { "1 A 1", "2 B 20", "3 C 1", "4 D 2", "5 D 3" },
@@ -82,6 +87,12 @@ namespace BelsaRio.InherentViscosity.Tests
             await samples.SampleToNextStage(id);
             await samples.SampleToNextStage(id);
             Assert.Equal("Completed", await Status());
+
+            // Weighed with preparation off, a sample is ready for the queue run.
+            await Set(services, UserSettingKey.SamplePrepEnabled, "False");
+            var weighed = await samples.CreateSample("W");
+            await samples.SampleToNextStage(weighed.Id);
+            Assert.Equal("Ready", (await samples.GetSampleWithInjectionMeasurements(weighed.Id)).SampleStatus.Name);
         }
 
         [Fact]
@@ -146,6 +157,13 @@ namespace BelsaRio.InherentViscosity.Tests
 
             var left = await samples.DeleteSample(a.Id);
             Assert.Equal(new[] { "1 C", "2 B" }, left.Select(x => $"{x.SequenceValue} {x.Name}"));
+
+            // An edit naming a vial position deleted meanwhile is not saved, and the caller hears so.
+            var position = services.AutoSamplerVialPositionService.GetAutoSamplerPosition(5);
+            await services.AutoSamplerVialPositionService.DeleteAutoSamplerPosition(position.Id);
+            c = samples.GetSample(c.Id);
+            c.AutoSamplerPositionId = position.Id;
+            await Assert.ThrowsAnyAsync<Exception>(() => samples.UpdateSample(c));
         }
     }
 }

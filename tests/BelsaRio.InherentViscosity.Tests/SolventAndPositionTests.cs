@@ -31,6 +31,7 @@ namespace BelsaRio.InherentViscosity.Tests
             await services.SolventService.DeleteSolvent(solvent);
             Assert.Null(services.SolventService.GetSolvent(solvent.Id));
             Assert.Equal(seeded + 1, services.SolventService.GetSolvents().Count);
+            Assert.Null(await services.SolventService.UpdateSolvent(solvent));
         }
 
         [Fact]
@@ -66,6 +67,8 @@ namespace BelsaRio.InherentViscosity.Tests
             Assert.Equal(stored.Select(x => (x.Position.ToString(), x.Id.ToString())), options.Select(x => (x.Name, x.Value)).OrderBy(x => int.Parse(x.Name)));
             var moveCommand = (await services.EmbeddedCommandService.GetEmbeddedCommands()).Single(x => x.CommandId == Commands.MoveAutoSamplerToPosition.CommandId);
             Assert.Equal(20, moveCommand.EmbeddedCommandParameters.Single().EmbeddedCommandParameterOptionValues.Count);
+            // Position 2 was deleted and 21 is the highest: the next is 22, no number twice.
+            Assert.Equal(22, (await positions.CreateAutoSamplerPosition()).Position);
         }
     }
 }

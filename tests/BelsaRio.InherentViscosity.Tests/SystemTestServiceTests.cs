@@ -1,11 +1,14 @@
+using BelsaRio.InherentViscosity.Core.DataTransferObjects;
+using BelsaRio.InherentViscosity.Infrastructure.Services;
+using System;
 using System.Threading.Tasks;
 using Xunit;
 
 namespace BelsaRio.InherentViscosity.Tests
 {
     /// <summary>
-    /// Instrument panel and system checks: the runs stored and the "last passed run" the analyzer
-    /// reads.
+    /// Instrument panel and system checks: the runs stored, the "last passed run" the analyzer
+    /// reads, and whether a queue run does the checks.
     /// </summary>
     public class SystemTestServiceTests
     {
@@ -27,6 +30,20 @@ namespace BelsaRio.InherentViscosity.Tests
             var latest = systemTests.GetLatestSystemTest("Linearity");
             Assert.Equal((failed.Id, false, 3), (latest.Id, latest.HasPassed, latest.Count));
             Assert.Equal(1, systemTests.GetLatestSystemTest("Ratio Stability").Count);
+        }
+
+        [Fact]
+        public void ChecksRunInAQueueRun_UnlessTheyRanInThisShift_OrAreAlwaysRun()
+        {
+            // The shift started at midnight.
+            var info = new AnalyzerInfo { SystemTestsResetTime = TimeSpan.Zero };
+
+            Assert.True(AnalyzerUtils.ShouldRunRatioStabilityTest(null, info));
+            Assert.True(AnalyzerUtils.ShouldRunLinearityTest(DateTime.Today.AddDays(-3), info));
+            Assert.True(AnalyzerUtils.ShouldRunRatioStabilityTest(DateTime.Today.AddMinutes(-1), info));
+            Assert.False(AnalyzerUtils.ShouldRunLinearityTest(DateTime.Now, info));
+            info.AlwaysRunLinearityCheck = true;
+            Assert.True(AnalyzerUtils.ShouldRunLinearityTest(DateTime.Now, info));
         }
     }
 }

@@ -12,6 +12,11 @@ namespace BelsaRio.InherentViscosity.Core.Services
         bool IsOpen { get; }
 
         /// <summary>
+        /// Bytes received and not read yet.
+        /// </summary>
+        int BytesToRead { get; }
+
+        /// <summary>
         /// Must run before Open, as it supplies the port name.
         /// </summary>
         void Initialize(string portName);

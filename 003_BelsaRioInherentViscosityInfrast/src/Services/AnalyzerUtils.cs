@@ -80,10 +80,11 @@ namespace BelsaRio.InherentViscosity.Infrastructure.Services
         public static List<string> FindComPorts()
         {
             SelectQuery query = new SelectQuery("SELECT * FROM Win32_SerialPort");
-            ManagementObjectSearcher search = new ManagementObjectSearcher(new ManagementScope(), query);
+            using ManagementObjectSearcher search = new ManagementObjectSearcher(new ManagementScope(), query);
+            using ManagementObjectCollection ports = search.Get();
             var portNames = new List<string>();
 
-            foreach (ManagementObject port in search.Get())
+            foreach (ManagementObject port in ports)
             {
                 // Only ports whose PNPDeviceID contains this id are kept. Every other serial port
                 // on the machine is ignored.
@@ -99,11 +100,12 @@ namespace BelsaRio.InherentViscosity.Infrastructure.Services
         {
 
             SelectQuery query = new SelectQuery("SELECT * FROM Win32_SerialPort");
-            ManagementObjectSearcher search = new ManagementObjectSearcher(new ManagementScope(), query);
+            using ManagementObjectSearcher search = new ManagementObjectSearcher(new ManagementScope(), query);
+            using ManagementObjectCollection ports = search.Get();
 
             // Returns the first matching port in WMI enumeration order, or null if none matches.
             // When several devices are attached, FindComPorts lists them all.
-            foreach (ManagementObject port in search.Get())
+            foreach (ManagementObject port in ports)
             {
                 if (port["PNPDeviceID"].ToString().Contains("VID_2341"))
                 {
@@ -116,10 +118,10 @@ namespace BelsaRio.InherentViscosity.Infrastructure.Services
 
         public static bool ShouldRunRatioStabilityTest(DateTime? lastRanDateTime, AnalyzerInfo analyzerInfo)
         {
-            // Returns false only when the test has not run since the current reset and neither
+            // Returns false only when the test has run since the current shift started and neither
             // AlwaysRunRatioStabilityCheck nor IsRunningSystemTestsStandalone is set. In every
-            // other case it returns true.
-            if ((lastRanDateTime == null || !HasRanSinceShiftStarted(lastRanDateTime.Value, analyzerInfo)) && 
+            // other case, a test that never ran included, it returns true.
+            if ((lastRanDateTime != null && HasRanSinceShiftStarted(lastRanDateTime.Value, analyzerInfo)) && 
                     !analyzerInfo.AlwaysRunRatioStabilityCheck && !analyzerInfo.IsRunningSystemTestsStandalone)
             {
                 return false;
@@ -132,7 +134,7 @@ namespace BelsaRio.InherentViscosity.Infrastructure.Services
 
             // Uses the same rule as the ratio stability check, but the override flag is
             // AlwaysRunLinearityCheck.
-            if ((lastRanDateTime == null || !HasRanSinceShiftStarted(lastRanDateTime.Value, analyzerInfo)) &&
+            if ((lastRanDateTime != null && HasRanSinceShiftStarted(lastRanDateTime.Value, analyzerInfo)) &&
                     !analyzerInfo.AlwaysRunLinearityCheck && !analyzerInfo.IsRunningSystemTestsStandalone)
             {
                 return false;
@@ -143,12 +145,14 @@ namespace BelsaRio.InherentViscosity.Infrastructure.Services
 
         private static bool HasRanSinceShiftStarted(DateTime lastRanDateTime, AnalyzerInfo analyzerInfo) 
         { 
-            // Returns true for a run earlier today before the reset time, or a run yesterday after
-            // it. With a 06:00 reset, a run at 22:00 yesterday or at 05:00 today counts, but one
-            // at 07:00 today does not. A run exactly at the reset time, or older than yesterday,
-            // never counts. The comparison uses local DateTime.Now.
-            if ((lastRanDateTime.TimeOfDay < analyzerInfo.SystemTestsResetTime && lastRanDateTime.Date == DateTime.Now.Date) ||
-                    (lastRanDateTime.TimeOfDay > analyzerInfo.SystemTestsResetTime && lastRanDateTime.Date == DateTime.Now.Date.AddDays(-1))) {
+            // A shift starts each day at the reset time; before that time of day the current shift
+            // is the one that started yesterday. With a 06:00 reset, at 10:00 a run at 07:00 today
+            // counts, but one at 05:00 today or 22:00 yesterday does not; at 03:00 a run at 22:00
+            // yesterday counts. The comparison uses local DateTime.Now.
+            var shiftStarted = DateTime.Now.Date + analyzerInfo.SystemTestsResetTime;
+            if (shiftStarted > DateTime.Now)
+                shiftStarted = shiftStarted.AddDays(-1);
+            if (lastRanDateTime >= shiftStarted) {
                 return true;
             }
 

@@ -18,12 +18,12 @@ namespace BelsaRio.InherentViscosity.Infrastructure.Services
         public async Task<Core.Models.AutoSamplerPosition> CreateAutoSamplerPosition()
         {
             var db = GetDb();
-            // New positions are numbered one past the current row count, so three stored positions
-            // give Position 4; after a deletion the count can repeat an existing number.
-            var count = db.AutoSamplerPositions.Count();
+            // New positions are numbered one past the highest number in use, so positions 1 to 3
+            // give Position 4, and a deletion does not make a number repeat.
+            var maxPosition = db.AutoSamplerPositions.Max(x => (int?)x.Position) ?? 0;
             var position = new Data.Entities.AutoSamplerPosition
             {
-                Position = count + 1,
+                Position = maxPosition + 1,
             };
             db.AutoSamplerPositions.Add(position);
             await Save(db);

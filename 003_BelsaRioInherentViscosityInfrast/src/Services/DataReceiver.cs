@@ -9,7 +9,7 @@ using System.Linq;
 namespace BelsaRio.InherentViscosity.Infrastructure.Services
 {
     /// <summary>
-    /// Reads one newline-terminated JSON packet per call from the serial port, routes it by its
+    /// Reads the newline-terminated JSON packets waiting on the serial port, routes each by its
     /// objectType field, and raises the matching typed event. Any exception during parsing, routing
     /// or a handler is logged, never rethrown.
     /// </summary>
@@ -76,15 +76,15 @@ namespace BelsaRio.InherentViscosity.Infrastructure.Services
         public void ProcessData()
         {
             // Checked again because ProcessData is public and can be called without going through
-            // the DataReceived handler.
-            if (serialPort.IsOpen)
+            // the DataReceived handler. Lines are read until the buffer is empty, because several
+            // packets can arrive together and raise a single DataReceived event.
+            while (serialPort.IsOpen && serialPort.BytesToRead > 0)
             {
                 string line = string.Empty;
                 try
                 {
                     // ReadTo blocks until a newline or the port's read timeout, and the returned
-                    // text excludes the newline. Only one line is consumed per call, so further
-                    // buffered lines wait for a later DataReceived event or ProcessData call.
+                    // text excludes the newline.
                     line = serialPort.ReadTo("\n");
                     if (IsJsonObject(line))
                     {
@@ -96,7 +96,8 @@ namespace BelsaRio.InherentViscosity.Infrastructure.Services
                 {
                     LogError("Serial port read timed out. Try power cycling system.");
                     LogError(exception);
-
+                    // A line still without its newline waits for the next DataReceived event.
+                    break;
                 }
                 catch (Exception exception)
                 {

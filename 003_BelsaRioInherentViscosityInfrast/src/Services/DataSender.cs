@@ -172,7 +172,7 @@ namespace BelsaRio.InherentViscosity.Infrastructure.Services
 
                 if (!string.IsNullOrEmpty(secondDevicePort))
                 {
-                    comPort = discoveredPorts.Where(x => !triedPorts.Any(y => y == x)).FirstOrDefault();
+                    comPort = discoveredPorts.Where(x => x != secondDevicePort).Where(x => !triedPorts.Any(y => y == x)).FirstOrDefault();
                     if (string.IsNullOrEmpty(comPort))
                     {
                         LogInfo($"Could not find COM port for board.");
@@ -196,6 +196,9 @@ namespace BelsaRio.InherentViscosity.Infrastructure.Services
                 }
             }
 
+            // A port left open but not verified is closed, so the attempt below opens it again.
+            ClosePort();
+
             int retries = 0;
             // Up to four attempts. After each failure a port not yet tried is chosen and saved, so
             // a wrong saved port is corrected.
@@ -205,8 +208,6 @@ namespace BelsaRio.InherentViscosity.Infrastructure.Services
                 {
                     LogInfo($"Trying to connect to board via {comPort}.");
 
-                    // If the port is already open, the loop goes on to pick another port, even
-                    // though the current port works.
                     if (!IsConnected)
                     {
                         triedPorts.Add(comPort);
@@ -269,9 +270,9 @@ namespace BelsaRio.InherentViscosity.Infrastructure.Services
                 }
                 else
                 {
-                    // Without a saved port for the other board, the first port found is taken even
-                    // if it has been tried already.
-                    comPort = discoveredPorts.FirstOrDefault();
+                    // Without a saved port for the other board, the first port not tried yet is
+                    // taken.
+                    comPort = discoveredPorts.Where(x => !triedPorts.Any(y => y == x)).FirstOrDefault();
                 }
 
                 if (deviceType == DeviceType.Main)
@@ -329,18 +330,19 @@ namespace BelsaRio.InherentViscosity.Infrastructure.Services
                 }
             }
 
+            // A cancel leaves the token source cancelled, so a fresh one is made before sending;
+            // otherwise every wait would stop at once. Immediate commands need it too.
+            if ((isImmediateCmd || !anyOngoingCommands) && waitForResponseCancellationToken.IsCancellationRequested)
+            {
+                waitForResponseCancellationToken = new CancellationTokenSource();
+            }
+
             if (isImmediateCmd)
             {
                 await SendCommand(packet);
             }
             else if (!anyOngoingCommands)
             {
-                // A cancel leaves the token source cancelled, so a fresh one is made before
-                // sending; otherwise every wait would stop at once.
-                if (waitForResponseCancellationToken.IsCancellationRequested)
-                {
-                    waitForResponseCancellationToken = new CancellationTokenSource();
-                }
                 await SendNextCommand();
             }
         }
@@ -353,9 +355,9 @@ namespace BelsaRio.InherentViscosity.Infrastructure.Services
             {
                 if (priorityCmdsToSend.TryPeek(out EmbeddedCommandPacket packet))
                 {
-                    // Skips re-sending the packet that is already in flight when SendNextCommand
-                    // is reached while it is still being waited on.
-                    if (packet.Id != currentRunningCmd?.Id)
+                    // Sends only when no packet is in flight, and claims that place at once, so
+                    // two callers reaching this together do not both send the head packet.
+                    if (Interlocked.CompareExchange(ref currentRunningCmd, packet, null) == null)
                     {
                         await SendCommand(packet);
                     }
@@ -363,7 +365,7 @@ namespace BelsaRio.InherentViscosity.Infrastructure.Services
             }
             else if (commandPackets.Any() && commandPackets.TryPeek(out EmbeddedCommandPacket packet))
             {
-                if (packet.Id != currentRunningCmd?.Id)
+                if (Interlocked.CompareExchange(ref currentRunningCmd, packet, null) == null)
                 {
                     await SendCommand(packet);
                 }
@@ -387,8 +389,7 @@ namespace BelsaRio.InherentViscosity.Infrastructure.Services
                     LogTrace($"{AnalyzerUtils.GetCommandName(embeddedCommandPacket.Command)} command sent.");
 
                 bool success = false;
-                // ResetDevice is never waited on, so success stays false. The packet is then
-                // neither dequeued nor followed by the next command unless a cancel occurs.
+                // ResetDevice is never waited on, so success stays false.
                 if (embeddedCommandPacket.Command != Commands.ResetDevice.CommandId)
                 {
                     success = await WaitCommandAck(embeddedCommandPacket);
@@ -401,11 +402,15 @@ namespace BelsaRio.InherentViscosity.Infrastructure.Services
 
                 if (!embeddedCommandPacket.IsImmediateCmd)
                 {
-                    currentRunningCmd = null;
+                    // Cleared only while it still holds this packet; after a cancel another
+                    // packet may already be in flight.
+                    Interlocked.CompareExchange(ref currentRunningCmd, null, embeddedCommandPacket);
                 }
 
                 // After a cancel, a new token source is made and the next queued command is
                 // started. Queues emptied by SetupProperties are not touched, so nothing is sent.
+                // A packet that failed or was not waited on is dequeued as well, while it is still
+                // queued, so the commands behind it are still sent; the failure was reported above.
                 if (waitForResponseCancellationToken.IsCancellationRequested)
                 {
                     waitForResponseCancellationToken = new CancellationTokenSource();
@@ -414,7 +419,7 @@ namespace BelsaRio.InherentViscosity.Infrastructure.Services
                         await SendNextCommand();
                     }
                 }
-                else if (success)
+                else if (success || priorityCmdsToSend.Concat(commandPackets).Any(x => x.Id == embeddedCommandPacket.Id))
                 {
                     await ServiceCommandQueue(embeddedCommandPacket);
                 }

@@ -31,7 +31,9 @@ namespace BelsaRio.InherentViscosity.Infrastructure.Services
 			}
 			catch (System.Exception ex)
 			{
+				// Logged, then passed on, so no caller goes on as if the data were saved.
 				this.loggingService.LogError(ex, logToUI: false);
+				throw;
 			}
 		}
 	}

@@ -51,7 +51,8 @@ namespace BelsaRio.InherentViscosity.Infrastructure.Services
                     {
                         // Commands are matched by name because Ids can differ between
                         // installations; an unknown name leaves the step without a command.
-                        y.EmbeddedCommandId = embeddedCommands.FirstOrDefault(z => z.Name == y.EmbeddedCommand.Name)?.Id;
+                        // A step exported without a command has none here either.
+                        y.EmbeddedCommandId = embeddedCommands.FirstOrDefault(z => z.Name == y.EmbeddedCommand?.Name)?.Id;
                         // Cleared so saving links the step to the existing command instead of
                         // inserting the deserialized copy.
                         y.EmbeddedCommand = null;

@@ -687,21 +687,25 @@ namespace BelsaRio.InherentViscosity.Infrastructure.Services
 
         public async Task StopTemperature1Monitor()
         {
+            this.HardwareInfo.IsTemperature1SamplingStarted = false;
             await QueueCommand(Commands.StopTemperature1Monitor);
         }
 
         public async Task StopTemperature2Monitor()
         {
+            this.HardwareInfo.IsTemperature2SamplingStarted = false;
             await QueueCommand(Commands.StopTemperature2Monitor);
         }
 
         public async Task StopTemperature3Monitor()
         {
+            this.HardwareInfo.IsTemperature3SamplingStarted = false;
             await QueueCommand(Commands.StopTemperature3Monitor);
         }
 
         public async Task StopTemperature4Monitor()
         {
+            this.HardwareInfo.IsTemperature4SamplingStarted = false;
             await QueueCommand(Commands.StopTemperature4Monitor);
         }
 
@@ -1255,6 +1259,7 @@ namespace BelsaRio.InherentViscosity.Infrastructure.Services
 
         public async Task StopStirrerHeaterTempMonitor()
         {
+            HardwareInfo.IsStirrerHeaterTempSamplingStarted = false;
             await QueueCommand(Commands.StopStirrerHeaterTempMonitor);
         }
 
@@ -1911,13 +1916,12 @@ namespace BelsaRio.InherentViscosity.Infrastructure.Services
                     case UserSettingKey.PeltierOrHtl:
                         if (Enum.TryParse(value, out PeltierHtl peltierHtl))
                         {
-                            // The type must be set before the branch, because HasHtl and
-                            // HasPeltier are read from it. When switching to HTL, the Peltier is
-                            // stopped. In any other case, a stop is sent for the HTL.
-                            SystemInfo.PeltierHtl = peltierHtl;
+                            // When switching to HTL, the Peltier is stopped. In any other case, a
+                            // stop is sent for the HTL. The stop goes out before the type changes,
+                            // because QueueCommand refuses a command for the other type.
 
                             // Make sure both systems are turned off when this changes:
-                            if (SystemInfo.HasHtl)
+                            if (peltierHtl == PeltierHtl.HTL)
                             {
                                 await PeltierStop();
                             }
@@ -1925,6 +1929,7 @@ namespace BelsaRio.InherentViscosity.Infrastructure.Services
                             {
                                 await HtlStop();
                             }
+                            SystemInfo.PeltierHtl = peltierHtl;
                         }
                         break;
                     case UserSettingKey.HtlSetPoint:

@@ -740,11 +740,25 @@ namespace BelsaRio.InherentViscosity.Infrastructure.Services
             var samplePrepSample = sampleService.GetNextQueuedSample();
             if (samplePrepSample != null)
             {
+                // The method is checked before the sample moves on, so a sample that cannot be
+                // prepped stays queued.
+                var method = embeddedCommandMethodService.GetEmbeddedCommandMethod(UserSettingKey.SamplePrepMethod);
+                if (method == null)
+                {
+                    loggingService.SendUIMessage($"Sample prep method not set.");
+                    OnSamplePrepCompleted();
+                    return;
+                }
+                else if (method.EmbeddedCommandSteps.Count() <= 0)
+                {
+                    loggingService.SendUIMessage($"Sample prep method has no embedded command steps.");
+                    OnSamplePrepCompleted();
+                    return;
+                }
                 AnalyzerInfo.IsPreparingSample = true;
                 AnalyzerInfo.SamplePrepSample = samplePrepSample;
                 await sampleService.SampleToNextStage(samplePrepSample.Id);
                 OnSampleStatusUpdated();
-                var method = embeddedCommandMethodService.GetEmbeddedCommandMethod(UserSettingKey.SamplePrepMethod);
                 loggingService.SendUIMessage($"Preparing {samplePrepSample.Name} sample.");
                 await ExecuteMethod(method, samplePrepSample);
             }
@@ -752,6 +766,18 @@ namespace BelsaRio.InherentViscosity.Infrastructure.Services
             {
                 loggingService.SendUIMessage($"Finished preparing all samples.");
                 var method = embeddedCommandMethodService.GetEmbeddedCommandMethod(UserSettingKey.SamplePrepCompletedMethod);
+                if (method == null)
+                {
+                    loggingService.SendUIMessage($"Sample prep completed method not set.");
+                    OnSamplePrepCompleted();
+                    return;
+                }
+                else if (method.EmbeddedCommandSteps.Count() <= 0)
+                {
+                    loggingService.SendUIMessage($"Sample prep completed method has no embedded command steps.");
+                    OnSamplePrepCompleted();
+                    return;
+                }
                 AnalyzerInfo.IsRunningSamplePrepCompletedMethod = true;
                 await ExecuteMethod(method, samplePrepSample);
             }

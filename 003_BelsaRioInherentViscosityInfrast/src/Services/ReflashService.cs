@@ -112,14 +112,15 @@ namespace BelsaRio.InherentViscosity.Infrastructure.Services
                         FileName = GetAvrdudeExePath(),
                         Arguments = $"-C{GetConfigurationFilePath()} -v -p{AvrDevice} -c{ProgrammerType} -P{safeComPort} -b{BaudRate} -D \"-Uflash:w:{safeHexFilePath}:i\""
                     };
+                    // The two streams are read on separate threads, so the appends take turns.
                     process.OutputDataReceived += new DataReceivedEventHandler((sender, args) =>
                     {
-                        sb.Append(args.Data);
+                        lock (sb) sb.Append(args.Data);
                     });
 
                     process.ErrorDataReceived += new DataReceivedEventHandler((sender, args) =>
                     {
-                        sb.Append(args.Data);
+                        lock (sb) sb.Append(args.Data);
                     });
 
                     loggingService.LogInfo("Starting to flash", false);

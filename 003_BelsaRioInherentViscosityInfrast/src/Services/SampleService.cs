@@ -211,8 +211,9 @@ namespace BelsaRio.InherentViscosity.Infrastructure.Services
             {
                 // Within the batch, each new sample continues from the position given to the
                 // previous one. Samples that are not saved yet cannot be found by the query above.
+                // autoSamplerPosition holds a row Id, so its position number is looked up.
                 lastUsedAutoSamplerPostion = autoSamplerPosition != null
-                    ? autoSamplerPosition
+                    ? db.AutoSamplerPositions.FirstOrDefault(x => x.Id == autoSamplerPosition)?.Position
                     : lastUsedAutoSamplerPostion;
 
                 if (autoIncrementAutoSamplerPostionEnabled)
@@ -552,11 +553,16 @@ namespace BelsaRio.InherentViscosity.Infrastructure.Services
             var sample = db.Samples.Include(x => x.SampleStatus).FirstOrDefault(x => x.Id == sampleId);
 
             // Each call moves the sample forward by one status. The preparation stages only
-            // advance while sample preparation is enabled. A "Completed" sample, or a prep-stage
-            // sample with preparation turned off, is saved unchanged.
+            // advance while sample preparation is enabled; a weighed sample goes straight to
+            // "Ready" while it is off. A "Completed" sample, or a later prep-stage sample with
+            // preparation turned off, is saved unchanged.
             if (sample.SampleStatus.Name == "PreWeigh" && samplePrepEnabled)
             {
                 sample.SampleStatusId = db.SampleStatus.Where(x => x.Name == "Queued").FirstOrDefault().Id;
+            }
+            else if (sample.SampleStatus.Name == "PreWeigh")
+            {
+                sample.SampleStatusId = db.SampleStatus.Where(x => x.Name == "Ready").FirstOrDefault().Id;
             }
             else if (sample.SampleStatus.Name == "Queued" && samplePrepEnabled)
             {

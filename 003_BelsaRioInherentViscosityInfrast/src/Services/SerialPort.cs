@@ -40,6 +40,8 @@ namespace BelsaRio.InherentViscosity.Infrastructure.Services
 
         bool ISerialPort.IsOpen => IsOpen;
 
+        int ISerialPort.BytesToRead => BytesToRead;
+
         void ISerialPort.Open() => Open();
 
         void ISerialPort.Close() => Close();

@@ -53,7 +53,9 @@ namespace BelsaRio.InherentViscosity.Infrastructure.Services
 
             var entity = db.Solvents.FirstOrDefault(x => x.Id == solvent.Id);
 
-            db.Solvents.Remove(entity);
+            // A solvent already removed leaves nothing to delete.
+            if (entity != null)
+                db.Solvents.Remove(entity);
 
             await this.Save(db);
         }
@@ -80,7 +82,7 @@ namespace BelsaRio.InherentViscosity.Infrastructure.Services
                 await this.Save(db);
             }
 
-            return entity.ToModel();
+            return entity?.ToModel();
         }
     }
 }
