@@ -16,8 +16,10 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
+using System.Threading;
 using System.Windows;
 using System.Windows.Media;
+using System.Windows.Threading;
 using BelsaRio.InherentViscosity.Infrastructure.Services;
 using BelsaRio.InherentViscosity.Wpf.PubSubEvents;
 using LineSeries = LiveCharts.Wpf.LineSeries;
@@ -697,8 +699,22 @@ namespace BelsaRio.InherentViscosity.Wpf.ViewModels
         }
         private void ClearChartData()
         {
-            lock (lineSeriesLock)
+            // The data-receive thread holds this lock while it waits for the UI thread, so a
+            // blocking wait for it on the UI thread would hang both. There the lock is only
+            // tried, and the dispatcher queue is run between tries so the data thread can finish
+            // and let it go.
+            var lockTaken = false;
+            try
             {
+                while (!lockTaken)
+                {
+                    Monitor.TryEnter(lineSeriesLock, Application.Current.Dispatcher.CheckAccess() ? 0 : Timeout.Infinite, ref lockTaken);
+                    if (!lockTaken)
+                    {
+                        Application.Current.Dispatcher.Invoke(() => { }, DispatcherPriority.Background);
+                    }
+                }
+
                 Application.Current.Dispatcher.Invoke(() =>
                 {
                     p1Measurements.Clear();
@@ -708,6 +724,13 @@ namespace BelsaRio.InherentViscosity.Wpf.ViewModels
                     lineSeriesP2.ForEach(x => x.Values.Clear());
                     lineSeriesRatio.ForEach(x => x.Values.Clear());
                 });
+            }
+            finally
+            {
+                if (lockTaken)
+                {
+                    Monitor.Exit(lineSeriesLock);
+                }
             }
         }
         private void RemovePoints(LineSeries lineSeries, List<double> measurements = null)
@@ -905,14 +928,18 @@ namespace BelsaRio.InherentViscosity.Wpf.ViewModels
 
                 // The first measurement set seeds the axis bounds, which RecalculateChartAxis then
                 // only widens. The ±0.05 pads the data so extreme points do not sit on the chart
-                // edge. An empty first set makes Min() throw.
+                // edge. An empty first set, for example from an aborted run, keeps the current Y
+                // bounds.
                 if (i == 0)
                 {
                     XAxisMaxValue = measurements[i].Count();
-                    RatioMinValue = measurements[i].Select(x => x.Ratio).Min() - 0.05;
-                    RatioMaxValue = measurements[i].Select(x => x.Ratio).Max() + 0.05;
-                    PressureMinValue = measurements[i].Select(x => x.P2).Min() - 0.05;
-                    PressureMaxValue = measurements[i].Select(x => x.P2).Max() + 0.05;
+                    if (measurements[i].Count > 0)
+                    {
+                        RatioMinValue = measurements[i].Select(x => x.Ratio).Min() - 0.05;
+                        RatioMaxValue = measurements[i].Select(x => x.Ratio).Max() + 0.05;
+                        PressureMinValue = measurements[i].Select(x => x.P2).Min() - 0.05;
+                        PressureMaxValue = measurements[i].Select(x => x.P2).Max() + 0.05;
+                    }
                 }
 
                 // A stored per-sample averaging count overrides the current setting. Turning
@@ -974,6 +1001,12 @@ namespace BelsaRio.InherentViscosity.Wpf.ViewModels
         {
             var count = measurements.Count();
             XAxisMaxValue = XAxisMaxValue < count ? count : XAxisMaxValue;
+
+            // An empty set has no values to widen the bounds with.
+            if (count == 0)
+            {
+                return;
+            }
 
             var newNumber = measurements.Select(x => x.Ratio).Min() - 0.05;
             RatioMinValue = RatioMinValue > newNumber ? newNumber : RatioMinValue;

@@ -88,14 +88,14 @@ namespace BelsaRio.InherentViscosity.Wpf.ViewModels {
 
         public DateTime SampleStartDate {
             get { return sampleStartDate; }
-            // Any change reloads the list with wash samples included, whatever the show/hide
+            // Any change reloads the list, keeping or dropping wash samples as the show/hide
             // toggle says.
-            set { SetProperty(ref sampleStartDate, value, async () => await PopulateSamples(true)); }
+            set { SetProperty(ref sampleStartDate, value, async () => await PopulateSamples(isShowingWashSamples)); }
         }
 
         public DateTime SampleStopDate {
             get { return sampleStopDate; }
-            set { SetProperty(ref sampleStopDate, value, async () => await PopulateSamples(true)); }
+            set { SetProperty(ref sampleStopDate, value, async () => await PopulateSamples(isShowingWashSamples)); }
         }
 
         public string ViscosityCalculationMethod {
@@ -175,12 +175,12 @@ namespace BelsaRio.InherentViscosity.Wpf.ViewModels {
         private void SetupEvents() {
             // Reloads are marshalled to the UI thread because PopulateSamples touches the bound
             // collection.
-            eventAggregator.GetEvent<SamplesCollectionUpdated>().Subscribe(async (x) => await PopulateSamples(), ThreadOption.UIThread);
+            eventAggregator.GetEvent<SamplesCollectionUpdated>().Subscribe(async (x) => await PopulateSamples(isShowingWashSamples), ThreadOption.UIThread);
             // The payload picks between stored statistics (true) and freshly recalculated ones
             // (false) for every later reload.
             eventAggregator.GetEvent<RecalculateIv>().Subscribe(async (showOriginal) => {
                 isShowingOriginalSamples = showOriginal;
-                await PopulateSamples();
+                await PopulateSamples(isShowingWashSamples);
             }, ThreadOption.UIThread);
             // Detach before attach so a repeated call cannot register the handler twice.
             inherentViscosityAnalyzer.SampleAnalysisCompleted -= InherentViscosityAnalyzer_SampleAnalysisCompleted;
@@ -200,7 +200,7 @@ namespace BelsaRio.InherentViscosity.Wpf.ViewModels {
         private void InherentViscosityAnalyzer_SampleAnalysisCompleted(object sender, EventArgs e) {
             // This call is not awaited, so the reload runs in the background and any exception it
             // throws is not observed here.
-            PopulateSamples();
+            PopulateSamples(isShowingWashSamples);
         }
 
         /// <summary>
@@ -229,8 +229,8 @@ namespace BelsaRio.InherentViscosity.Wpf.ViewModels {
         private async Task OnShowHideWashSamples() {
             isShowingWashSamples = !isShowingWashSamples;
             WashSampleBtnContent = isShowingWashSamples ? "Hide Wash Samples" : "Show Wash Samples";
-            // The new toggle state is passed through so the reload honours it. Other reload paths
-            // default to including wash samples.
+            // The new toggle state is passed through so the reload honours it, as every other
+            // reload path does.
             await PopulateSamples(isShowingWashSamples);
         }
 
@@ -258,22 +258,25 @@ namespace BelsaRio.InherentViscosity.Wpf.ViewModels {
         };
 
         /// <summary>
-        /// Each date setter triggers its own reload, so stepping a day runs two reloads back to
-        /// back.
+        /// Each date setter triggers its own reload, so the start date is written to its field and
+        /// only announced. Moving both dates then runs one reload, from the stop date's setter.
         /// </summary>
         private void OnDateFilterNextDay() {
-            SampleStartDate = SampleStartDate.AddDays(1);
+            sampleStartDate = sampleStartDate.AddDays(1);
+            RaisePropertyChanged(nameof(SampleStartDate));
             SampleStopDate = SampleStopDate.AddDays(1);
         }
 
         private void OnDateFilterPreviousDay() {
-            SampleStartDate = SampleStartDate.AddDays(-1);
+            sampleStartDate = sampleStartDate.AddDays(-1);
+            RaisePropertyChanged(nameof(SampleStartDate));
             SampleStopDate = SampleStopDate.AddDays(-1);
         }
 
         private void OnDateFilterCurrentDay() {
             // Uses the current time rather than midnight for both ends of the range.
-            SampleStartDate = DateTime.Now;
+            sampleStartDate = DateTime.Now;
+            RaisePropertyChanged(nameof(SampleStartDate));
             SampleStopDate = DateTime.Now;
         }
         /// <summary>

@@ -369,14 +369,15 @@ namespace BelsaRio.InherentViscosity.Wpf.ViewModels
         }
 
         /// <summary>
-        /// A shift starts each day at SystemTestsResetTime. A run counts if it was today after that
-        /// time, or yesterday after that time. With a 06:00 reset, a run at 22:00 yesterday counts
-        /// and one at 05:00 today does not.
+        /// A shift starts each day at SystemTestsResetTime, so the current one began at today's
+        /// reset time, or at yesterday's while today's has not come yet. A run counts if it was at
+        /// or after that start. With a 06:00 reset, at 10:00 a run at 07:00 today counts and one at
+        /// 22:00 yesterday does not. At 05:00 runs at 22:00 yesterday and 01:00 today both count.
         /// </summary>
         private bool HasRanSinceShiftStarted(DateTime lastRanDateTime)
         {
-            if ((inherentViscosityAnalyzer.AnalyzerInfo.SystemTestsResetTime < lastRanDateTime.TimeOfDay && lastRanDateTime.Date == DateTime.Now.Date) ||
-                (lastRanDateTime.TimeOfDay > inherentViscosityAnalyzer.AnalyzerInfo.SystemTestsResetTime && lastRanDateTime.Date == DateTime.Now.Date.AddDays(-1)))
+            var shiftStart = DateTime.Today + inherentViscosityAnalyzer.AnalyzerInfo.SystemTestsResetTime;
+            if (lastRanDateTime >= (DateTime.Now >= shiftStart ? shiftStart : shiftStart.AddDays(-1)))
             {
                 return true;
             }

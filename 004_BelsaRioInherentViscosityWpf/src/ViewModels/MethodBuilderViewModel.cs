@@ -138,8 +138,8 @@ namespace BelsaRio.InherentViscosity.Wpf.ViewModels
             {
                 // The callback runs only when the value actually changes. Choosing a method shows
                 // the name box, but the delete/duplicate buttons and the step table only appear
-                // once the method has a non-empty name. Clearing the selection hides both panels
-                // without collapsing them.
+                // while the method has a non-empty name. Clearing the selection disables both
+                // buttons and hides both panels without collapsing them.
                 SetProperty(ref selectedEmbeddedCmdMethod, value, () =>
                 {
                     if (value != null)
@@ -152,9 +152,17 @@ namespace BelsaRio.InherentViscosity.Wpf.ViewModels
                             DuplicateBtnEnable = true;
                             EmbeddedCmdMethodTbl = Visibility.Visible;
                         }
+                        else
+                        {
+                            DeleteBtnEnable = false;
+                            DuplicateBtnEnable = false;
+                            EmbeddedCmdMethodTbl = Visibility.Hidden;
+                        }
                     }
                     else
                     {
+                        DeleteBtnEnable = false;
+                        DuplicateBtnEnable = false;
                         EmbeddedCmdNameTxtBox = Visibility.Hidden;
                         EmbeddedCmdMethodTbl = Visibility.Hidden;
                     }
@@ -416,22 +424,19 @@ namespace BelsaRio.InherentViscosity.Wpf.ViewModels
         #endregion
 
         #region DragDrop Events
-        async void IDropTarget.DragOver(IDropInfo dropInfo)
+        void IDropTarget.DragOver(IDropInfo dropInfo)
         {
-            await Task.Run(() =>
-            {
-                var sourceItem = dropInfo.Data as BindableEmbeddedCommandStep;
-                var targetItem = dropInfo.TargetItem as BindableEmbeddedCommandStep;
+            var sourceItem = dropInfo.Data as BindableEmbeddedCommandStep;
+            var targetItem = dropInfo.TargetItem as BindableEmbeddedCommandStep;
 
-                if (sourceItem != null && targetItem != null)
-                {
-                    // A highlight adorner and Copy effect are set only when both the dragged data
-                    // and the item under the pointer are steps. Otherwise Effects is left as it
-                    // is.
-                    dropInfo.DropTargetAdorner = DropTargetAdorners.Highlight;
-                    dropInfo.Effects = DragDropEffects.Copy;
-                }
-            });
+            if (sourceItem != null && targetItem != null)
+            {
+                // A highlight adorner and Copy effect are set only when both the dragged data
+                // and the item under the pointer are steps. Otherwise Effects is left as it
+                // is. They are set before returning, because the drag library reads them then.
+                dropInfo.DropTargetAdorner = DropTargetAdorners.Highlight;
+                dropInfo.Effects = DragDropEffects.Copy;
+            }
         }
         /// <summary>
         /// Drop does not check that the source and target are steps before using them. A drop of

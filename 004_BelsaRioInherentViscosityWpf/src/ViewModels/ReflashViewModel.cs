@@ -119,14 +119,22 @@ namespace BelsaRio.InherentViscosity.Wpf.ViewModels
 
                 var process = new Process();
                 // Output and error lines are appended as they arrive, so both streams end up in
-                // one log.
+                // one log. The two streams arrive on their own threads, so each append is made
+                // under one lock and neither overwrites the other.
+                var debugMessagesLock = new object();
                 process.OutputDataReceived += new DataReceivedEventHandler((sender, args) =>
                 {
-                    DebugMessages = DebugMessages + args.Data + Environment.NewLine;
+                    lock (debugMessagesLock)
+                    {
+                        DebugMessages = DebugMessages + args.Data + Environment.NewLine;
+                    }
                 });
                 process.ErrorDataReceived += new DataReceivedEventHandler((sender, args) =>
                 {
-                    DebugMessages = DebugMessages + args.Data + Environment.NewLine;
+                    lock (debugMessagesLock)
+                    {
+                        DebugMessages = DebugMessages + args.Data + Environment.NewLine;
+                    }
                 });
 
                 // Passed by ref so the service uses this process, with its output handlers already

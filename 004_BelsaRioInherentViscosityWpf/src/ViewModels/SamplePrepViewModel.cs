@@ -527,10 +527,11 @@ namespace BelsaRio.InherentViscosity.Wpf.ViewModels
                 {
                     BalanceWeight = weight;
                     balanceReadings.Add(weight);
-                    // The window keeps at least 20 readings, or the configured stability count if
-                    // that is larger. The empty-vial check can then always see ten readings, and
-                    // the stability check can see its full span.
-                    if (balanceReadings.Count > Math.Max(20, numberOfBalanceReadingsToEnsureStabilityDuringPrepping))
+                    // The window keeps at least 20 readings, or one more than the configured
+                    // stability count if that is larger. The empty-vial check can then always see
+                    // ten readings, and the stability check, which needs more readings than its
+                    // count, can pass.
+                    if (balanceReadings.Count > Math.Max(20, numberOfBalanceReadingsToEnsureStabilityDuringPrepping + 1))
                     {
                         balanceReadings.RemoveAt(0);
                     }

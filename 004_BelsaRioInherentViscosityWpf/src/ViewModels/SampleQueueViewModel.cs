@@ -831,19 +831,17 @@ namespace BelsaRio.InherentViscosity.Wpf.ViewModels
 
         /// <summary>
         /// A drop is allowed only between two sample rows. Any other source or target keeps the
-        /// default, which is no drop.
+        /// default, which is no drop. The effect is set before returning, because the drag library
+        /// reads it then.
         /// </summary>
-        async void IDropTarget.DragOver(IDropInfo dropInfo)
+        void IDropTarget.DragOver(IDropInfo dropInfo)
         {
-            await Task.Run(() =>
+            if (dropInfo.Data is BindableSample sourceItem &&
+                dropInfo.TargetItem is BindableSample targetItem)
             {
-                if (dropInfo.Data is BindableSample sourceItem &&
-                    dropInfo.TargetItem is BindableSample targetItem)
-                {
-                    dropInfo.DropTargetAdorner = DropTargetAdorners.Highlight;
-                    dropInfo.Effects = DragDropEffects.Copy;
-                }
-            });
+                dropInfo.DropTargetAdorner = DropTargetAdorners.Highlight;
+                dropInfo.Effects = DragDropEffects.Copy;
+            }
         }
 
         /// <summary>

@@ -118,8 +118,9 @@ namespace BelsaRio.InherentViscosity.Wpf.ViewModels
         public BindableUser SelectedUser
         {
             get { return selectedUser; }
-            // User deletion is enabled by selection alone. No role check is made here.
-            set { SetProperty(ref selectedUser, value, () => { DeleteSelectedUserEnable = selectedUser != null; }); }
+            // Deleting a user needs the same as a solvent or vial position: a selection plus an
+            // advanced current user.
+            set { SetProperty(ref selectedUser, value, () => { DeleteSelectedUserEnable = selectedUser != null && currentUserProvider.GetCurrentUser()?.IsAdvancedUser is true; }); }
         }
         /// <summary>
         /// Until a user change arrives, only the lowest role is offered.
@@ -241,30 +242,6 @@ namespace BelsaRio.InherentViscosity.Wpf.ViewModels
             await Task.Run(async () =>
             {
                 var userSettingGroups = await userSettingGroupService.GetUserSettingGroups();
-                // Application.Current can be null, for example during shutdown. In that case the
-                // clear is skipped and no new groups are added.
-                Application.Current?.Dispatcher.Invoke(() => UserSettingGroups.Clear());
-                // Each group is added in its own dispatcher call that is not awaited, so the
-                // method can finish before the UI collection is filled. These adds can also
-                // interleave with the method-option and solvent-option additions made below on the
-                // same model objects.
-                userSettingGroups.ForEach(async x => await Application.Current?.Dispatcher.InvokeAsync(() =>
-                    {
-                        // A group whose name contains the inactive temperature mode is hidden.
-                        // With the setting at HTL, a group named "Peltier Settings" is hidden and
-                        // a group with neither word stays shown. The match ignores case.
-                        if ((userSettingService.GetPeltierOrHtlSetting() == PeltierHtl.HTL && x.Name.ToLower().Contains(PeltierHtl.Peltier.ToString().ToLower())) ||
-                            (userSettingService.GetPeltierOrHtlSetting() == PeltierHtl.Peltier && x.Name.ToLower().Contains(PeltierHtl.HTL.ToString().ToLower())))
-                        {
-                            x.IsHidden = true;
-                        }
-                        else
-                        {
-                            x.IsHidden = false;
-                        }
-                        UserSettingGroups.Add(new BindableUserSettingGroup(x, userSettingService, currentUserProvider));
-                    }));
-
                 var methodKeys = new List<string>
                 {
                     nameof(UserSettingKey.FirstLoadingMethod),
@@ -289,16 +266,42 @@ namespace BelsaRio.InherentViscosity.Wpf.ViewModels
                 var solventOptions = solventService.GetSolvents().Select(x => new UserSettingOptionValue { Key = x.Name, Value = x.Id.ToString() }).ToList();
                 // This expects exactly one setting keyed SolventBeingUsed across all groups. If
                 // none exists, FirstOrDefault returns null and the call throws inside the background
-                // task.
+                // task, before the groups are shown.
                 userSettingGroups.SelectMany(x => x.UserSettings).FirstOrDefault(y => y.Key == nameof(UserSettingKey.SolventBeingUsed)).UserSettingOptionValues.AddRange(solventOptions);
+
+                // The groups are shown only once their method and solvent options are filled in
+                // above. The clear and all the adds are made in one dispatcher call, so a reload
+                // that overlaps this one cannot interleave with them. Application.Current can be
+                // null, for example during shutdown. In that case the list is left as it is.
+                Application.Current?.Dispatcher.Invoke(() =>
+                {
+                    UserSettingGroups.Clear();
+                    userSettingGroups.ForEach(x =>
+                    {
+                        // A group whose name contains the inactive temperature mode is hidden.
+                        // With the setting at HTL, a group named "Peltier Settings" is hidden and
+                        // a group with neither word stays shown. The match ignores case.
+                        if ((userSettingService.GetPeltierOrHtlSetting() == PeltierHtl.HTL && x.Name.ToLower().Contains(PeltierHtl.Peltier.ToString().ToLower())) ||
+                            (userSettingService.GetPeltierOrHtlSetting() == PeltierHtl.Peltier && x.Name.ToLower().Contains(PeltierHtl.HTL.ToString().ToLower())))
+                        {
+                            x.IsHidden = true;
+                        }
+                        else
+                        {
+                            x.IsHidden = false;
+                        }
+                        UserSettingGroups.Add(new BindableUserSettingGroup(x, userSettingService, currentUserProvider));
+                    });
+                });
             });
         }
 
         private async Task OnAddNewUser()
         {
-            // Each new account starts active with the "User" role and fixed default credentials.
-            // It is then listed after a full reload.
-            await userService.CreateUser(new User { IsActive = true, Password = "12345678", Role = "User", UserName = "new user" });
+            // Each new account starts active with the "User" role and a random password that nobody
+            // knows, so it cannot be logged into until an advanced user types a password for it in
+            // the grid. It is then listed after a full reload.
+            await userService.CreateUser(new User { IsActive = true, Password = Guid.NewGuid().ToString("N"), Role = "User", UserName = "new user" });
             await PopulateUsers();
         }
 
