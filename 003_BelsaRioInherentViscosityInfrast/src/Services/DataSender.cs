@@ -400,17 +400,19 @@ namespace BelsaRio.InherentViscosity.Infrastructure.Services
                     }
                 }
 
-                if (!embeddedCommandPacket.IsImmediateCmd)
+                // A packet that failed or was not waited on is dequeued as well, while it is still
+                // queued, so the commands behind it are still sent; the failure was reported above.
+                bool isServiced = !waitForResponseCancellationToken.IsCancellationRequested
+                    && (success || priorityCmdsToSend.Concat(commandPackets).Any(x => x.Id == embeddedCommandPacket.Id));
+                if (!embeddedCommandPacket.IsImmediateCmd && !isServiced)
                 {
                     // Cleared only while it still holds this packet; after a cancel another
-                    // packet may already be in flight.
+                    // packet may already be in flight. A serviced packet is cleared once dequeued.
                     Interlocked.CompareExchange(ref currentRunningCmd, null, embeddedCommandPacket);
                 }
 
                 // After a cancel, a new token source is made and the next queued command is
                 // started. Queues emptied by SetupProperties are not touched, so nothing is sent.
-                // A packet that failed or was not waited on is dequeued as well, while it is still
-                // queued, so the commands behind it are still sent; the failure was reported above.
                 if (waitForResponseCancellationToken.IsCancellationRequested)
                 {
                     waitForResponseCancellationToken = new CancellationTokenSource();
@@ -419,7 +421,7 @@ namespace BelsaRio.InherentViscosity.Infrastructure.Services
                         await SendNextCommand();
                     }
                 }
-                else if (success || priorityCmdsToSend.Concat(commandPackets).Any(x => x.Id == embeddedCommandPacket.Id))
+                else if (isServiced)
                 {
                     await ServiceCommandQueue(embeddedCommandPacket);
                 }
@@ -629,6 +631,9 @@ namespace BelsaRio.InherentViscosity.Infrastructure.Services
                     throw new Exception($"Trying to dequeue ({lastCmdSent.Command}) when Command queues are empty. Review queue/dequeue logic.");
                 }
             }
+
+            // The place in flight is freed only now, so no caller sends the finished packet again.
+            Interlocked.CompareExchange(ref currentRunningCmd, null, lastCmdSent);
 
             // Sending the next command from here chains the queue. Each successful send starts the
             // next one until both queues are empty.
