@@ -76,7 +76,7 @@ namespace BelsaRio.InherentViscosity.Core.Constants
 		/// </summary>
 		public static bool IsAutoSamplerCmd(short commandId)
 		{
-			var syringePumpCmds = new HashSet<short>
+			var autoSamplerCmds = new HashSet<short>
 			{
 				MoveAutoSamplerX.CommandId,
 				MoveAutoSamplerY.CommandId,
@@ -89,7 +89,7 @@ namespace BelsaRio.InherentViscosity.Core.Constants
 				AutoSamplerClearQueue.CommandId
 			};
 
-			return syringePumpCmds.Contains(commandId);
+			return autoSamplerCmds.Contains(commandId);
 		}
 
 		/// <summary>
@@ -98,7 +98,7 @@ namespace BelsaRio.InherentViscosity.Core.Constants
 		/// </summary>
 		public static bool IsPeltierCmd(short commandId)
 		{
-			var syringePumpCmds = new HashSet<short>
+			var peltierCmds = new HashSet<short>
 			{
 				PeltierStart.CommandId,
 				PeltierStop.CommandId,
@@ -109,7 +109,7 @@ namespace BelsaRio.InherentViscosity.Core.Constants
 				SetPeltierMode.CommandId,
 			};
 
-			return syringePumpCmds.Contains(commandId);
+			return peltierCmds.Contains(commandId);
 		}
 
 		/// <summary>
@@ -118,7 +118,7 @@ namespace BelsaRio.InherentViscosity.Core.Constants
 		/// </summary>
 		public static bool IsHtlCmd(short commandId)
 		{
-			var syringePumpCmds = new HashSet<short>
+			var htlCmds = new HashSet<short>
 			{
 				HtlStart.CommandId,
 				HtlStop.CommandId,
@@ -130,7 +130,7 @@ namespace BelsaRio.InherentViscosity.Core.Constants
 				SetHtlSystemVoltage.CommandId,
 			};
 
-			return syringePumpCmds.Contains(commandId);
+			return htlCmds.Contains(commandId);
 		}
 		#endregion
 
