@@ -5,8 +5,8 @@ namespace BelsaRio.InherentViscosity.Core.Constants;
 /// </summary>
 public enum HeaterDutyCycles
 {
-    DUTYCYLE_25 = 25,
-    DUTYCYLE_50 = 50,
-    DUTYCYLE_75 = 75,
-    DUTYCYLE_100 = 100
+    DUTYCYCLE_25 = 25,
+    DUTYCYCLE_50 = 50,
+    DUTYCYCLE_75 = 75,
+    DUTYCYCLE_100 = 100
 }

@@ -6,5 +6,5 @@ namespace BelsaRio.InherentViscosity.Core.Constants;
 public enum SystemVoltages
 {
     VOLTAGE_120 = 120,
-    VOTALGE_240 = 240
+    VOLTAGE_240 = 240
 }
