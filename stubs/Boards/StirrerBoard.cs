@@ -34,7 +34,7 @@ namespace BelsaRio.InherentViscosity.Stubs.Boards
                 runningMotors.Remove((int)Number(command, 0));
             else if (id == Commands.StopAllStirrerMotors.CommandId)
                 runningMotors.Clear();
-            else if (id == Commands.GetStirrerCurrerntDraw.CommandId)
+            else if (id == Commands.GetStirrerCurrentDraw.CommandId)
                 Reply("stirrerCurrent", IdleCurrent + MotorCurrent * runningMotors.Count);
             else if (id == Commands.StartStirrerHeaterTempMonitor.CommandId)
                 StartStream("heater", "temperature", (int)Number(command, 0),

@@ -1211,7 +1211,7 @@ namespace BelsaRio.InherentViscosity.Core.Constants
 			IsImmediateCmd = false,
 		};
 
-		public static EmbeddedCommand GetStirrerCurrerntDraw = new EmbeddedCommand
+		public static EmbeddedCommand GetStirrerCurrentDraw = new EmbeddedCommand
 		{
 			Name = "Get Stirrer Current Draw",
 			CommandId = 0x0107,//263

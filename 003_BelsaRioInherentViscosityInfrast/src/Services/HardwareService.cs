@@ -1314,7 +1314,7 @@ namespace BelsaRio.InherentViscosity.Infrastructure.Services
 
         public async Task GetStirrerCurrentDraw()
         {
-            await QueueCommand(Commands.GetStirrerCurrerntDraw);
+            await QueueCommand(Commands.GetStirrerCurrentDraw);
         }
 
         /// <summary>
