@@ -58,7 +58,7 @@ namespace BelsaRio.InherentViscosity.Core.DataTransferObjects
         /// 120 measurements. A zero period divides to Infinity, and the int cast of that is
         /// undefined.
         /// </summary>
-        public int MaxNumOfMeasToAchiveAnyState => (int)Math.Round(1 / AcquisitionSamplingPeriod * MaximumLengthOfTimeToAchieveAnyState);
+        public int MaxNumOfMeasToAchieveAnyState => (int)Math.Round(1 / AcquisitionSamplingPeriod * MaximumLengthOfTimeToAchieveAnyState);
 
         public int NumberOfBaselineMeasurements { get; set; }
         public int NumberOfTransitionMeasurements { get; set; }

@@ -961,7 +961,7 @@ namespace BelsaRio.InherentViscosity.Infrastructure.Services
 
         /// <summary>
         /// The check succeeds once AnalyzerUtils judges the collected readings as running. It gives
-        /// up after MaxNumOfMeasToAchiveAnyState readings. Failure results are only raised during
+        /// up after MaxNumOfMeasToAchieveAnyState readings. Failure results are only raised during
         /// standalone tests.
         /// </summary>
         private async Task EnsureSolventPumpRunning(Measurement measurement)
@@ -983,7 +983,7 @@ namespace BelsaRio.InherentViscosity.Infrastructure.Services
                     loggingService.SendUIMessage("Solvent pump is running. Running system prechecks.");
                     await RunSystemPreChecks(SystemState.EnsureRatioStability);
                 }
-                else if (AnalyzerInfo.SolventPumpMeasurements.Count() >= hardwareService.SystemInfo.MaxNumOfMeasToAchiveAnyState)
+                else if (AnalyzerInfo.SolventPumpMeasurements.Count() >= hardwareService.SystemInfo.MaxNumOfMeasToAchieveAnyState)
                 {
                     AnalyzerInfo.CurrentState = SystemState.Idle;
                     await hardwareService.StopAcquisition();
@@ -1012,7 +1012,7 @@ namespace BelsaRio.InherentViscosity.Infrastructure.Services
                 AnalyzerInfo.RatioStabilityMeasurements.Add(measurement);
                 // The timeout check runs before the stability check, so the reading that reaches
                 // the limit fails even if it would have been stable.
-                if (AnalyzerInfo.RatioStabilityMeasurements.Count() >= hardwareService.SystemInfo.MaxNumOfMeasToAchiveAnyState)
+                if (AnalyzerInfo.RatioStabilityMeasurements.Count() >= hardwareService.SystemInfo.MaxNumOfMeasToAchieveAnyState)
                 {
                     await hardwareService.StopAcquisition();
                     AnalyzerInfo.IsRunningRatioStabilityTest = false;
@@ -1178,7 +1178,7 @@ namespace BelsaRio.InherentViscosity.Infrastructure.Services
                 // This indexes the slot for the current speed. The index goes up after each stable
                 // set and is used before the final state calculates linearity.
                 AnalyzerInfo.LinearityMeasurements[AnalyzerInfo.IndexOfLinearityMeasurement].Add(measurement);
-                if (AnalyzerInfo.LinearityMeasurements[AnalyzerInfo.IndexOfLinearityMeasurement].Count() >= hardwareService.SystemInfo.MaxNumOfMeasToAchiveAnyState)
+                if (AnalyzerInfo.LinearityMeasurements[AnalyzerInfo.IndexOfLinearityMeasurement].Count() >= hardwareService.SystemInfo.MaxNumOfMeasToAchieveAnyState)
                 {
                     await hardwareService.StopAcquisition();
                     AnalyzerInfo.IsRunningLinearityTest = false;
