@@ -1,3 +1,5 @@
+using BelsaRio.InherentViscosity.Core.Constants;
+
 namespace BelsaRio.InherentViscosity.Core.Models
 {
     public class User : BaseModel
@@ -10,9 +12,9 @@ namespace BelsaRio.InherentViscosity.Core.Models
         /// Role matching is exact and case-sensitive, and an inactive user or a null Role gets
         /// every flag false.
         /// </summary>
-        public bool IsSuperuser => Role == "Superuser" && IsActive;
-        public bool IsAdmin => Role == "Admin" && IsActive;
-        public bool IsUser => Role == "User" && IsActive;
+        public bool IsSuperuser => Role == Roles.SuperUser && IsActive;
+        public bool IsAdmin => Role == Roles.Admin && IsActive;
+        public bool IsUser => Role == Roles.User && IsActive;
         public bool IsAdvancedUser => (IsAdmin || IsSuperuser) && IsActive;
 
         
