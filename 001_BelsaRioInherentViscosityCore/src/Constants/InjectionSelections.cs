@@ -17,23 +17,21 @@ namespace BelsaRio.InherentViscosity.Core.Constants
         /// </summary>
         public static List<string> GetAllSelections()
         {
-            var list = new List<string>
+            return new List<string>
             {
                 Injection1,
                 Injection2,
                 AllInjections
             };
-            return list;
         }
 
         public static List<string> GetSingleInjections()
         {
-            var list = new List<string>
+            return new List<string>
             {
                 Injection1,
                 Injection2
             };
-            return list;
         }
     }
 }
