@@ -15,7 +15,7 @@ public interface IDbToCsvService
     /// <summary>
     /// Writes several samples into one file at the given full path.
     /// </summary>
-    Task WriteSampleStatistics(List<Sample> sample, string fullFilePath );
+    Task WriteSampleStatistics(List<Sample> samples, string fullFilePath );
     
     void WriteLinearityStatistic(LinearityStatistic linearityStatistic);
 }

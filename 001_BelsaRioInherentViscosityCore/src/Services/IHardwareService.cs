@@ -199,10 +199,9 @@ namespace BelsaRio.InherentViscosity.Core.Services
         Task GetPidConstants(DeviceType deviceType);
 
         /// <summary>
-        /// Sets the maximum acceptable temperature difference even though the parameter is named
-        /// minimum.
+        /// Sets the maximum acceptable temperature difference.
         /// </summary>
-        Task SetMaximumAcceptableTempDiff(double minimumAcceptableTempDiff);
+        Task SetMaximumAcceptableTempDiff(double maximumAcceptableTempDiff);
 
         Task SetHeaterSetPoint(double setPoint);
 
