@@ -17,14 +17,14 @@ namespace BelsaRio.InherentViscosity.Data.Seeding
 			SampleStatus[] seedSampleStatuses = GetSampleStatuses();
 
 			// Seeded statuses that are not in the database yet
-			var cToAdd = seedSampleStatuses.Where(x => !context.SampleStatus.Any(y => y.Name == x.Name)).ToList();
+			var sampleStatusesToAdd = seedSampleStatuses.Where(x => !context.SampleStatus.Any(y => y.Name == x.Name)).ToList();
 
-			context.SampleStatus.AddRange(cToAdd);
+			context.SampleStatus.AddRange(sampleStatusesToAdd);
 
 			// Database statuses that are not among the seeded statuses
-			var cToRemove = context.SampleStatus.ToList().Where(x => !seedSampleStatuses.Any(y => y.Name == x.Name)).ToList();
+			var sampleStatusesToRemove = context.SampleStatus.ToList().Where(x => !seedSampleStatuses.Any(y => y.Name == x.Name)).ToList();
 
-			context.SampleStatus.RemoveRange(cToRemove);
+			context.SampleStatus.RemoveRange(sampleStatusesToRemove);
 		}
 
 		public static SampleStatus[] GetSampleStatuses()
