@@ -15,15 +15,15 @@ namespace BelsaRio.InherentViscosity.Data.Seeding
 			{
 				User[] seedUsers = GetUsers();
 
-				foreach (User demo in seedUsers)
+				foreach (User seedUser in seedUsers)
 				{
 					// This skips names already taken, so a rerun with no Superuser adds only the
 					// missing accounts.
-					if (context.Users.Where(x => x.UserName == demo.UserName).FirstOrDefault() == null)
+					if (context.Users.Where(x => x.UserName == seedUser.UserName).FirstOrDefault() == null)
 					{
 						// Passwords are stored hashed, as UserService stores them.
-						demo.Password = User.HashPassword(demo.Password);
-						context.Users.Add(demo);
+						seedUser.Password = User.HashPassword(seedUser.Password);
+						context.Users.Add(seedUser);
 					}
 				}
 			}
