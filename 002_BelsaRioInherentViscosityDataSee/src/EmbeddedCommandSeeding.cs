@@ -92,19 +92,19 @@ namespace BelsaRio.InherentViscosity.Data.Seeding
                             embeddedCommandParameter.Type           = seedEmbeddedCommandParameter.Type;
                             embeddedCommandParameter.HasOptionValues = seedEmbeddedCommandParameter.HasOptionValues;
 
-                            foreach (var seedEmbeddedCommandParamterOptionValue in seedEmbeddedCommandParameter.EmbeddedCommandParameterOptionValues ?? Enumerable.Empty<EmbeddedCommandParameterOptionValue>())
+                            foreach (var seedEmbeddedCommandParameterOptionValue in seedEmbeddedCommandParameter.EmbeddedCommandParameterOptionValues ?? Enumerable.Empty<EmbeddedCommandParameterOptionValue>())
                             {
-                                var embeddedCommandParameterOptionValue = embeddedCommandParameter.EmbeddedCommandParameterOptionValues.FirstOrDefault(x => x.Name == seedEmbeddedCommandParamterOptionValue.Name);
+                                var embeddedCommandParameterOptionValue = embeddedCommandParameter.EmbeddedCommandParameterOptionValues.FirstOrDefault(x => x.Name == seedEmbeddedCommandParameterOptionValue.Name);
 
                                 if(embeddedCommandParameterOptionValue == null)
                                 {
-                                    embeddedCommandParameter.EmbeddedCommandParameterOptionValues.Add(seedEmbeddedCommandParamterOptionValue);
+                                    embeddedCommandParameter.EmbeddedCommandParameterOptionValues.Add(seedEmbeddedCommandParameterOptionValue);
                                 }
                                 else
                                 {
                                     // Option values are matched by Name. Only Value is copied, so
                                     // a stored option keeps its row while its device code changes.
-                                    embeddedCommandParameterOptionValue.Value = seedEmbeddedCommandParamterOptionValue.Value;
+                                    embeddedCommandParameterOptionValue.Value = seedEmbeddedCommandParameterOptionValue.Value;
                                 }
                             }
 
@@ -139,7 +139,7 @@ namespace BelsaRio.InherentViscosity.Data.Seeding
             // The parameter objects declared here serve as templates. Each command wraps them in
             // new EmbeddedCommandParameter(...), so a command never shares one parameter instance
             // with another command.
-            var motorNumberEmbeddedCommandParamter = new EmbeddedCommandParameter
+            var motorNumberEmbeddedCommandParameter = new EmbeddedCommandParameter
             {
                 Name                            = "Motor Number",
                 Type                            = typeof(int).ToString(),
@@ -153,7 +153,7 @@ namespace BelsaRio.InherentViscosity.Data.Seeding
                 }
             };
 
-            var syringeDeviceEmbeddedCommandParamter = new EmbeddedCommandParameter
+            var syringeDeviceEmbeddedCommandParameter = new EmbeddedCommandParameter
             {
                 Name                            = "Syringe Device",
                 Type                            = typeof(int).ToString(),
@@ -168,7 +168,7 @@ namespace BelsaRio.InherentViscosity.Data.Seeding
             // Each option name shows the stroke time and each value is the device code sent for
             // it. The codes are not evenly spaced, so entries must be added as explicit pairs
             // rather than calculated.
-            var syringeSpeedEmbeddedCommandParamter = new EmbeddedCommandParameter
+            var syringeSpeedEmbeddedCommandParameter = new EmbeddedCommandParameter
             {
                 Name                            = "Syringe Speed",
                 Type                            = typeof(int).ToString(),
@@ -238,7 +238,7 @@ namespace BelsaRio.InherentViscosity.Data.Seeding
                 }
             };
 
-            var motorSpeedEmbeddedCommandParamter = new EmbeddedCommandParameter
+            var motorSpeedEmbeddedCommandParameter = new EmbeddedCommandParameter
             {
                 Name                            = "Motor Speed",
                 Type                            = typeof(double).ToString()
@@ -250,7 +250,7 @@ namespace BelsaRio.InherentViscosity.Data.Seeding
                 Type                            = typeof(double).ToString()
             };
 
-            var syringePositionEmbeddedCommandParamter = new EmbeddedCommandParameter
+            var syringePositionEmbeddedCommandParameter = new EmbeddedCommandParameter
             {
                 Name                            = "Syringe Position",
                 Type                            = typeof(int).ToString()
@@ -342,8 +342,8 @@ namespace BelsaRio.InherentViscosity.Data.Seeding
                 {
                     EmbeddedCommandParameters = new List<EmbeddedCommandParameter>
                     {
-                        new EmbeddedCommandParameter(syringeDeviceEmbeddedCommandParamter),
-                        new EmbeddedCommandParameter(syringeSpeedEmbeddedCommandParamter),
+                        new EmbeddedCommandParameter(syringeDeviceEmbeddedCommandParameter),
+                        new EmbeddedCommandParameter(syringeSpeedEmbeddedCommandParameter),
                         new EmbeddedCommandParameter(syringeVolumeEmbeddedCommandParameter),
                     }
                 },
@@ -351,33 +351,33 @@ namespace BelsaRio.InherentViscosity.Data.Seeding
                 {
                     EmbeddedCommandParameters = new List<EmbeddedCommandParameter>
                     {
-                        new EmbeddedCommandParameter(syringeDeviceEmbeddedCommandParamter),
-                        new EmbeddedCommandParameter(syringeSpeedEmbeddedCommandParamter),
+                        new EmbeddedCommandParameter(syringeDeviceEmbeddedCommandParameter),
+                        new EmbeddedCommandParameter(syringeSpeedEmbeddedCommandParameter),
                     }
                 },
                 new EmbeddedCommand(Commands.SyringeToTop)
                 {
                     EmbeddedCommandParameters = new List<EmbeddedCommandParameter>
                     {
-                        new EmbeddedCommandParameter(syringeDeviceEmbeddedCommandParamter),
-                        new EmbeddedCommandParameter(syringeSpeedEmbeddedCommandParamter),
+                        new EmbeddedCommandParameter(syringeDeviceEmbeddedCommandParameter),
+                        new EmbeddedCommandParameter(syringeSpeedEmbeddedCommandParameter),
                     }
                 },
                 new EmbeddedCommand(Commands.SyringeToBottom)
                 {
                     EmbeddedCommandParameters = new List<EmbeddedCommandParameter>
                     {
-                        new EmbeddedCommandParameter(syringeDeviceEmbeddedCommandParamter),
-                        new EmbeddedCommandParameter(syringeSpeedEmbeddedCommandParamter),
+                        new EmbeddedCommandParameter(syringeDeviceEmbeddedCommandParameter),
+                        new EmbeddedCommandParameter(syringeSpeedEmbeddedCommandParameter),
                     }
                 },
                 new EmbeddedCommand(Commands.SyringeToPosition)
                 {
                     EmbeddedCommandParameters = new List<EmbeddedCommandParameter>
                     {
-                        new EmbeddedCommandParameter(syringeDeviceEmbeddedCommandParamter),
-                        new EmbeddedCommandParameter(syringeSpeedEmbeddedCommandParamter),
-                        new EmbeddedCommandParameter(syringePositionEmbeddedCommandParamter),
+                        new EmbeddedCommandParameter(syringeDeviceEmbeddedCommandParameter),
+                        new EmbeddedCommandParameter(syringeSpeedEmbeddedCommandParameter),
+                        new EmbeddedCommandParameter(syringePositionEmbeddedCommandParameter),
                     }
                 },
 
@@ -385,15 +385,15 @@ namespace BelsaRio.InherentViscosity.Data.Seeding
                 {
                     EmbeddedCommandParameters = new List<EmbeddedCommandParameter>
                     {
-                        new EmbeddedCommandParameter(syringeDeviceEmbeddedCommandParamter),
+                        new EmbeddedCommandParameter(syringeDeviceEmbeddedCommandParameter),
                     }
                 },
                 new EmbeddedCommand(Commands.SyringePush)
                 {
                     EmbeddedCommandParameters = new List<EmbeddedCommandParameter>
                     {
-                        new EmbeddedCommandParameter(syringeDeviceEmbeddedCommandParamter),
-                        new EmbeddedCommandParameter(syringeSpeedEmbeddedCommandParamter),
+                        new EmbeddedCommandParameter(syringeDeviceEmbeddedCommandParameter),
+                        new EmbeddedCommandParameter(syringeSpeedEmbeddedCommandParameter),
                         new EmbeddedCommandParameter(syringeVolumeEmbeddedCommandParameter)
                     }
                 },
@@ -401,21 +401,21 @@ namespace BelsaRio.InherentViscosity.Data.Seeding
                 {
                     EmbeddedCommandParameters = new List<EmbeddedCommandParameter>
                     {
-                        new EmbeddedCommandParameter(syringeDeviceEmbeddedCommandParamter),
+                        new EmbeddedCommandParameter(syringeDeviceEmbeddedCommandParameter),
                     }
                 },
                 new EmbeddedCommand(Commands.SetValveToOutput)
                 {
                     EmbeddedCommandParameters = new List<EmbeddedCommandParameter>
                     {
-                        new EmbeddedCommandParameter(syringeDeviceEmbeddedCommandParamter),
+                        new EmbeddedCommandParameter(syringeDeviceEmbeddedCommandParameter),
                     }
                 },
                 new EmbeddedCommand(Commands.SetValveToWaste)
                 {
                     EmbeddedCommandParameters = new List<EmbeddedCommandParameter>
                     {
-                        new EmbeddedCommandParameter(syringeDeviceEmbeddedCommandParamter),
+                        new EmbeddedCommandParameter(syringeDeviceEmbeddedCommandParameter),
                     }
                 },
 
@@ -444,7 +444,7 @@ namespace BelsaRio.InherentViscosity.Data.Seeding
                 {
                     EmbeddedCommandParameters = new List<EmbeddedCommandParameter>
                     {
-                        new EmbeddedCommandParameter(motorNumberEmbeddedCommandParamter)
+                        new EmbeddedCommandParameter(motorNumberEmbeddedCommandParameter)
                     }
                 },
 
@@ -452,7 +452,7 @@ namespace BelsaRio.InherentViscosity.Data.Seeding
                 {
                     EmbeddedCommandParameters = new List<EmbeddedCommandParameter>
                     {
-                        new EmbeddedCommandParameter(motorNumberEmbeddedCommandParamter)
+                        new EmbeddedCommandParameter(motorNumberEmbeddedCommandParameter)
                     }
                 },
 
@@ -463,7 +463,7 @@ namespace BelsaRio.InherentViscosity.Data.Seeding
                 {
                     EmbeddedCommandParameters = new List<EmbeddedCommandParameter>
                     {
-                        new EmbeddedCommandParameter(motorSpeedEmbeddedCommandParamter)
+                        new EmbeddedCommandParameter(motorSpeedEmbeddedCommandParameter)
                     }
                 },
 
@@ -473,7 +473,7 @@ namespace BelsaRio.InherentViscosity.Data.Seeding
                 {
                     EmbeddedCommandParameters = new List<EmbeddedCommandParameter>
                     {
-                        new EmbeddedCommandParameter(syringeDeviceEmbeddedCommandParamter),
+                        new EmbeddedCommandParameter(syringeDeviceEmbeddedCommandParameter),
                     }
                 },
 
