@@ -201,7 +201,7 @@ namespace BelsaRio.InherentViscosity.Data.Seeding
         {
             // Used by ViscosityCalculationMethod. That setting's default int 1 becomes "1", which
             // is the Value of the "Inherent Viscosity" entry.
-            var yesNoUserSettingOptionValues = new System.Collections.Generic.List<UserSettingOptionValue>
+            var viscosityCalculationMethodUserSettingOptionValues = new System.Collections.Generic.List<UserSettingOptionValue>
             {
                 new UserSettingOptionValue
                 {
@@ -252,7 +252,7 @@ namespace BelsaRio.InherentViscosity.Data.Seeding
             // Key and Value are the same text, "120" and "240". This list is used by
             // HeaterSystemVoltage, StirrerHeaterSystemVoltage and HtlSystemVoltage, whose default
             // 120.ToString() matches the first entry.
-            var solvent102UserSettingOptionValues = new System.Collections.Generic.List<UserSettingOptionValue>
+            var systemVoltageUserSettingOptionValues = new System.Collections.Generic.List<UserSettingOptionValue>
             {
                 new UserSettingOptionValue
                 {
@@ -269,7 +269,7 @@ namespace BelsaRio.InherentViscosity.Data.Seeding
             // Key and Value are the same text, from "25" to "100". This list is used by the
             // HeaterDutyCycle, StirrerHeaterDutyCycle and HtlDutyCycle settings, whose default 100.ToString()
             // matches the last entry.
-            var solvent59UserSettingOptionValues = new System.Collections.Generic.List<UserSettingOptionValue>
+            var dutyCycleUserSettingOptionValues = new System.Collections.Generic.List<UserSettingOptionValue>
             {
                 new UserSettingOptionValue
                 {
@@ -344,7 +344,7 @@ namespace BelsaRio.InherentViscosity.Data.Seeding
 
             // The Values run "0" to "3" from fastest to slowest. The AutoSamplerXYSpeeds default "3"
             // selects "80 mm/s".
-            var startupSpeedUserSettingOptionValue = new System.Collections.Generic.List<UserSettingOptionValue>
+            var xySpeedUserSettingOptionValues = new System.Collections.Generic.List<UserSettingOptionValue>
             {
                 new UserSettingOptionValue
                 {
@@ -370,7 +370,7 @@ namespace BelsaRio.InherentViscosity.Data.Seeding
 
             // The Values run downwards from "5" to "1" as the speed drops. The AutoSamplerZSpeeds
             // default "3" therefore selects "61.8 mm/s", the middle entry.
-            var stirrerFrequencyUserSettingOptionValue = new System.Collections.Generic.List<UserSettingOptionValue>
+            var zSpeedUserSettingOptionValues = new System.Collections.Generic.List<UserSettingOptionValue>
             {
                 new UserSettingOptionValue
                 {
@@ -444,7 +444,7 @@ namespace BelsaRio.InherentViscosity.Data.Seeding
 
             // Range(start: 0, count: 2) yields "0" and "1", each used as both Key and Value. This
             // list is attached to NumberOfWashesBeforeFirstSampleIsRun, whose default is "0".
-            var washMethodUserSettingOptionValues = Enumerable.Range(start: 0, count: 2).Select(i => new UserSettingOptionValue
+            var washesBeforeFirstSampleUserSettingOptionValues = Enumerable.Range(start: 0, count: 2).Select(i => new UserSettingOptionValue
             {
                 Key = i.ToString(),
                 Value = i.ToString(),
@@ -452,7 +452,7 @@ namespace BelsaRio.InherentViscosity.Data.Seeding
 
             // Range(start: 0, count: 3) yields "0" to "2". This list is attached to
             // NumberOfWashesAfterAllSamplesHaveRun, whose default is "0".
-            var perAdditionalWashPerSampleUserSettingOptionValues = Enumerable.Range(start: 0, count: 3).Select(i => new UserSettingOptionValue
+            var washesAfterAllSamplesUserSettingOptionValues = Enumerable.Range(start: 0, count: 3).Select(i => new UserSettingOptionValue
             {
                 Key = i.ToString(),
                 Value = i.ToString(),
@@ -460,7 +460,7 @@ namespace BelsaRio.InherentViscosity.Data.Seeding
 
             // Range(start: 0, count: 11) yields "0" to "10", eleven entries. This list is attached
             // to AdditionalWashesAfterEveryNthSample, whose default is "0".
-            var perFirstSampleWashUserSettingOptionValues = Enumerable.Range(start: 0, count: 11).Select(i => new UserSettingOptionValue
+            var additionalWashesUserSettingOptionValues = Enumerable.Range(start: 0, count: 11).Select(i => new UserSettingOptionValue
             {
                 Key = i.ToString(),
                 Value = i.ToString(),
@@ -534,7 +534,7 @@ namespace BelsaRio.InherentViscosity.Data.Seeding
                             hasOptionValues: true,
                             isRestricted: false,
                             isHidden: false,
-                            userSettingOptionValues: yesNoUserSettingOptionValues.Select(x => new global::BelsaRio.InherentViscosity.Data.Entities.UserSettingOptionValue(x)).ToList()
+                            userSettingOptionValues: viscosityCalculationMethodUserSettingOptionValues.Select(x => new global::BelsaRio.InherentViscosity.Data.Entities.UserSettingOptionValue(x)).ToList()
                         ),
                         GetUserSetting<int>(
                             userSettingKey: UserSettingKey.MaximumPercentageP2OfMaxTransducerValueAtPleateau,
@@ -815,7 +815,7 @@ namespace BelsaRio.InherentViscosity.Data.Seeding
                             hasOptionValues: true,
                             isRestricted: false,
                             isHidden: false,
-                            userSettingOptionValues: washMethodUserSettingOptionValues.Select(x => new global::BelsaRio.InherentViscosity.Data.Entities.UserSettingOptionValue(x)).ToList()
+                            userSettingOptionValues: washesBeforeFirstSampleUserSettingOptionValues.Select(x => new global::BelsaRio.InherentViscosity.Data.Entities.UserSettingOptionValue(x)).ToList()
                         ),
                         GetUserSetting<string>(
                             userSettingKey: UserSettingKey.NumberOfWashesAfterAllSamplesHaveRun,
@@ -825,7 +825,7 @@ namespace BelsaRio.InherentViscosity.Data.Seeding
                             hasOptionValues: true,
                             isRestricted: false,
                             isHidden: false,
-                            userSettingOptionValues: perAdditionalWashPerSampleUserSettingOptionValues.Select(x => new global::BelsaRio.InherentViscosity.Data.Entities.UserSettingOptionValue(x)).ToList()
+                            userSettingOptionValues: washesAfterAllSamplesUserSettingOptionValues.Select(x => new global::BelsaRio.InherentViscosity.Data.Entities.UserSettingOptionValue(x)).ToList()
                         ),
                         GetUserSetting<string>(
                             userSettingKey: UserSettingKey.AdditionalWashesAfterEveryNthSample,
@@ -835,7 +835,7 @@ namespace BelsaRio.InherentViscosity.Data.Seeding
                             hasOptionValues: true,
                             isRestricted: false,
                             isHidden: false,
-                            userSettingOptionValues: perFirstSampleWashUserSettingOptionValues.Select(x => new global::BelsaRio.InherentViscosity.Data.Entities.UserSettingOptionValue(x)).ToList()
+                            userSettingOptionValues: additionalWashesUserSettingOptionValues.Select(x => new global::BelsaRio.InherentViscosity.Data.Entities.UserSettingOptionValue(x)).ToList()
                         )
                     }
                 },
@@ -968,7 +968,7 @@ namespace BelsaRio.InherentViscosity.Data.Seeding
                             hasOptionValues: true,
                             isRestricted: false,
                             isHidden: false,
-                            userSettingOptionValues: solvent102UserSettingOptionValues.Select(x => new global::BelsaRio.InherentViscosity.Data.Entities.UserSettingOptionValue(x)).ToList()
+                            userSettingOptionValues: systemVoltageUserSettingOptionValues.Select(x => new global::BelsaRio.InherentViscosity.Data.Entities.UserSettingOptionValue(x)).ToList()
                         ),
                         GetUserSetting<string>(
                             userSettingKey: UserSettingKey.HeaterDutyCycle,
@@ -978,7 +978,7 @@ namespace BelsaRio.InherentViscosity.Data.Seeding
                             hasOptionValues: true,
                             isRestricted: false,
                             isHidden: false,
-                            userSettingOptionValues: solvent59UserSettingOptionValues.Select(x => new global::BelsaRio.InherentViscosity.Data.Entities.UserSettingOptionValue(x)).ToList()
+                            userSettingOptionValues: dutyCycleUserSettingOptionValues.Select(x => new global::BelsaRio.InherentViscosity.Data.Entities.UserSettingOptionValue(x)).ToList()
                         ),
                         GetUserSetting<double>(
                             userSettingKey: UserSettingKey.HeaterKp,
@@ -1035,7 +1035,7 @@ namespace BelsaRio.InherentViscosity.Data.Seeding
                             hasOptionValues: true,
                             isRestricted: false,
                             isHidden: false,
-                            userSettingOptionValues: startupSpeedUserSettingOptionValue.Select(x => new global::BelsaRio.InherentViscosity.Data.Entities.UserSettingOptionValue(x)).ToList()
+                            userSettingOptionValues: xySpeedUserSettingOptionValues.Select(x => new global::BelsaRio.InherentViscosity.Data.Entities.UserSettingOptionValue(x)).ToList()
                         ),
                         GetUserSetting<string>(
                             userSettingKey: UserSettingKey.AutoSamplerZSpeeds,
@@ -1045,7 +1045,7 @@ namespace BelsaRio.InherentViscosity.Data.Seeding
                             hasOptionValues: true,
                             isRestricted: false,
                             isHidden: false,
-                            userSettingOptionValues: stirrerFrequencyUserSettingOptionValue.Select(x => new global::BelsaRio.InherentViscosity.Data.Entities.UserSettingOptionValue(x)).ToList()
+                            userSettingOptionValues: zSpeedUserSettingOptionValues.Select(x => new global::BelsaRio.InherentViscosity.Data.Entities.UserSettingOptionValue(x)).ToList()
                         ),
                         GetUserSetting<int>(
                             userSettingKey: UserSettingKey.AutoSamplerNeedleUpPosition,
@@ -1412,7 +1412,7 @@ namespace BelsaRio.InherentViscosity.Data.Seeding
                             hasOptionValues: true,
                             isRestricted: false,
                             isHidden: false,
-                            userSettingOptionValues: solvent102UserSettingOptionValues.Select(x => new global::BelsaRio.InherentViscosity.Data.Entities.UserSettingOptionValue(x)).ToList()
+                            userSettingOptionValues: systemVoltageUserSettingOptionValues.Select(x => new global::BelsaRio.InherentViscosity.Data.Entities.UserSettingOptionValue(x)).ToList()
                         ),
                         GetUserSetting<string>(
                             userSettingKey: UserSettingKey.StirrerHeaterDutyCycle,
@@ -1422,7 +1422,7 @@ namespace BelsaRio.InherentViscosity.Data.Seeding
                             hasOptionValues: true,
                             isRestricted: false,
                             isHidden: false,
-                            userSettingOptionValues: solvent59UserSettingOptionValues.Select(x => new global::BelsaRio.InherentViscosity.Data.Entities.UserSettingOptionValue(x)).ToList()
+                            userSettingOptionValues: dutyCycleUserSettingOptionValues.Select(x => new global::BelsaRio.InherentViscosity.Data.Entities.UserSettingOptionValue(x)).ToList()
                         ),
                         GetUserSetting<double>(
                             userSettingKey: UserSettingKey.StirrerHeaterKp,
@@ -1556,7 +1556,7 @@ namespace BelsaRio.InherentViscosity.Data.Seeding
                             hasOptionValues: true,
                             isRestricted: false,
                             isHidden: true,
-                            userSettingOptionValues: solvent102UserSettingOptionValues.Select(x => new global::BelsaRio.InherentViscosity.Data.Entities.UserSettingOptionValue(x)).ToList()
+                            userSettingOptionValues: systemVoltageUserSettingOptionValues.Select(x => new global::BelsaRio.InherentViscosity.Data.Entities.UserSettingOptionValue(x)).ToList()
                         ),
                         GetUserSetting<string>(
                             userSettingKey: UserSettingKey.HtlDutyCycle,
@@ -1566,7 +1566,7 @@ namespace BelsaRio.InherentViscosity.Data.Seeding
                             hasOptionValues: true,
                             isRestricted: false,
                             isHidden: false,
-                            userSettingOptionValues: solvent59UserSettingOptionValues.Select(x => new global::BelsaRio.InherentViscosity.Data.Entities.UserSettingOptionValue(x)).ToList()
+                            userSettingOptionValues: dutyCycleUserSettingOptionValues.Select(x => new global::BelsaRio.InherentViscosity.Data.Entities.UserSettingOptionValue(x)).ToList()
                         ),
                         GetUserSetting<double>(
                             userSettingKey: UserSettingKey.HtlKp,
