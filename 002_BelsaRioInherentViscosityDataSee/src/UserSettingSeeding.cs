@@ -151,13 +151,13 @@ namespace BelsaRio.InherentViscosity.Data.Seeding
                     // lists. This includes keys renamed in UserSettingKey, because the Key is the
                     // member name. Their user values are lost. Settings just added above are in
                     // the seed and are never picked up here.
-                    var userSettingsToRemove1 = storedUserSettingGroup.UserSettings.Where(x => !seedUserSettingGroup.UserSettings.Any(y => y.Key == x.Key)).ToList();
+                    var removedUserSettings = storedUserSettingGroup.UserSettings.Where(x => !seedUserSettingGroup.UserSettings.Any(y => y.Key == x.Key)).ToList();
                     // Each obsolete setting's option values are removed before the setting itself,
                     // for the same reason the groups are removed children first. The list is
                     // materialised first so the removals do not alter the collection being
                     // scanned.
-                    userSettingsToRemove1.ForEach(x => context.UserSettingOptionValues.RemoveRange(x.UserSettingOptionValues));
-                    context.UserSettings.RemoveRange(userSettingsToRemove1);
+                    removedUserSettings.ForEach(x => context.UserSettingOptionValues.RemoveRange(x.UserSettingOptionValues));
+                    context.UserSettings.RemoveRange(removedUserSettings);
                 }
             }
         }
