@@ -809,7 +809,7 @@ namespace BelsaRio.InherentViscosity.Data.Seeding
                         ),
                         GetUserSetting<string>(
                             userSettingKey: UserSettingKey.NumberOfWashesBeforeFirstSampleIsRun,
-                            value: (("0")).ToString(),
+                            value: "0",
                             displayName: "Number of Washes Before First Sample Run",
                             deviceType: DeviceType.Main,
                             hasOptionValues: true,
@@ -819,7 +819,7 @@ namespace BelsaRio.InherentViscosity.Data.Seeding
                         ),
                         GetUserSetting<string>(
                             userSettingKey: UserSettingKey.NumberOfWashesAfterAllSamplesHaveRun,
-                            value: (("0")).ToString(),
+                            value: "0",
                             displayName: "Number of Washes After Sample Run",
                             deviceType: DeviceType.Main,
                             hasOptionValues: true,
@@ -829,7 +829,7 @@ namespace BelsaRio.InherentViscosity.Data.Seeding
                         ),
                         GetUserSetting<string>(
                             userSettingKey: UserSettingKey.AdditionalWashesAfterEveryNthSample,
-                            value: (("0")).ToString(),
+                            value: "0",
                             displayName: "Additional Washes After Every nth Sample",
                             deviceType: DeviceType.Main,
                             hasOptionValues: true,
