@@ -524,7 +524,7 @@ namespace BelsaRio.InherentViscosity.Data.Seeding
                             hasOptionValues: true,
                             isRestricted: false,
                             isHidden: true,
-                            userSettingOptionValues: pressureUnitUserSettingOptionValues.Select(x => new global::BelsaRio.InherentViscosity.Data.Entities.UserSettingOptionValue(x)).ToList()
+                            userSettingOptionValues: pressureUnitUserSettingOptionValues.Select(x => new UserSettingOptionValue(x)).ToList()
                         ),
                         GetUserSetting<int>(
                             userSettingKey: UserSettingKey.ViscosityCalculationMethod,
@@ -534,7 +534,7 @@ namespace BelsaRio.InherentViscosity.Data.Seeding
                             hasOptionValues: true,
                             isRestricted: false,
                             isHidden: false,
-                            userSettingOptionValues: viscosityCalculationMethodUserSettingOptionValues.Select(x => new global::BelsaRio.InherentViscosity.Data.Entities.UserSettingOptionValue(x)).ToList()
+                            userSettingOptionValues: viscosityCalculationMethodUserSettingOptionValues.Select(x => new UserSettingOptionValue(x)).ToList()
                         ),
                         GetUserSetting<int>(
                             userSettingKey: UserSettingKey.MaximumPercentageP2OfMaxTransducerValueAtPleateau,
@@ -544,7 +544,7 @@ namespace BelsaRio.InherentViscosity.Data.Seeding
                             hasOptionValues: true,
                             isRestricted: true,
                             isHidden: false,
-                            userSettingOptionValues: percentOfMaxTransducerValueAtPlateau.Select(x => new global::BelsaRio.InherentViscosity.Data.Entities.UserSettingOptionValue(x)).ToList()
+                            userSettingOptionValues: percentOfMaxTransducerValueAtPlateau.Select(x => new UserSettingOptionValue(x)).ToList()
                         ),
                         GetUserSetting<int>(
                             userSettingKey: UserSettingKey.StatusBarFontSize,
@@ -560,7 +560,7 @@ namespace BelsaRio.InherentViscosity.Data.Seeding
                             hasOptionValues: true,
                             isRestricted: true,
                             isHidden: false,
-                            userSettingOptionValues: logLevelUserSettingOptionValues.Select(x => new global::BelsaRio.InherentViscosity.Data.Entities.UserSettingOptionValue(x)).ToList()
+                            userSettingOptionValues: logLevelUserSettingOptionValues.Select(x => new UserSettingOptionValue(x)).ToList()
                         ),
                         GetUserSetting<string>(
                             userSettingKey: UserSettingKey.PeltierOrHtl,
@@ -570,7 +570,7 @@ namespace BelsaRio.InherentViscosity.Data.Seeding
                             hasOptionValues: true,
                             isRestricted: true,
                             isHidden: false,
-                            userSettingOptionValues: htlModeUserSettingOptionValues.Select(x => new global::BelsaRio.InherentViscosity.Data.Entities.UserSettingOptionValue(x)).ToList()
+                            userSettingOptionValues: htlModeUserSettingOptionValues.Select(x => new UserSettingOptionValue(x)).ToList()
                         ),
                     }
                 },
@@ -623,7 +623,7 @@ namespace BelsaRio.InherentViscosity.Data.Seeding
                             hasOptionValues: true,
                             isRestricted: false,
                             isHidden: false,
-                            userSettingOptionValues: enableUserSettingOptionValues.Select(x => new global::BelsaRio.InherentViscosity.Data.Entities.UserSettingOptionValue(x)).ToList()
+                            userSettingOptionValues: enableUserSettingOptionValues.Select(x => new UserSettingOptionValue(x)).ToList()
                         ),
                         GetUserSetting<bool>(
                             userSettingKey: UserSettingKey.AlwaysRunRatioStabilityCheck,
@@ -633,7 +633,7 @@ namespace BelsaRio.InherentViscosity.Data.Seeding
                             hasOptionValues: true,
                             isRestricted: false,
                             isHidden: false,
-                            userSettingOptionValues: enableUserSettingOptionValues.Select(x => new global::BelsaRio.InherentViscosity.Data.Entities.UserSettingOptionValue(x)).ToList()
+                            userSettingOptionValues: enableUserSettingOptionValues.Select(x => new UserSettingOptionValue(x)).ToList()
                         ),
                         GetUserSetting<TimeSpan>(
                             userSettingKey: UserSettingKey.SystemTestsResetTime,
@@ -674,7 +674,7 @@ namespace BelsaRio.InherentViscosity.Data.Seeding
                             hasOptionValues: true,
                             isRestricted: false,
                             isHidden: false,
-                            userSettingOptionValues: enableUserSettingOptionValues.Select(x => new global::BelsaRio.InherentViscosity.Data.Entities.UserSettingOptionValue(x)).ToList()
+                            userSettingOptionValues: enableUserSettingOptionValues.Select(x => new UserSettingOptionValue(x)).ToList()
                         ),
                         GetUserSetting<int>(
                             userSettingKey: UserSettingKey.NumberOfMeasurementsToEnsureSolventPumpIsRunning,
@@ -780,7 +780,7 @@ namespace BelsaRio.InherentViscosity.Data.Seeding
                             hasOptionValues: true,
                             isRestricted: false,
                             isHidden: false,
-                            userSettingOptionValues: enableUserSettingOptionValues.Select(x => new global::BelsaRio.InherentViscosity.Data.Entities.UserSettingOptionValue(x)).ToList()
+                            userSettingOptionValues: enableUserSettingOptionValues.Select(x => new UserSettingOptionValue(x)).ToList()
                         ),
                         GetUserSetting<string>(
                             userSettingKey: UserSettingKey.SampleCSVResultsPath,
@@ -796,7 +796,7 @@ namespace BelsaRio.InherentViscosity.Data.Seeding
                             hasOptionValues: true,
                             isRestricted: true,
                             isHidden: false,
-                            userSettingOptionValues: injectionSchemeUserSettingOptionValues.Select(x => new global::BelsaRio.InherentViscosity.Data.Entities.UserSettingOptionValue(x)).ToList()
+                            userSettingOptionValues: injectionSchemeUserSettingOptionValues.Select(x => new UserSettingOptionValue(x)).ToList()
                         ),
                         GetUserSetting<int>(
                             userSettingKey: UserSettingKey.WashMethod,
@@ -815,7 +815,7 @@ namespace BelsaRio.InherentViscosity.Data.Seeding
                             hasOptionValues: true,
                             isRestricted: false,
                             isHidden: false,
-                            userSettingOptionValues: washesBeforeFirstSampleUserSettingOptionValues.Select(x => new global::BelsaRio.InherentViscosity.Data.Entities.UserSettingOptionValue(x)).ToList()
+                            userSettingOptionValues: washesBeforeFirstSampleUserSettingOptionValues.Select(x => new UserSettingOptionValue(x)).ToList()
                         ),
                         GetUserSetting<string>(
                             userSettingKey: UserSettingKey.NumberOfWashesAfterAllSamplesHaveRun,
@@ -825,7 +825,7 @@ namespace BelsaRio.InherentViscosity.Data.Seeding
                             hasOptionValues: true,
                             isRestricted: false,
                             isHidden: false,
-                            userSettingOptionValues: washesAfterAllSamplesUserSettingOptionValues.Select(x => new global::BelsaRio.InherentViscosity.Data.Entities.UserSettingOptionValue(x)).ToList()
+                            userSettingOptionValues: washesAfterAllSamplesUserSettingOptionValues.Select(x => new UserSettingOptionValue(x)).ToList()
                         ),
                         GetUserSetting<string>(
                             userSettingKey: UserSettingKey.AdditionalWashesAfterEveryNthSample,
@@ -835,7 +835,7 @@ namespace BelsaRio.InherentViscosity.Data.Seeding
                             hasOptionValues: true,
                             isRestricted: false,
                             isHidden: false,
-                            userSettingOptionValues: additionalWashesUserSettingOptionValues.Select(x => new global::BelsaRio.InherentViscosity.Data.Entities.UserSettingOptionValue(x)).ToList()
+                            userSettingOptionValues: additionalWashesUserSettingOptionValues.Select(x => new UserSettingOptionValue(x)).ToList()
                         )
                     }
                 },
@@ -888,7 +888,7 @@ namespace BelsaRio.InherentViscosity.Data.Seeding
                             hasOptionValues: true,
                             isRestricted: false,
                             isHidden: false,
-                            userSettingOptionValues: enableUserSettingOptionValues.Select(x => new global::BelsaRio.InherentViscosity.Data.Entities.UserSettingOptionValue(x)).ToList()
+                            userSettingOptionValues: enableUserSettingOptionValues.Select(x => new UserSettingOptionValue(x)).ToList()
                         ),
                         GetUserSetting<double>(
                             userSettingKey: UserSettingKey.SolventPumpSafetyPressureOffset,
@@ -941,7 +941,7 @@ namespace BelsaRio.InherentViscosity.Data.Seeding
                             hasOptionValues: true,
                             isRestricted: false,
                             isHidden: false,
-                            userSettingOptionValues: enableUserSettingOptionValues.Select(x => new global::BelsaRio.InherentViscosity.Data.Entities.UserSettingOptionValue(x)).ToList()
+                            userSettingOptionValues: enableUserSettingOptionValues.Select(x => new UserSettingOptionValue(x)).ToList()
                         ),
                         GetUserSetting<string>(
                             userSettingKey: UserSettingKey.PeltierMode,
@@ -951,7 +951,7 @@ namespace BelsaRio.InherentViscosity.Data.Seeding
                             hasOptionValues: true,
                             isRestricted: true,
                             isHidden: false,
-                            userSettingOptionValues: peltierModeUserSettingOptionValues.Select(x => new global::BelsaRio.InherentViscosity.Data.Entities.UserSettingOptionValue(x)).ToList()
+                            userSettingOptionValues: peltierModeUserSettingOptionValues.Select(x => new UserSettingOptionValue(x)).ToList()
                         )
                     }
                 },
@@ -968,7 +968,7 @@ namespace BelsaRio.InherentViscosity.Data.Seeding
                             hasOptionValues: true,
                             isRestricted: false,
                             isHidden: false,
-                            userSettingOptionValues: systemVoltageUserSettingOptionValues.Select(x => new global::BelsaRio.InherentViscosity.Data.Entities.UserSettingOptionValue(x)).ToList()
+                            userSettingOptionValues: systemVoltageUserSettingOptionValues.Select(x => new UserSettingOptionValue(x)).ToList()
                         ),
                         GetUserSetting<string>(
                             userSettingKey: UserSettingKey.HeaterDutyCycle,
@@ -978,7 +978,7 @@ namespace BelsaRio.InherentViscosity.Data.Seeding
                             hasOptionValues: true,
                             isRestricted: false,
                             isHidden: false,
-                            userSettingOptionValues: dutyCycleUserSettingOptionValues.Select(x => new global::BelsaRio.InherentViscosity.Data.Entities.UserSettingOptionValue(x)).ToList()
+                            userSettingOptionValues: dutyCycleUserSettingOptionValues.Select(x => new UserSettingOptionValue(x)).ToList()
                         ),
                         GetUserSetting<double>(
                             userSettingKey: UserSettingKey.HeaterKp,
@@ -1012,7 +1012,7 @@ namespace BelsaRio.InherentViscosity.Data.Seeding
                             hasOptionValues: true,
                             isRestricted: false,
                             isHidden: false,
-                            userSettingOptionValues: enableUserSettingOptionValues.Select(x => new global::BelsaRio.InherentViscosity.Data.Entities.UserSettingOptionValue(x)).ToList()
+                            userSettingOptionValues: enableUserSettingOptionValues.Select(x => new UserSettingOptionValue(x)).ToList()
                         ),
                         GetUserSetting<double>(
                             userSettingKey: UserSettingKey.MaximumAcceptableTempDiff,
@@ -1035,7 +1035,7 @@ namespace BelsaRio.InherentViscosity.Data.Seeding
                             hasOptionValues: true,
                             isRestricted: false,
                             isHidden: false,
-                            userSettingOptionValues: xySpeedUserSettingOptionValues.Select(x => new global::BelsaRio.InherentViscosity.Data.Entities.UserSettingOptionValue(x)).ToList()
+                            userSettingOptionValues: xySpeedUserSettingOptionValues.Select(x => new UserSettingOptionValue(x)).ToList()
                         ),
                         GetUserSetting<string>(
                             userSettingKey: UserSettingKey.AutoSamplerZSpeeds,
@@ -1045,7 +1045,7 @@ namespace BelsaRio.InherentViscosity.Data.Seeding
                             hasOptionValues: true,
                             isRestricted: false,
                             isHidden: false,
-                            userSettingOptionValues: zSpeedUserSettingOptionValues.Select(x => new global::BelsaRio.InherentViscosity.Data.Entities.UserSettingOptionValue(x)).ToList()
+                            userSettingOptionValues: zSpeedUserSettingOptionValues.Select(x => new UserSettingOptionValue(x)).ToList()
                         ),
                         GetUserSetting<int>(
                             userSettingKey: UserSettingKey.AutoSamplerNeedleUpPosition,
@@ -1091,7 +1091,7 @@ namespace BelsaRio.InherentViscosity.Data.Seeding
                             hasOptionValues: true,
                             isRestricted: false,
                             isHidden: false,
-                            userSettingOptionValues: enableUserSettingOptionValues.Select(x => new global::BelsaRio.InherentViscosity.Data.Entities.UserSettingOptionValue(x)).ToList()
+                            userSettingOptionValues: enableUserSettingOptionValues.Select(x => new UserSettingOptionValue(x)).ToList()
                         ),
                     }
                 },
@@ -1229,7 +1229,7 @@ namespace BelsaRio.InherentViscosity.Data.Seeding
                             hasOptionValues: true,
                             isRestricted: false,
                             isHidden: false,
-                            userSettingOptionValues: enableUserSettingOptionValues.Select(x => new global::BelsaRio.InherentViscosity.Data.Entities.UserSettingOptionValue(x)).ToList()
+                            userSettingOptionValues: enableUserSettingOptionValues.Select(x => new UserSettingOptionValue(x)).ToList()
                         ),
                         GetUserSetting<bool>(
                             userSettingKey: UserSettingKey.GuidedWeighingEnabled,
@@ -1239,7 +1239,7 @@ namespace BelsaRio.InherentViscosity.Data.Seeding
                             hasOptionValues: true,
                             isRestricted: false,
                             isHidden: false,
-                            userSettingOptionValues: enableUserSettingOptionValues.Select(x => new global::BelsaRio.InherentViscosity.Data.Entities.UserSettingOptionValue(x)).ToList()
+                            userSettingOptionValues: enableUserSettingOptionValues.Select(x => new UserSettingOptionValue(x)).ToList()
                         ),
                         GetUserSetting<bool>(
                             userSettingKey: UserSettingKey.AutomaticallyRunSamplePrepWithGuidedWeighingEnabled,
@@ -1249,7 +1249,7 @@ namespace BelsaRio.InherentViscosity.Data.Seeding
                             hasOptionValues: true,
                             isRestricted: false,
                             isHidden: false,
-                            userSettingOptionValues: enableUserSettingOptionValues.Select(x => new global::BelsaRio.InherentViscosity.Data.Entities.UserSettingOptionValue(x)).ToList()
+                            userSettingOptionValues: enableUserSettingOptionValues.Select(x => new UserSettingOptionValue(x)).ToList()
                         ),
                         GetUserSetting<int>(
                             userSettingKey: UserSettingKey.SamplePrepInitMethod,
@@ -1304,7 +1304,7 @@ namespace BelsaRio.InherentViscosity.Data.Seeding
                             hasOptionValues: true,
                             isRestricted: false,
                             isHidden: false,
-                            userSettingOptionValues: enableUserSettingOptionValues.Select(x => new global::BelsaRio.InherentViscosity.Data.Entities.UserSettingOptionValue(x)).ToList()
+                            userSettingOptionValues: enableUserSettingOptionValues.Select(x => new UserSettingOptionValue(x)).ToList()
                         ),
                         GetUserSetting<int>(
                             userSettingKey: UserSettingKey.SolventBeingUsed,
@@ -1323,7 +1323,7 @@ namespace BelsaRio.InherentViscosity.Data.Seeding
                             hasOptionValues: true,
                             isRestricted: false,
                             isHidden: false,
-                            userSettingOptionValues: enableUserSettingOptionValues.Select(x => new global::BelsaRio.InherentViscosity.Data.Entities.UserSettingOptionValue(x)).ToList()
+                            userSettingOptionValues: enableUserSettingOptionValues.Select(x => new UserSettingOptionValue(x)).ToList()
                         ),
 
                     }
@@ -1347,7 +1347,7 @@ namespace BelsaRio.InherentViscosity.Data.Seeding
                             hasOptionValues: true,
                             isRestricted: false,
                             isHidden: false,
-                            userSettingOptionValues: enableUserSettingOptionValues.Select(x => new global::BelsaRio.InherentViscosity.Data.Entities.UserSettingOptionValue(x)).ToList()
+                            userSettingOptionValues: enableUserSettingOptionValues.Select(x => new UserSettingOptionValue(x)).ToList()
                         ),
                         GetUserSetting<int>(
                             userSettingKey: UserSettingKey.Temperature2SamplingPeriod,
@@ -1363,7 +1363,7 @@ namespace BelsaRio.InherentViscosity.Data.Seeding
                             hasOptionValues: true,
                             isRestricted: false,
                             isHidden: false,
-                            userSettingOptionValues: enableUserSettingOptionValues.Select(x => new global::BelsaRio.InherentViscosity.Data.Entities.UserSettingOptionValue(x)).ToList()
+                            userSettingOptionValues: enableUserSettingOptionValues.Select(x => new UserSettingOptionValue(x)).ToList()
                         ),
                         GetUserSetting<int>(
                             userSettingKey: UserSettingKey.Temperature3SamplingPeriod,
@@ -1379,7 +1379,7 @@ namespace BelsaRio.InherentViscosity.Data.Seeding
                             hasOptionValues: true,
                             isRestricted: false,
                             isHidden: false,
-                            userSettingOptionValues: enableUserSettingOptionValues.Select(x => new global::BelsaRio.InherentViscosity.Data.Entities.UserSettingOptionValue(x)).ToList()
+                            userSettingOptionValues: enableUserSettingOptionValues.Select(x => new UserSettingOptionValue(x)).ToList()
                         ),
                         GetUserSetting<int>(
                             userSettingKey: UserSettingKey.Temperature4SamplingPeriod,
@@ -1395,7 +1395,7 @@ namespace BelsaRio.InherentViscosity.Data.Seeding
                             hasOptionValues: true,
                             isRestricted: false,
                             isHidden: false,
-                            userSettingOptionValues: enableUserSettingOptionValues.Select(x => new global::BelsaRio.InherentViscosity.Data.Entities.UserSettingOptionValue(x)).ToList()
+                            userSettingOptionValues: enableUserSettingOptionValues.Select(x => new UserSettingOptionValue(x)).ToList()
                         ),
                     }
                 },
@@ -1412,7 +1412,7 @@ namespace BelsaRio.InherentViscosity.Data.Seeding
                             hasOptionValues: true,
                             isRestricted: false,
                             isHidden: false,
-                            userSettingOptionValues: systemVoltageUserSettingOptionValues.Select(x => new global::BelsaRio.InherentViscosity.Data.Entities.UserSettingOptionValue(x)).ToList()
+                            userSettingOptionValues: systemVoltageUserSettingOptionValues.Select(x => new UserSettingOptionValue(x)).ToList()
                         ),
                         GetUserSetting<string>(
                             userSettingKey: UserSettingKey.StirrerHeaterDutyCycle,
@@ -1422,7 +1422,7 @@ namespace BelsaRio.InherentViscosity.Data.Seeding
                             hasOptionValues: true,
                             isRestricted: false,
                             isHidden: false,
-                            userSettingOptionValues: dutyCycleUserSettingOptionValues.Select(x => new global::BelsaRio.InherentViscosity.Data.Entities.UserSettingOptionValue(x)).ToList()
+                            userSettingOptionValues: dutyCycleUserSettingOptionValues.Select(x => new UserSettingOptionValue(x)).ToList()
                         ),
                         GetUserSetting<double>(
                             userSettingKey: UserSettingKey.StirrerHeaterKp,
@@ -1456,7 +1456,7 @@ namespace BelsaRio.InherentViscosity.Data.Seeding
                             hasOptionValues: true,
                             isRestricted: false,
                             isHidden: false,
-                            userSettingOptionValues: enableUserSettingOptionValues.Select(x => new global::BelsaRio.InherentViscosity.Data.Entities.UserSettingOptionValue(x)).ToList()
+                            userSettingOptionValues: enableUserSettingOptionValues.Select(x => new UserSettingOptionValue(x)).ToList()
                         ),
                         GetUserSetting<double>(
                             userSettingKey: UserSettingKey.StirrerHeaterTempOffset,
@@ -1484,7 +1484,7 @@ namespace BelsaRio.InherentViscosity.Data.Seeding
                             hasOptionValues: true,
                             isRestricted: false,
                             isHidden: false,
-                            userSettingOptionValues: enableUserSettingOptionValues.Select(x => new global::BelsaRio.InherentViscosity.Data.Entities.UserSettingOptionValue(x)).ToList()
+                            userSettingOptionValues: enableUserSettingOptionValues.Select(x => new UserSettingOptionValue(x)).ToList()
                         ),
                         GetUserSetting<int>(
                             userSettingKey: UserSettingKey.StirrerDefaultMotorSpeed,
@@ -1556,7 +1556,7 @@ namespace BelsaRio.InherentViscosity.Data.Seeding
                             hasOptionValues: true,
                             isRestricted: false,
                             isHidden: true,
-                            userSettingOptionValues: systemVoltageUserSettingOptionValues.Select(x => new global::BelsaRio.InherentViscosity.Data.Entities.UserSettingOptionValue(x)).ToList()
+                            userSettingOptionValues: systemVoltageUserSettingOptionValues.Select(x => new UserSettingOptionValue(x)).ToList()
                         ),
                         GetUserSetting<string>(
                             userSettingKey: UserSettingKey.HtlDutyCycle,
@@ -1566,7 +1566,7 @@ namespace BelsaRio.InherentViscosity.Data.Seeding
                             hasOptionValues: true,
                             isRestricted: false,
                             isHidden: false,
-                            userSettingOptionValues: dutyCycleUserSettingOptionValues.Select(x => new global::BelsaRio.InherentViscosity.Data.Entities.UserSettingOptionValue(x)).ToList()
+                            userSettingOptionValues: dutyCycleUserSettingOptionValues.Select(x => new UserSettingOptionValue(x)).ToList()
                         ),
                         GetUserSetting<double>(
                             userSettingKey: UserSettingKey.HtlKp,
@@ -1600,7 +1600,7 @@ namespace BelsaRio.InherentViscosity.Data.Seeding
                             hasOptionValues: true,
                             isRestricted: false,
                             isHidden: false,
-                            userSettingOptionValues: enableUserSettingOptionValues.Select(x => new global::BelsaRio.InherentViscosity.Data.Entities.UserSettingOptionValue(x)).ToList()
+                            userSettingOptionValues: enableUserSettingOptionValues.Select(x => new UserSettingOptionValue(x)).ToList()
                         ),
                     }
                 }
