@@ -860,7 +860,7 @@ namespace BelsaRio.InherentViscosity.Infrastructure.Services
                     break;
                 case SystemState.EnsureRatioStability:
                     AnalyzerInfo.IsEnsuringSolventPumpRunning = false;
-                    if (AnalyzerUtils.ShouldRunRatioStabilityTest(systemTestService.SystemTestLastRan("Ratio Stability"), AnalyzerInfo))
+                    if (AnalyzerUtils.ShouldRunRatioStabilityTest(systemTestService.SystemTestLastRan(SystemTests.RatioStabilityTest), AnalyzerInfo))
                     {
                         AnalyzerInfo.IsRunningAnalysis = false;
                         AnalyzerInfo.IsRunningRatioStabilityTest = true;
@@ -878,7 +878,7 @@ namespace BelsaRio.InherentViscosity.Infrastructure.Services
                     break;
                 case SystemState.EnsureLinearityAt20:
                     AnalyzerInfo.IsEnsuringSolventPumpRunning = false;
-                    if (AnalyzerUtils.ShouldRunLinearityTest(systemTestService.SystemTestLastRan("Linearity"), AnalyzerInfo))
+                    if (AnalyzerUtils.ShouldRunLinearityTest(systemTestService.SystemTestLastRan(SystemTests.LinearityTest), AnalyzerInfo))
                     {
                         AnalyzerInfo.IsRunningAnalysis = false;
                         AnalyzerInfo.IsRunningRatioStabilityTest = false;
@@ -912,7 +912,7 @@ namespace BelsaRio.InherentViscosity.Infrastructure.Services
                 // and state 80 returns the pump to 20.
                 case SystemState.EnsureLinearityAt40:
                     AnalyzerInfo.IsEnsuringSolventPumpRunning = false;
-                    if (AnalyzerUtils.ShouldRunLinearityTest(systemTestService.SystemTestLastRan("Linearity"), AnalyzerInfo))
+                    if (AnalyzerUtils.ShouldRunLinearityTest(systemTestService.SystemTestLastRan(SystemTests.LinearityTest), AnalyzerInfo))
                     {
                         await hardwareService.StartSolventPump(hardwareService.SystemInfo.SolventPump40Speed);
                         AnalyzerInfo.IsRunningAnalysis = false;
@@ -1018,7 +1018,7 @@ namespace BelsaRio.InherentViscosity.Infrastructure.Services
                     AnalyzerInfo.IsRunningRatioStabilityTest = false;
                     await hardwareService.StartIdleSampling();
                     await hardwareService.StopSolventPump();
-                    await systemTestService.CreateSystemTest("Ratio Stability", hasPassed: false);
+                    await systemTestService.CreateSystemTest(SystemTests.RatioStabilityTest, hasPassed: false);
                     var result = new SystemChecksResult
                     {
                         IsSuccessful = false,
@@ -1036,7 +1036,7 @@ namespace BelsaRio.InherentViscosity.Infrastructure.Services
                     {
                         await hardwareService.StopAcquisition();
                         AnalyzerInfo.IsRunningRatioStabilityTest = false;
-                        await systemTestService.CreateSystemTest("Ratio Stability", hasPassed: true);
+                        await systemTestService.CreateSystemTest(SystemTests.RatioStabilityTest, hasPassed: true);
                         // The ratio stability result becomes Speed1 of a new linearity statistic,
                         // so the linearity speeds that follow are recorded next to it.
                         AnalyzerInfo.LinearityStatistic = new LinearityStatistic
@@ -1078,7 +1078,7 @@ namespace BelsaRio.InherentViscosity.Infrastructure.Services
             {
                 AnalyzerInfo.IsRunningRatioStabilityTest = false;
                 await hardwareService.StopSolventPump();
-                await systemTestService.CreateSystemTest("Ratio Stability", hasPassed: false);
+                await systemTestService.CreateSystemTest(SystemTests.RatioStabilityTest, hasPassed: false);
                 var result = new SystemChecksResult
                 {
                     IsSuccessful = false,
@@ -1129,7 +1129,7 @@ namespace BelsaRio.InherentViscosity.Infrastructure.Services
                 await hardwareService.StopAcquisition();
                 AnalyzerInfo.IsRunningLinearityTest = false;
                 AnalyzerInfo.LinearityStatistic.HasPassed = true;
-                await systemTestService.CreateSystemTest("Linearity", hasPassed: AnalyzerInfo.LinearityStatistic.HasPassed);
+                await systemTestService.CreateSystemTest(SystemTests.LinearityTest, hasPassed: AnalyzerInfo.LinearityStatistic.HasPassed);
                 // The row's id goes with the statistic into the CSV row written below.
                 AnalyzerInfo.LinearityStatistic.Id = (await linearityStatisticService.CreateLinearityStatistic(AnalyzerInfo.LinearityStatistic)).Id;
                 if (!AnalyzerInfo.IsRunningSystemTestsStandalone)
@@ -1158,7 +1158,7 @@ namespace BelsaRio.InherentViscosity.Infrastructure.Services
                 await hardwareService.StopAcquisition();
                 await hardwareService.StartIdleSampling();
                 await hardwareService.StopSolventPump();
-                await systemTestService.CreateSystemTest("Linearity", hasPassed: false);
+                await systemTestService.CreateSystemTest(SystemTests.LinearityTest, hasPassed: false);
                 var result = new SystemChecksResult
                 {
                     IsSuccessful = false,
@@ -1183,7 +1183,7 @@ namespace BelsaRio.InherentViscosity.Infrastructure.Services
                     await hardwareService.StopAcquisition();
                     AnalyzerInfo.IsRunningLinearityTest = false;
                     await hardwareService.StopSolventPump();
-                    await systemTestService.CreateSystemTest("Linearity", hasPassed: false);
+                    await systemTestService.CreateSystemTest(SystemTests.LinearityTest, hasPassed: false);
                     var result = new SystemChecksResult
                     {
                         IsSuccessful = false,
@@ -1212,7 +1212,7 @@ namespace BelsaRio.InherentViscosity.Infrastructure.Services
                 await hardwareService.StopAcquisition();
                 AnalyzerInfo.IsRunningLinearityTest = false;
                 await hardwareService.StopSolventPump();
-                await systemTestService.CreateSystemTest("Linearity", hasPassed: false);
+                await systemTestService.CreateSystemTest(SystemTests.LinearityTest, hasPassed: false);
                 var result = new SystemChecksResult
                 {
                     IsSuccessful = false,
