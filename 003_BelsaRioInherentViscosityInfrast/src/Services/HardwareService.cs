@@ -308,8 +308,8 @@ namespace BelsaRio.InherentViscosity.Infrastructure.Services
                 await ClosePurgeSolenoidValve(true, true);
                 loggingService.LogInfo("Closed purge valve.", false);
                 await AutoSamplerClearQueue();
-                await SyringeClearQueue(1.ToString());
-                await SyringeClearQueue(2.ToString());
+                await SyringeClearQueue(((int)SyringeDevice.Injection).ToString());
+                await SyringeClearQueue(((int)SyringeDevice.SamplePrep).ToString());
             }
         }
 

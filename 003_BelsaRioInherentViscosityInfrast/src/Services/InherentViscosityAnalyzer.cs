@@ -111,8 +111,8 @@ namespace BelsaRio.InherentViscosity.Infrastructure.Services
             }
             else if (Commands.IsSyringePumpCmd(e.CommandFailed.Command))
             {
-                await hardwareService.SyringeClearQueue(1.ToString());
-                await hardwareService.SyringeClearQueue(2.ToString());
+                await hardwareService.SyringeClearQueue(((int)SyringeDevice.Injection).ToString());
+                await hardwareService.SyringeClearQueue(((int)SyringeDevice.SamplePrep).ToString());
                 mainDataSender.CancelOperation();
             }            
         }
@@ -130,8 +130,8 @@ namespace BelsaRio.InherentViscosity.Infrastructure.Services
             }
             else if (Commands.IsSyringePumpCmd(e.CommandFailed.Command))
             {
-                await hardwareService.SyringeClearQueue(1.ToString());
-                await hardwareService.SyringeClearQueue(2.ToString());
+                await hardwareService.SyringeClearQueue(((int)SyringeDevice.Injection).ToString());
+                await hardwareService.SyringeClearQueue(((int)SyringeDevice.SamplePrep).ToString());
                 mainDataSender.CancelOperation();
             }
         }
@@ -722,11 +722,11 @@ namespace BelsaRio.InherentViscosity.Infrastructure.Services
             await hardwareService.StopSolventPump();
             await hardwareService.StartIdleSampling();
             await hardwareService.AutoSamplerClearQueue();
-            await hardwareService.SyringeClearQueue(1.ToString());
-            await hardwareService.SyringeClearQueue(2.ToString());
+            await hardwareService.SyringeClearQueue(((int)SyringeDevice.Injection).ToString());
+            await hardwareService.SyringeClearQueue(((int)SyringeDevice.SamplePrep).ToString());
             await hardwareService.MoveAutoSamplerToWash(true, true);
-            await hardwareService.InitializeSyringe(1.ToString());
-            await hardwareService.InitializeSyringe(2.ToString());
+            await hardwareService.InitializeSyringe(((int)SyringeDevice.Injection).ToString());
+            await hardwareService.InitializeSyringe(((int)SyringeDevice.SamplePrep).ToString());
             OnCancelOperation();
         }
 
