@@ -19,14 +19,14 @@ namespace BelsaRio.InherentViscosity.Infrastructure.Services
     {
         private readonly IUserSettingService userSettingService;
         private readonly IUserSettingNotifier userSettingNotifier;
-        private double minViaVolume;
+        private double minVialVolume;
         private double maxVialVolume;
         private double defaultConcentration;
         private double defaultPercentSolids;
         private bool percentSolidsCorrectionEnabled;
         private bool samplePrepEnabled;
         private bool guidedWeighingEnabled;
-        private bool autoIncrementAutoSamplerPostionEnabled;
+        private bool autoIncrementAutoSamplerPositionEnabled;
         private int numberOfPointsForAveragingMeasurements;
         private int numberOfWashesBeforeFirstSampleIsRun;
         private int numberOfWashesAfterAllSamplesHaveRun;
@@ -50,14 +50,14 @@ namespace BelsaRio.InherentViscosity.Infrastructure.Services
 
             // A setting that cannot be read leaves its field at the default for its type, such as
             // 0 or false.
-            userSettingService.TryGetValue(UserSettingKey.MinVialVolume, out minViaVolume);
+            userSettingService.TryGetValue(UserSettingKey.MinVialVolume, out minVialVolume);
             userSettingService.TryGetValue(UserSettingKey.MaxVialVolume, out maxVialVolume);
             userSettingService.TryGetValue(UserSettingKey.DefaultConcentration, out defaultConcentration);
             userSettingService.TryGetValue(UserSettingKey.PercentSolidsCorrection, out percentSolidsCorrectionEnabled);
             userSettingService.TryGetValue(UserSettingKey.DefaultPercentSolids, out defaultPercentSolids);
             userSettingService.TryGetValue(UserSettingKey.SamplePrepEnabled, out samplePrepEnabled);
             userSettingService.TryGetValue(UserSettingKey.GuidedWeighingEnabled, out guidedWeighingEnabled);
-            userSettingService.TryGetValue(UserSettingKey.AutoIncrementAutoSamplerPositionEnable, out autoIncrementAutoSamplerPostionEnabled);
+            userSettingService.TryGetValue(UserSettingKey.AutoIncrementAutoSamplerPositionEnable, out autoIncrementAutoSamplerPositionEnabled);
             userSettingService.TryGetValue(UserSettingKey.NumberOfPointsForAveragingMeasurements, out numberOfPointsForAveragingMeasurements);
             userSettingService.TryGetValue(UserSettingKey.NumberOfWashesBeforeFirstSampleIsRun, out numberOfWashesBeforeFirstSampleIsRun);
             userSettingService.TryGetValue(UserSettingKey.NumberOfWashesAfterAllSamplesHaveRun, out numberOfWashesAfterAllSamplesHaveRun);
@@ -94,7 +94,7 @@ namespace BelsaRio.InherentViscosity.Infrastructure.Services
                 switch (settingKey)
                 {
                     case UserSettingKey.MinVialVolume:
-                        double.TryParse(value, out minViaVolume);
+                        double.TryParse(value, out minVialVolume);
                         break;
                     case UserSettingKey.MaxVialVolume:
                         double.TryParse(value, out maxVialVolume);
@@ -115,7 +115,7 @@ namespace BelsaRio.InherentViscosity.Infrastructure.Services
                         bool.TryParse(value, out guidedWeighingEnabled);
                         break;
                     case UserSettingKey.AutoIncrementAutoSamplerPositionEnable:
-                        bool.TryParse(value, out autoIncrementAutoSamplerPostionEnabled);
+                        bool.TryParse(value, out autoIncrementAutoSamplerPositionEnabled);
                         break;
                     case UserSettingKey.NumberOfPointsForAveragingMeasurements:
                         int.TryParse(value, out numberOfPointsForAveragingMeasurements);
@@ -144,22 +144,22 @@ namespace BelsaRio.InherentViscosity.Infrastructure.Services
             var sequenceValue = GetNextSampleSequenceValue();
             int? autoSamplerPosition = null;
 
-            if (autoIncrementAutoSamplerPostionEnabled)
+            if (autoIncrementAutoSamplerPositionEnabled)
             {
                 // "Last used" means the position of the most recently queued non-archived sample,
                 // not the highest position in use.
-                var lastUsedAutoSamplerPostion = db.Samples.Include(x => x.AutoSamplerPosition).Where(x => !x.Archived).OrderByDescending(x => x.QueuedTime).FirstOrDefault()?.AutoSamplerPosition?.Position;
+                var lastUsedAutoSamplerPosition = db.Samples.Include(x => x.AutoSamplerPosition).Where(x => !x.Archived).OrderByDescending(x => x.QueuedTime).FirstOrDefault()?.AutoSamplerPosition?.Position;
                 var maxUsedAutoSamplerPosition = db.AutoSamplerPositions.OrderByDescending(x => x.Position).FirstOrDefault()?.Position;
 
-                if (lastUsedAutoSamplerPostion.HasValue && maxUsedAutoSamplerPosition.HasValue)
+                if (lastUsedAutoSamplerPosition.HasValue && maxUsedAutoSamplerPosition.HasValue)
                 {
                     // Wraps around. If the newest non-archived sample sits at the highest
                     // position, the next one goes back to position 1. Otherwise it goes to the
                     // position just after the last one. When no position has the next number, the
                     // id is null and the sample gets no position.
-                    autoSamplerPosition = maxUsedAutoSamplerPosition == lastUsedAutoSamplerPostion
+                    autoSamplerPosition = maxUsedAutoSamplerPosition == lastUsedAutoSamplerPosition
                         ? db.AutoSamplerPositions.OrderBy(x => x.Position).FirstOrDefault(x => x.Position == 1)?.Id
-                        : db.AutoSamplerPositions.FirstOrDefault(x => x.Position == lastUsedAutoSamplerPostion + 1)?.Id;
+                        : db.AutoSamplerPositions.FirstOrDefault(x => x.Position == lastUsedAutoSamplerPosition + 1)?.Id;
                 }
                 else
                 {
@@ -191,7 +191,7 @@ namespace BelsaRio.InherentViscosity.Infrastructure.Services
             // 20 × 0.5 / 100 = 0.1.
             if (!guidedWeighingEnabled && !samplePrepEnabled)
             {
-                entity.Volume = (minViaVolume + maxVialVolume) / 2;
+                entity.Volume = (minVialVolume + maxVialVolume) / 2;
                 entity.Weight = entity.Volume * defaultConcentration / 100;
             }
 
@@ -204,7 +204,7 @@ namespace BelsaRio.InherentViscosity.Infrastructure.Services
         {
             var db = GetDb(false);
             var sequenceValue = GetNextSampleSequenceValue();
-            int? lastUsedAutoSamplerPostion = db.Samples.Include(x => x.AutoSamplerPosition).Where(x => !x.Archived).OrderByDescending(x => x.QueuedTime).FirstOrDefault()?.AutoSamplerPosition?.Position;
+            int? lastUsedAutoSamplerPosition = db.Samples.Include(x => x.AutoSamplerPosition).Where(x => !x.Archived).OrderByDescending(x => x.QueuedTime).FirstOrDefault()?.AutoSamplerPosition?.Position;
             int? autoSamplerPosition = null;
 
             for (int i = 0; i < numberOfSamplesToPrepopulate; i++)
@@ -212,21 +212,21 @@ namespace BelsaRio.InherentViscosity.Infrastructure.Services
                 // Within the batch, each new sample continues from the position given to the
                 // previous one. Samples that are not saved yet cannot be found by the query above.
                 // autoSamplerPosition holds a row Id, so its position number is looked up.
-                lastUsedAutoSamplerPostion = autoSamplerPosition != null
+                lastUsedAutoSamplerPosition = autoSamplerPosition != null
                     ? db.AutoSamplerPositions.FirstOrDefault(x => x.Id == autoSamplerPosition)?.Position
-                    : lastUsedAutoSamplerPostion;
+                    : lastUsedAutoSamplerPosition;
 
-                if (autoIncrementAutoSamplerPostionEnabled)
+                if (autoIncrementAutoSamplerPositionEnabled)
                 {
                     var maxUsedAutoSamplerPosition = db.AutoSamplerPositions.OrderByDescending(x => x.Position).FirstOrDefault()?.Position;
 
-                    if (lastUsedAutoSamplerPostion != null && maxUsedAutoSamplerPosition != null)
+                    if (lastUsedAutoSamplerPosition != null && maxUsedAutoSamplerPosition != null)
                     {
                         // In this method the wrap takes the lowest position, not specifically the
                         // one numbered 1 as CreateSample does.
-                        autoSamplerPosition = maxUsedAutoSamplerPosition == lastUsedAutoSamplerPostion
+                        autoSamplerPosition = maxUsedAutoSamplerPosition == lastUsedAutoSamplerPosition
                             ? db.AutoSamplerPositions.OrderBy(x => x.Position).FirstOrDefault()?.Id
-                            : db.AutoSamplerPositions.Where(x => x.Position == lastUsedAutoSamplerPostion + 1).FirstOrDefault()?.Id;
+                            : db.AutoSamplerPositions.Where(x => x.Position == lastUsedAutoSamplerPosition + 1).FirstOrDefault()?.Id;
                     }
                     else
                     {
@@ -250,7 +250,7 @@ namespace BelsaRio.InherentViscosity.Infrastructure.Services
 
                 if (!guidedWeighingEnabled && !samplePrepEnabled)
                 {
-                    entity.Volume = (minViaVolume + maxVialVolume) / 2;
+                    entity.Volume = (minVialVolume + maxVialVolume) / 2;
                     entity.Weight = entity.Volume * defaultConcentration / 100;
                 }
 
@@ -826,7 +826,7 @@ namespace BelsaRio.InherentViscosity.Infrastructure.Services
         /// </summary>
         /// <param name="volume">The total sample volume.</param>
         /// <returns>True if the volume is within the range.</returns>
-        public bool IsVolumeWithinRange(double volume) => volume >= minViaVolume && volume <= maxVialVolume;
+        public bool IsVolumeWithinRange(double volume) => volume >= minVialVolume && volume <= maxVialVolume;
 
         /// <summary>
         /// Gets the next sample sequence value.
@@ -903,8 +903,8 @@ namespace BelsaRio.InherentViscosity.Infrastructure.Services
                 PercentSolids = 0,
                 SequenceValue = sequenceValue,
                 SampleStatusId = sampleReadyStatusId,
-                Volume = (minViaVolume + maxVialVolume) / 2,
-                Weight = ((minViaVolume + maxVialVolume) / 2) * concentration / 100,
+                Volume = (minVialVolume + maxVialVolume) / 2,
+                Weight = ((minVialVolume + maxVialVolume) / 2) * concentration / 100,
                 WashSampleType = washSampleType
             };
 
