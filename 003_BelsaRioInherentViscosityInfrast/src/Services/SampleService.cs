@@ -172,7 +172,7 @@ namespace BelsaRio.InherentViscosity.Infrastructure.Services
             // The starting status depends on the settings. Guided weighing starts at "PreWeigh"
             // and takes priority. Otherwise sample preparation starts at "Queued", and with
             // neither the sample starts at "Ready".
-            var sampleStatus = db.SampleStatus.FirstOrDefault(x => x.Name == (guidedWeighingEnabled ? "PreWeigh" : samplePrepEnabled ? "Queued" : "Ready"));
+            var sampleStatus = db.SampleStatus.FirstOrDefault(x => x.Name == (guidedWeighingEnabled ? SampleStatuses.PreWeigh : samplePrepEnabled ? SampleStatuses.Queued : SampleStatuses.Ready));
 
             var entity = new Data.Entities.Sample
             {
@@ -234,7 +234,7 @@ namespace BelsaRio.InherentViscosity.Infrastructure.Services
                     }
                 }
 
-                var sampleStatus = db.SampleStatus.FirstOrDefault(x => x.Name == (guidedWeighingEnabled ? "PreWeigh" : samplePrepEnabled ? "Queued" : "Ready"));
+                var sampleStatus = db.SampleStatus.FirstOrDefault(x => x.Name == (guidedWeighingEnabled ? SampleStatuses.PreWeigh : samplePrepEnabled ? SampleStatuses.Queued : SampleStatuses.Ready));
 
                 var entity = new Data.Entities.Sample
                 {
@@ -425,7 +425,7 @@ namespace BelsaRio.InherentViscosity.Infrastructure.Services
                 .Include(x => x.SampleStatus)
                 .Include(x => x.SampleStatistic)
                 .Include(x => x.AutoSamplerPosition)
-                .Where(x => !x.Archived && x.SampleStatus.Name == "PreWeigh")
+                .Where(x => !x.Archived && x.SampleStatus.Name == SampleStatuses.PreWeigh)
                 .OrderBy(x => x.SequenceValue)
                 .ToListAsync()).Select(x => x.ToModel()).ToList();
         }
@@ -443,7 +443,7 @@ namespace BelsaRio.InherentViscosity.Infrastructure.Services
                 .Include(x => x.SampleStatus)
                 .Include(x => x.SampleStatistic)
                 .Include(x => x.AutoSamplerPosition)
-                .Where(x => !x.Archived && x.SampleStatus.Name == "Queued")
+                .Where(x => !x.Archived && x.SampleStatus.Name == SampleStatuses.Queued)
                 .OrderBy(x => x.SequenceValue)
                 .ToListAsync()).Select(x => x.ToModel()).ToList();
         }
@@ -511,7 +511,7 @@ namespace BelsaRio.InherentViscosity.Infrastructure.Services
             // that are Preparing or Dissolving are kept. Sequence values are not renumbered.
             await db.Samples
                 .Include(x => x.SampleStatus)
-                .Where(x => x.SampleStatus.Name == "PreWeigh" || x.SampleStatus.Name == "Queued" || x.SampleStatus.Name == "Ready" || x.SampleStatus.Name == "Analyzing")
+                .Where(x => x.SampleStatus.Name == SampleStatuses.PreWeigh || x.SampleStatus.Name == SampleStatuses.Queued || x.SampleStatus.Name == SampleStatuses.Ready || x.SampleStatus.Name == SampleStatuses.Analyzing)
                 .ForEachAsync(x => db.Samples.Remove(x));
 
             await Save(db);
@@ -556,37 +556,37 @@ namespace BelsaRio.InherentViscosity.Infrastructure.Services
             // advance while sample preparation is enabled; a weighed sample goes straight to
             // "Ready" while it is off. A "Completed" sample, or a later prep-stage sample with
             // preparation turned off, is saved unchanged.
-            if (sample.SampleStatus.Name == "PreWeigh" && samplePrepEnabled)
+            if (sample.SampleStatus.Name == SampleStatuses.PreWeigh && samplePrepEnabled)
             {
-                sample.SampleStatusId = db.SampleStatus.Where(x => x.Name == "Queued").FirstOrDefault().Id;
+                sample.SampleStatusId = db.SampleStatus.Where(x => x.Name == SampleStatuses.Queued).FirstOrDefault().Id;
             }
-            else if (sample.SampleStatus.Name == "PreWeigh")
+            else if (sample.SampleStatus.Name == SampleStatuses.PreWeigh)
             {
-                sample.SampleStatusId = db.SampleStatus.Where(x => x.Name == "Ready").FirstOrDefault().Id;
+                sample.SampleStatusId = db.SampleStatus.Where(x => x.Name == SampleStatuses.Ready).FirstOrDefault().Id;
             }
-            else if (sample.SampleStatus.Name == "Queued" && samplePrepEnabled)
+            else if (sample.SampleStatus.Name == SampleStatuses.Queued && samplePrepEnabled)
             {
-                sample.SampleStatusId = db.SampleStatus.Where(x => x.Name == "Preparing").FirstOrDefault().Id;
+                sample.SampleStatusId = db.SampleStatus.Where(x => x.Name == SampleStatuses.Preparing).FirstOrDefault().Id;
             }
-            else if (sample.SampleStatus.Name == "Preparing" && samplePrepEnabled)
+            else if (sample.SampleStatus.Name == SampleStatuses.Preparing && samplePrepEnabled)
             {
-                sample.SampleStatusId = db.SampleStatus.Where(x => x.Name == "Dissolving").FirstOrDefault().Id;
+                sample.SampleStatusId = db.SampleStatus.Where(x => x.Name == SampleStatuses.Dissolving).FirstOrDefault().Id;
                 // Dissolution time starts here. CheckDissolutionTime uses it to move the sample to
                 // "Ready" automatically.
                 sample.DissolutionStartTime = DateTime.Now;
             }
-            else if (sample.SampleStatus.Name == "Dissolving" && samplePrepEnabled)
+            else if (sample.SampleStatus.Name == SampleStatuses.Dissolving && samplePrepEnabled)
             {
                 sample.PrepCompletionTime = DateTime.Now;
-                sample.SampleStatusId = db.SampleStatus.Where(x => x.Name == "Ready").FirstOrDefault().Id;
+                sample.SampleStatusId = db.SampleStatus.Where(x => x.Name == SampleStatuses.Ready).FirstOrDefault().Id;
             }
-            else if (sample.SampleStatus.Name == "Ready")
+            else if (sample.SampleStatus.Name == SampleStatuses.Ready)
             {
-                sample.SampleStatusId = db.SampleStatus.Where(x => x.Name == "Analyzing").FirstOrDefault().Id;
+                sample.SampleStatusId = db.SampleStatus.Where(x => x.Name == SampleStatuses.Analyzing).FirstOrDefault().Id;
             }
-            else if (sample.SampleStatus.Name == "Analyzing")
+            else if (sample.SampleStatus.Name == SampleStatuses.Analyzing)
             {
-                sample.SampleStatusId = db.SampleStatus.Where(x => x.Name == "Completed").FirstOrDefault().Id;
+                sample.SampleStatusId = db.SampleStatus.Where(x => x.Name == SampleStatuses.Completed).FirstOrDefault().Id;
             }
 
             await Save(db);
@@ -602,7 +602,7 @@ namespace BelsaRio.InherentViscosity.Infrastructure.Services
             db.Configuration.LazyLoadingEnabled = false;
             // Only completed samples that are not yet archived are archived. Other samples keep
             // their sequence values, including any gaps.
-            await db.Samples.Include(x => x.SampleStatus).Where(x => x.SampleStatus.Name == "Completed" && !x.Archived).ForEachAsync(x => x.Archived = true);
+            await db.Samples.Include(x => x.SampleStatus).Where(x => x.SampleStatus.Name == SampleStatuses.Completed && !x.Archived).ForEachAsync(x => x.Archived = true);
             await Save(db);
             return await GetNonArchivedSamples();
         }
@@ -625,12 +625,12 @@ namespace BelsaRio.InherentViscosity.Infrastructure.Services
             if (oldSequenceValue > newSequenceValue)
             {
                 //increment all the others if the this sample has moved down in the queued
-                await db.Samples.Include(x => x.SampleStatus).Where(x => x.SampleStatus.Name != "Completed" && x.SequenceValue < oldSequenceValue && x.SequenceValue >= newSequenceValue).ForEachAsync(x => x.SequenceValue += 1);
+                await db.Samples.Include(x => x.SampleStatus).Where(x => x.SampleStatus.Name != SampleStatuses.Completed && x.SequenceValue < oldSequenceValue && x.SequenceValue >= newSequenceValue).ForEachAsync(x => x.SequenceValue += 1);
             }
             else
             {
                 //decrement all the others if the this sample has moved up in the queue
-                await db.Samples.Where(x => x.SampleStatus.Name != "Completed" && x.SequenceValue > oldSequenceValue && x.SequenceValue <= newSequenceValue).ForEachAsync(x => x.SequenceValue -= 1);
+                await db.Samples.Where(x => x.SampleStatus.Name != SampleStatuses.Completed && x.SequenceValue > oldSequenceValue && x.SequenceValue <= newSequenceValue).ForEachAsync(x => x.SequenceValue -= 1);
             }
 
             // The moving sample is set last, so the range filters above never touch it. It must
@@ -649,7 +649,7 @@ namespace BelsaRio.InherentViscosity.Infrastructure.Services
             var db = GetDb(false);
             // Removes only non-archived wash runs that have not started. Washes that are Analyzing
             // or Completed stay. The gaps they leave in the sequence are not closed.
-            var samples = db.Samples.Include(x => x.SampleStatus).Where(x => !x.Archived && (x.SampleStatus.Name == "Ready" || x.SampleStatus.Name == "Preparing" || x.SampleStatus.Name == "PreWeigh" || x.SampleStatus.Name == "Queued" || x.SampleStatus.Name == "Dissolving") && x.WashSampleType != null).ToList();
+            var samples = db.Samples.Include(x => x.SampleStatus).Where(x => !x.Archived && (x.SampleStatus.Name == SampleStatuses.Ready || x.SampleStatus.Name == SampleStatuses.Preparing || x.SampleStatus.Name == SampleStatuses.PreWeigh || x.SampleStatus.Name == SampleStatuses.Queued || x.SampleStatus.Name == SampleStatuses.Dissolving) && x.WashSampleType != null).ToList();
             db.Samples.RemoveRange(samples);
             await Save(db);
         }
@@ -669,7 +669,7 @@ namespace BelsaRio.InherentViscosity.Infrastructure.Services
             // Throws when there are no non-archived samples, because firstSample is then null.
             // Callers must make sure the queue is not empty.
             var sequenceValue = firstSample.SequenceValue;
-            var sampleReadyStatusId = db.SampleStatus.FirstOrDefault(x => x.Name == "Ready").Id;
+            var sampleReadyStatusId = db.SampleStatus.FirstOrDefault(x => x.Name == SampleStatuses.Ready).Id;
 
             //create wash samples at beginning
             if (numberOfWashesBeforeFirstSampleIsRun > 0)
@@ -731,9 +731,9 @@ namespace BelsaRio.InherentViscosity.Infrastructure.Services
             return db.Samples
                 .Include(x => x.SampleStatus)
                 .Include(x => x.AutoSamplerPosition)
-                .Where(x => !x.Archived && x.SampleStatus.Name != "Completed")
+                .Where(x => !x.Archived && x.SampleStatus.Name != SampleStatuses.Completed)
                 .OrderBy(x => x.SequenceValue)
-                .FirstOrDefault(x => x.SampleStatus.Name == "Ready")
+                .FirstOrDefault(x => x.SampleStatus.Name == SampleStatuses.Ready)
                 ?.ToModel();
         }
 
@@ -748,9 +748,9 @@ namespace BelsaRio.InherentViscosity.Infrastructure.Services
             return db.Samples
                 .Include(x => x.SampleStatus)
                 .Include(x => x.AutoSamplerPosition)
-                .Where(x => !x.Archived && x.SampleStatus.Name != "Completed")
+                .Where(x => !x.Archived && x.SampleStatus.Name != SampleStatuses.Completed)
                 .OrderBy(x => x.SequenceValue)
-                .FirstOrDefault(x => x.SampleStatus.Name == "Queued")
+                .FirstOrDefault(x => x.SampleStatus.Name == SampleStatuses.Queued)
                 ?.ToModel();
         }
 
@@ -765,9 +765,9 @@ namespace BelsaRio.InherentViscosity.Infrastructure.Services
             return db.Samples
                 .Include(x => x.SampleStatus)
                 .Include(x => x.AutoSamplerPosition)
-                .Where(x => !x.Archived && x.SampleStatus.Name != "Completed")
+                .Where(x => !x.Archived && x.SampleStatus.Name != SampleStatuses.Completed)
                 .OrderBy(x => x.SequenceValue)
-                .FirstOrDefault(x => x.SampleStatus.Name == "PreWeigh")
+                .FirstOrDefault(x => x.SampleStatus.Name == SampleStatuses.PreWeigh)
                 ?.ToModel();
         }
 
@@ -785,8 +785,8 @@ namespace BelsaRio.InherentViscosity.Infrastructure.Services
                 // Samples that have been dissolving for longer than the configured number of
                 // minutes become "Ready", and their completion time is stamped. The time is read
                 // fresh from settings on every call, not from a cached field.
-                var samples = await db.Samples.Include(x => x.SampleStatus).Where(x => !x.Archived && x.SampleStatus.Name == "Dissolving" && x.DissolutionStartTime.HasValue && DbFunctions.DiffMinutes(x.DissolutionStartTime.Value, DateTime.Now) > dissolutionTime).ToListAsync();
-                var sampleStatusReadyId = db.SampleStatus.Where(y => y.Name == "Ready").FirstOrDefault().Id;
+                var samples = await db.Samples.Include(x => x.SampleStatus).Where(x => !x.Archived && x.SampleStatus.Name == SampleStatuses.Dissolving && x.DissolutionStartTime.HasValue && DbFunctions.DiffMinutes(x.DissolutionStartTime.Value, DateTime.Now) > dissolutionTime).ToListAsync();
+                var sampleStatusReadyId = db.SampleStatus.Where(y => y.Name == SampleStatuses.Ready).FirstOrDefault().Id;
 
                 samples.ForEach(x =>
                 {
@@ -817,7 +817,7 @@ namespace BelsaRio.InherentViscosity.Infrastructure.Services
             // Completed samples no longer count as occupying a slot.
             return db.Samples.Include(x => x.SampleStatus)
                 .Include(x => x.AutoSamplerPosition)
-                .Where(x => !x.Archived && (x.SampleStatus.Name == "Ready" || x.SampleStatus.Name == "Preparing" || x.SampleStatus.Name == "PreWeigh" || x.SampleStatus.Name == "Queued" || x.SampleStatus.Name == "Dissolving") && x.AutoSamplerPosition != null)
+                .Where(x => !x.Archived && (x.SampleStatus.Name == SampleStatuses.Ready || x.SampleStatus.Name == SampleStatuses.Preparing || x.SampleStatus.Name == SampleStatuses.PreWeigh || x.SampleStatus.Name == SampleStatuses.Queued || x.SampleStatus.Name == SampleStatuses.Dissolving) && x.AutoSamplerPosition != null)
                 .Select(x => x.AutoSamplerPosition.Position).ToList();
         }
 
