@@ -145,74 +145,74 @@ namespace BelsaRio.InherentViscosity.Infrastructure.Services
                 // ignored.
                 switch (receivePacket.ObjectType)
                 {
-                    case "measurement":
+                    case ReceiveObjectType.Measurement:
                         ProcessMeasurement(receivePacket);
                         break;
 
-                    case "calibrationValues":
+                    case ReceiveObjectType.CalibrationValues:
                         ProcessCalibrationValues(receivePacket);
                         break;
 
-                    case "pidConstants":
+                    case ReceiveObjectType.PidConstants:
                         ProcessPidConstants(receivePacket);
                         break;
 
-                    case "message":
+                    case ReceiveObjectType.Message:
                         ProcessMessage(receivePacket);
                         break;
 
-                    case "commandFailed":
+                    case ReceiveObjectType.CommandFailed:
                         ProcessCommandFailed(receivePacket);
                         break;
 
-                    case "commandIsDone":
+                    case ReceiveObjectType.CommandIsDone:
                         ProcessCommandResponse(receivePacket);
                         break;
 
-                    case "commandAck":
+                    case ReceiveObjectType.CommandAck:
                         ProcessCommandAck(receivePacket);
                         break;
 
-                    case "commandNack":
+                    case ReceiveObjectType.CommandNack:
                         ProcessCommandNack(receivePacket);
                         break;
                                         
-                    case "temperature":
+                    case ReceiveObjectType.Temperature:
                         ProcessTemperature(receivePacket);
                         break;
 
-                    case "autoSamplerVersion":
+                    case ReceiveObjectType.AutoSamplerVersion:
                         ProcessAutoSamplerVersion(receivePacket);
                         break;
 
-                    case "syringePosition":
+                    case ReceiveObjectType.SyringePosition:
                         ProcessSyringePosition(receivePacket);
                         break;
 
-                    case "syringeErrorCode":
+                    case ReceiveObjectType.SyringeErrorCode:
                         ProcessSyringeErrorCode(receivePacket);
                         break;
 
-                    case "autoSamplerErrorCode":
+                    case ReceiveObjectType.AutoSamplerErrorCode:
                         ProcessAutoSamplerErrorCode(receivePacket);
                         break;
 
-                    case "autoSamplerPosition":
+                    case ReceiveObjectType.AutoSamplerPosition:
                         ProcessAutoSamplerPosition(receivePacket);
                         break;
 
-                    case "balanceWeight":
+                    case ReceiveObjectType.BalanceWeight:
                         ProcessBalanceWeight(receivePacket);
                         break;
 
-                    case "boardNumber":
+                    case ReceiveObjectType.BoardNumber:
                         ProcessBoardNumber(receivePacket);
                         break;
 
-                    case "stirrerCurrent":
+                    case ReceiveObjectType.StirrerCurrent:
                         ProcessStirrerCurrent(receivePacket);
                         break;
-                    case "solventPumpSafety":
+                    case ReceiveObjectType.SolventPumpSafety:
                         ProcessSolventPumpSafety(receivePacket);
                         break;
                     default:
