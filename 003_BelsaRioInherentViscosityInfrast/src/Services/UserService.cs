@@ -3,6 +3,7 @@ using System.Data.Entity;
 using System.Linq;
 using System.Threading.Tasks;
 
+using BelsaRio.InherentViscosity.Core.Constants;
 using BelsaRio.InherentViscosity.Core.Providers;
 using BelsaRio.InherentViscosity.Core.Services;
 
@@ -35,15 +36,15 @@ namespace BelsaRio.InherentViscosity.Infrastructure.Services
 				}
 				else if (currentUser.IsAdmin)
 				{
-					return users.Where(x => x.Role == "User" || x.Role == "Admin").Select(x => x.ToModel()).ToList();
+					return users.Where(x => x.Role == Roles.User || x.Role == Roles.Admin).Select(x => x.ToModel()).ToList();
 				}
 				else
 				{
-					return users.Where(x => x.Role == "User").Select(x => x.ToModel()).ToList();
+					return users.Where(x => x.Role == Roles.User).Select(x => x.ToModel()).ToList();
 				}
 			}
 
-			return users.Where(x => x.Role == "User").Select(x => x.ToModel()).ToList();
+			return users.Where(x => x.Role == Roles.User).Select(x => x.ToModel()).ToList();
 		}
 
 		public async Task<CoreModels.User> CreateUser(CoreModels.User user)
