@@ -1,3 +1,4 @@
+using BelsaRio.InherentViscosity.Core.Constants;
 using BelsaRio.InherentViscosity.Core.Models;
 using BelsaRio.InherentViscosity.Core.Services;
 using System.Linq;
@@ -72,7 +73,7 @@ namespace BelsaRio.InherentViscosity.Infrastructure.Services
 
             var entity = db
                 .EmbeddedCommandParameters
-                .Where(x => x.Name == "Auto Sampler Position")
+                .Where(x => x.Name == EmbeddedCommandParameters.AutoSamplerPosition)
                 .FirstOrDefault();
 
             db
