@@ -63,7 +63,7 @@ namespace BelsaRio.InherentViscosity.Infrastructure.Services
         {
             // Produces 64 lowercase hex characters, two per hash byte, from the UTF-8 bytes of the
             // value.
-            StringBuilder Sb = new StringBuilder();
+            StringBuilder sb = new StringBuilder();
 
             using (SHA256 hash = SHA256.Create())
             {
@@ -71,10 +71,10 @@ namespace BelsaRio.InherentViscosity.Infrastructure.Services
                 byte[] result = hash.ComputeHash(enc.GetBytes(value));
 
                 foreach (byte b in result)
-                    Sb.Append(b.ToString("x2"));
+                    sb.Append(b.ToString("x2"));
             }
 
-            return Sb.ToString();
+            return sb.ToString();
         }
 
         public static List<string> FindComPorts()
@@ -377,9 +377,9 @@ namespace BelsaRio.InherentViscosity.Infrastructure.Services
             var firstInjection = sample.Injections.FirstOrDefault();
             var firstInjectionMeasurements = firstInjection?.Measurements.ToList();
             var secondInjection = sample.Injections.LastOrDefault();
-            var secondInjectionMeaurements = secondInjection?.Measurements.ToList();
+            var secondInjectionMeasurements = secondInjection?.Measurements.ToList();
             
-            if (firstInjectionMeasurements != null && secondInjectionMeaurements != null)
+            if (firstInjectionMeasurements != null && secondInjectionMeasurements != null)
             {
                 // Saved baseline averages are kept unless classic mode is set. In classic mode
                 // they are rebuilt from the leading baseline block of each injection.
@@ -391,7 +391,7 @@ namespace BelsaRio.InherentViscosity.Infrastructure.Services
                 if (analyzerInfo.IsClassicMode)
                 {
                     var firstInjectionBaselineList = firstInjectionMeasurements.Take(systemInfo.NumberOfBaselineMeasurements).ToList();
-                    var secondInjectionBaselineList = secondInjectionMeaurements.Take(systemInfo.NumberOfBaselineMeasurements).ToList();
+                    var secondInjectionBaselineList = secondInjectionMeasurements.Take(systemInfo.NumberOfBaselineMeasurements).ToList();
 
                     var numberOfBaselineMeasurementsToUse = (int)(Math.Round(systemInfo.NumberOfBaselineMeasurements * systemInfo.PercentOfBaselineUsedInCalculation / 100.0));
                     var numberToSkipBaseline = (systemInfo.NumberOfBaselineMeasurements - numberOfBaselineMeasurementsToUse) / 2;
@@ -422,13 +422,13 @@ namespace BelsaRio.InherentViscosity.Infrastructure.Services
                                                                     .Average(x => x.P2);
 
                 var averageP2AtPlateau2 = analyzerInfo.IsRapidFireMode ?
-                                              secondInjectionMeaurements.Skip(systemInfo.NumberOfTransitionMeasurements)
+                                              secondInjectionMeasurements.Skip(systemInfo.NumberOfTransitionMeasurements)
                                                                         .Take(systemInfo.NumberOfPlateauMeasurements)
                                                                         .OrderBy(x => x.P2)
                                                                         .Skip(numberToSkipPlateau)
                                                                         .Take(numberOfPlateauMeasurementsToUse)
                                                                         .Average(x => x.P2) :
-                                              secondInjectionMeaurements.Skip(systemInfo.NumberOfBaselineMeasurements + systemInfo.NumberOfTransitionMeasurements)
+                                              secondInjectionMeasurements.Skip(systemInfo.NumberOfBaselineMeasurements + systemInfo.NumberOfTransitionMeasurements)
                                                                         .Take(systemInfo.NumberOfPlateauMeasurements)
                                                                         .OrderBy(x => x.P2)
                                                                         .Skip(numberToSkipPlateau)
@@ -443,13 +443,13 @@ namespace BelsaRio.InherentViscosity.Infrastructure.Services
                                                                                   .Average(x => x.Ratio);
 
                 var secondInjectionPlateauMeasurements = analyzerInfo.IsRapidFireMode ?
-                                                             secondInjectionMeaurements.Skip(systemInfo.NumberOfTransitionMeasurements)
+                                                             secondInjectionMeasurements.Skip(systemInfo.NumberOfTransitionMeasurements)
                                                                                        .Take(systemInfo.NumberOfPlateauMeasurements)
                                                                                        .OrderBy(x => x.P2)
                                                                                        .Skip(numberToSkipPlateau)
                                                                                        .Take(numberOfPlateauMeasurementsToUse)
                                                                                        .Average(x => x.Ratio) :
-                                                             secondInjectionMeaurements.Skip(systemInfo.NumberOfBaselineMeasurements + systemInfo.NumberOfTransitionMeasurements)
+                                                             secondInjectionMeasurements.Skip(systemInfo.NumberOfBaselineMeasurements + systemInfo.NumberOfTransitionMeasurements)
                                                                                        .Take(systemInfo.NumberOfPlateauMeasurements)
                                                                                        .OrderBy(x => x.P2)
                                                                                        .Skip(numberToSkipPlateau)
