@@ -383,10 +383,10 @@ namespace BelsaRio.InherentViscosity.Infrastructure.Services
             {
                 // Saved baseline averages are kept unless classic mode is set. In classic mode
                 // they are rebuilt from the leading baseline block of each injection.
-                var firstInjectionBaselineMeasurements = sample.SampleStatistic.AverageBaseline1;
+                var averageBaseline1 = sample.SampleStatistic.AverageBaseline1;
                 // A missing second baseline falls back to the first, matching the live calculation
                 // outside classic mode.
-                var secondInjectionBaselineMeasurements = sample.SampleStatistic.AverageBaseline2 ?? sample.SampleStatistic.AverageBaseline1;
+                var averageBaseline2 = sample.SampleStatistic.AverageBaseline2 ?? sample.SampleStatistic.AverageBaseline1;
 
                 if (analyzerInfo.IsClassicMode)
                 {
@@ -396,15 +396,15 @@ namespace BelsaRio.InherentViscosity.Infrastructure.Services
                     var numberOfBaselineMeasurementsToUse = (int)(Math.Round(systemInfo.NumberOfBaselineMeasurements * systemInfo.PercentOfBaselineUsedInCalculation / 100.0));
                     var numberToSkipBaseline = (systemInfo.NumberOfBaselineMeasurements - numberOfBaselineMeasurementsToUse) / 2;
 
-                    firstInjectionBaselineMeasurements = firstInjectionBaselineList.OrderBy(x => x.P2)
+                    averageBaseline1 = firstInjectionBaselineList.OrderBy(x => x.P2)
                                                                               .Skip(numberToSkipBaseline)
                                                                               .Take(numberOfBaselineMeasurementsToUse)
                                                                               .Average(x => x.Ratio);
-                    secondInjectionBaselineMeasurements = firstInjectionBaselineMeasurements;
+                    averageBaseline2 = averageBaseline1;
 
                     if (analyzerInfo.IsClassicMode)
                     {
-                        secondInjectionBaselineMeasurements = secondInjectionBaselineList.OrderBy(x => x.P2)
+                        averageBaseline2 = secondInjectionBaselineList.OrderBy(x => x.P2)
                                                                                          .Skip(numberToSkipBaseline)
                                                                                          .Take(numberOfBaselineMeasurementsToUse)
                                                                                          .Average(x => x.Ratio);
@@ -435,14 +435,14 @@ namespace BelsaRio.InherentViscosity.Infrastructure.Services
                                                                         .Take(numberOfPlateauMeasurementsToUse)
                                                                         .Average(x => x.P2);
 
-                var firstInjectionPlateauMeasurements = firstInjectionMeasurements.Skip(systemInfo.NumberOfBaselineMeasurements + systemInfo.NumberOfTransitionMeasurements)
+                var averagePlateau1 = firstInjectionMeasurements.Skip(systemInfo.NumberOfBaselineMeasurements + systemInfo.NumberOfTransitionMeasurements)
                                                                                   .Take(systemInfo.NumberOfPlateauMeasurements)
                                                                                   .OrderBy(x => x.P2)
                                                                                   .Skip(numberToSkipPlateau)
                                                                                   .Take(numberOfPlateauMeasurementsToUse)
                                                                                   .Average(x => x.Ratio);
 
-                var secondInjectionPlateauMeasurements = analyzerInfo.IsRapidFireMode ?
+                var averagePlateau2 = analyzerInfo.IsRapidFireMode ?
                                                              secondInjectionMeasurements.Skip(systemInfo.NumberOfTransitionMeasurements)
                                                                                        .Take(systemInfo.NumberOfPlateauMeasurements)
                                                                                        .OrderBy(x => x.P2)
@@ -456,8 +456,8 @@ namespace BelsaRio.InherentViscosity.Infrastructure.Services
                                                                                        .Take(numberOfPlateauMeasurementsToUse)
                                                                                        .Average(x => x.Ratio);
 
-                var kd1 = firstInjectionPlateauMeasurements / firstInjectionBaselineMeasurements;
-                var kd2 = secondInjectionPlateauMeasurements / secondInjectionBaselineMeasurements;
+                var kd1 = averagePlateau1 / averageBaseline1;
+                var kd2 = averagePlateau2 / averageBaseline2;
 
                 var concentration1 = (double)sample.ActualConcentration;
                 // Writes the current solvent into the sample's stored statistic, but only when
@@ -498,10 +498,10 @@ namespace BelsaRio.InherentViscosity.Infrastructure.Services
                 var sampleStatistic = new SampleStatistic()
                 {
                     SampleId = sample.Id,
-                    AverageBaseline1 = firstInjectionBaselineMeasurements,
-                    AverageBaseline2 = secondInjectionBaselineMeasurements,
-                    AveragePlateau1 = firstInjectionPlateauMeasurements,
-                    AveragePlateau2 = secondInjectionPlateauMeasurements,
+                    AverageBaseline1 = averageBaseline1,
+                    AverageBaseline2 = averageBaseline2,
+                    AveragePlateau1 = averagePlateau1,
+                    AveragePlateau2 = averagePlateau2,
                     RelativeViscosity1 = kd1,
                     RelativeViscosity2 = kd2,
                     InherentViscosity1 = iv1,
