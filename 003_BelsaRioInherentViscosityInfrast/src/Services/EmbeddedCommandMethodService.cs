@@ -43,7 +43,7 @@ namespace BelsaRio.InherentViscosity.Infrastructure.Services
             await Save(db);
 
             // After Save the entity's Id holds the value assigned by the database.
-            return GetEmbeddedCommandMethod(embeddedCommandMethod.Id); ;
+            return GetEmbeddedCommandMethod(embeddedCommandMethod.Id);
         }
 
         /// <summary>
@@ -97,7 +97,7 @@ namespace BelsaRio.InherentViscosity.Infrastructure.Services
             db.EmbeddedCommandMethods.Add(newEmbeddedCommandMethod);
             await Save(db);
 
-            return GetEmbeddedCommandMethod(newEmbeddedCommandMethod.Id); ;
+            return GetEmbeddedCommandMethod(newEmbeddedCommandMethod.Id);
         }
 
         /// <summary>
@@ -157,12 +157,7 @@ namespace BelsaRio.InherentViscosity.Infrastructure.Services
 
             // AsEnumerable moves the rest of the work into memory, because ToModel cannot be
             // translated to SQL.
-            return db.EmbeddedCommandMethods.OrderBy(x => x.Name).AsEnumerable().Select(x =>
-            {
-                var embeddedCmdMethod = (x).ToModel();
-
-                return embeddedCmdMethod;
-            }).ToList();
+            return db.EmbeddedCommandMethods.OrderBy(x => x.Name).AsEnumerable().Select(x => x.ToModel()).ToList();
         }
 
         /// <summary>
