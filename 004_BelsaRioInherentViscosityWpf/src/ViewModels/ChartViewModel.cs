@@ -111,8 +111,8 @@ namespace BelsaRio.InherentViscosity.Wpf.ViewModels
         }
         public string ChartYAxisTitle
         {
-            get => charYAxisTitle;
-            set => SetProperty(ref charYAxisTitle, value);
+            get => chartYAxisTitle;
+            set => SetProperty(ref chartYAxisTitle, value);
         }
         public Visibility RecalculateIvVisibility
         {
@@ -344,7 +344,7 @@ namespace BelsaRio.InherentViscosity.Wpf.ViewModels
         private string recalculateIvContent = "Show Recalculated IV";
         private string chartTitle = "Inherent Viscosity vs. Time";
         private SeriesCollection lineSeriesCollection = new SeriesCollection();
-        private string charYAxisTitle = "";
+        private string chartYAxisTitle = "";
         private List<string> injectionSelections = InjectionSelectionConstants.GetAllSelections();
         private readonly IMeasurementService measurementService;
         private readonly IEventAggregator eventAggregator;

@@ -114,12 +114,12 @@ namespace BelsaRio.InherentViscosity.Wpf.ViewModels
             set { SetProperty(ref temp4MostRecent, value); }
         }
 
-        private string stirrerHeaterTempMostRecent;
+        private string heaterStirrerTempMostRecent;
 
         public string HeaterStirrerTempMostRecent
         {
-            get { return stirrerHeaterTempMostRecent; }
-            set { SetProperty(ref stirrerHeaterTempMostRecent, value); }
+            get { return heaterStirrerTempMostRecent; }
+            set { SetProperty(ref heaterStirrerTempMostRecent, value); }
         }
 
         private string p1MostRecent;

@@ -26,9 +26,9 @@ namespace BelsaRio.InherentViscosity.Wpf.ViewModels
         private double targetWeight;
         private double progressPercentage;
         private int progressBarColumn;
-        private string weightingInstructions;
+        private string weighingInstructions;
         private bool samplePrepEnabled;
-        private bool guidedWeightingEnabled;
+        private bool guidedWeighingEnabled;
         private bool automaticallyRunSamplePrepWithGuidedWeighingEnabled;
         private double minimumVialVolume;
         private double maximumVialVolume;
@@ -164,8 +164,8 @@ namespace BelsaRio.InherentViscosity.Wpf.ViewModels
 
         public string WeighingInstructions
         {
-            get { return weightingInstructions; }
-            set { SetProperty(ref weightingInstructions, value); }
+            get { return weighingInstructions; }
+            set { SetProperty(ref weighingInstructions, value); }
         }
 
         public bool SamplePrepEnabled
@@ -281,7 +281,7 @@ namespace BelsaRio.InherentViscosity.Wpf.ViewModels
                         // If parsing fails, TryParse writes false into the field, and a failed
                         // numeric parse writes zero. The boolean cases above instead keep the old
                         // value when parsing fails.
-                        bool.TryParse(optionValue.Value, out guidedWeightingEnabled);
+                        bool.TryParse(optionValue.Value, out guidedWeighingEnabled);
                         break;
 
                     case UserSettingKey.AutomaticallyRunSamplePrepWithGuidedWeighingEnabled:
