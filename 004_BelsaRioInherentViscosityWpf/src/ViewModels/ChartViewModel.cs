@@ -1016,18 +1016,18 @@ namespace BelsaRio.InherentViscosity.Wpf.ViewModels
             // The pressure bounds cover both P1 and P2, padded by 0.05, because both share the
             // pressure axis.
             newNumber = measurements.Select(x => x.P1).Min() - 0.05;
-            var num = PressureMinValue > newNumber ? newNumber : PressureMinValue;
+            var p1Min = PressureMinValue > newNumber ? newNumber : PressureMinValue;
             newNumber = measurements.Select(x => x.P1).Max() + 0.05;
-            var num2 = PressureMaxValue < newNumber ? newNumber : PressureMaxValue;
+            var p1Max = PressureMaxValue < newNumber ? newNumber : PressureMaxValue;
             newNumber = measurements.Select(x => x.P2).Min() - 0.05;
-            var num3 = PressureMinValue > newNumber ? newNumber : PressureMinValue;
+            var p2Min = PressureMinValue > newNumber ? newNumber : PressureMinValue;
             newNumber = measurements.Select(x => x.P2).Max() + 0.05;
-            var num4 = PressureMaxValue < newNumber ? newNumber : PressureMaxValue;
+            var p2Max = PressureMaxValue < newNumber ? newNumber : PressureMaxValue;
 
             // The smaller of the two candidate minimums and the larger of the two maximums are
             // kept, so the range encloses both pressures.
-            PressureMinValue = num < num3 ? num : num3;
-            PressureMaxValue = num2 < num4 ? num4 : num2;
+            PressureMinValue = p1Min < p2Min ? p1Min : p2Min;
+            PressureMaxValue = p1Max < p2Max ? p2Max : p1Max;
         }
         private double AveragedMeasurement(List<double> measurements, double measurement, int numPointsForAveraging)
         {
