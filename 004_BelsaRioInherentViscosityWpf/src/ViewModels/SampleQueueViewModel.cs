@@ -280,16 +280,16 @@ namespace BelsaRio.InherentViscosity.Wpf.ViewModels
             {
                 // The list returned here is passed straight to PopulateSamples, so the grid shows
                 // the service's result without a second fetch.
-                var currentsamples = await sampleService.CheckDissolutionTime();
-                await PopulateSamples(currentsamples);
-                if (currentsamples.Any(x => x.SampleStatus.Name == "Dissolving"))
+                var currentSamples = await sampleService.CheckDissolutionTime();
+                await PopulateSamples(currentSamples);
+                if (currentSamples.Any(x => x.SampleStatus.Name == "Dissolving"))
                 {
                     // The timer is re-armed only while a sample is still dissolving, giving
                     // another check one minute later.
                     dissolutionTimer.Interval = 60000;
                     dissolutionTimer.Start();
                 }
-                else if(!currentsamples.Any(x => x.SampleStatus.Name != "Ready") && AutomaticallyRunSamplesWhenReady)
+                else if(!currentSamples.Any(x => x.SampleStatus.Name != "Ready") && AutomaticallyRunSamplesWhenReady)
                 {
                     // Auto-run starts only when no returned sample has a status other than Ready.
                     // One sample that is still Queued or PreWeigh blocks it. An empty list also
