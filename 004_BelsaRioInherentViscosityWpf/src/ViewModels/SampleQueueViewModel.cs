@@ -64,10 +64,10 @@ namespace BelsaRio.InherentViscosity.Wpf.ViewModels
                 SetProperty(ref selectedSample, value, () =>
                 {
                     string selectedSampleStatus = selectedSample?.Sample.SampleStatus.Name;
-                    DeleteSelectedSampleEnable = selectedSample != null && (selectedSampleStatus == "Dissolving"
-                                                            || selectedSampleStatus == "Queued"
-                                                            || selectedSampleStatus == "Ready"
-                                                            || selectedSampleStatus == "PreWeigh");
+                    DeleteSelectedSampleEnable = selectedSample != null && (selectedSampleStatus == SampleStatuses.Dissolving
+                                                            || selectedSampleStatus == SampleStatuses.Queued
+                                                            || selectedSampleStatus == SampleStatuses.Ready
+                                                            || selectedSampleStatus == SampleStatuses.PreWeigh);
                 });
             }
         }
@@ -282,14 +282,14 @@ namespace BelsaRio.InherentViscosity.Wpf.ViewModels
                 // the service's result without a second fetch.
                 var currentSamples = await sampleService.CheckDissolutionTime();
                 await PopulateSamples(currentSamples);
-                if (currentSamples.Any(x => x.SampleStatus.Name == "Dissolving"))
+                if (currentSamples.Any(x => x.SampleStatus.Name == SampleStatuses.Dissolving))
                 {
                     // The timer is re-armed only while a sample is still dissolving, giving
                     // another check one minute later.
                     dissolutionTimer.Interval = 60000;
                     dissolutionTimer.Start();
                 }
-                else if(!currentSamples.Any(x => x.SampleStatus.Name != "Ready") && AutomaticallyRunSamplesWhenReady)
+                else if(!currentSamples.Any(x => x.SampleStatus.Name != SampleStatuses.Ready) && AutomaticallyRunSamplesWhenReady)
                 {
                     // Auto-run starts only when no returned sample has a status other than Ready.
                     // One sample that is still Queued or PreWeigh blocks it. An empty list also
