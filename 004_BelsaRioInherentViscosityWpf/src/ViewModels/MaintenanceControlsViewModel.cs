@@ -252,8 +252,8 @@ namespace BelsaRio.InherentViscosity.Wpf.ViewModels
         /// Pull and push volumes share the "Syringe Volume (mL)" limits but keep separate error
         /// keys.
         /// </summary>
-        public double SyringePullVolume { get => syringePullVolume; set => UpdateProperty("Syringe Volume (mL)", value, nameof(SyringePullVolume), ref syringePullVolume); }
-        public double SyringePushVolume { get => syringePushVolume; set => UpdateProperty("Syringe Volume (mL)", value, nameof(SyringePushVolume), ref syringePushVolume); }
+        public double SyringePullVolume { get => syringePullVolume; set => UpdateProperty(EmbeddedCommandParameters.SyringeVolume, value, nameof(SyringePullVolume), ref syringePullVolume); }
+        public double SyringePushVolume { get => syringePushVolume; set => UpdateProperty(EmbeddedCommandParameters.SyringeVolume, value, nameof(SyringePushVolume), ref syringePushVolume); }
         public bool WaitForCompletion { get => waitForCompletion; set => SetProperty(ref waitForCompletion, value); }
         public double? BalanceWeight { get => balanceWeight; set => SetProperty(ref balanceWeight, value); }
         public double PercentWeightingConcentration { get => percentWeightingConcentration; set => SetProperty(ref percentWeightingConcentration, value); }
@@ -398,12 +398,12 @@ namespace BelsaRio.InherentViscosity.Wpf.ViewModels
             AutoSamplerXYSpeed = new List<UserSettingOptionValue>(userSettingService.GetUserSetting(UserSettingKey.AutoSamplerXYSpeeds).UserSettingOptionValues);
             AutoSamplerZSpeed = new List<UserSettingOptionValue>(userSettingService.GetUserSetting(UserSettingKey.AutoSamplerZSpeeds).UserSettingOptionValues);
 
-            // The quoted names are lookup keys for embedded command parameters and must match the
+            // The names are lookup keys for embedded command parameters and must match the
             // stored parameter names exactly.
-            SyringeSpeeds = new List<EmbeddedCommandParameterOptionValue>(embeddedCmdParamService.GetEmbeddedCommandParameter("Syringe Speed").EmbeddedCommandParameterOptionValues);
-            SyringeDevices = new List<EmbeddedCommandParameterOptionValue>(embeddedCmdParamService.GetEmbeddedCommandParameter("Syringe Device").EmbeddedCommandParameterOptionValues);
+            SyringeSpeeds = new List<EmbeddedCommandParameterOptionValue>(embeddedCmdParamService.GetEmbeddedCommandParameter(EmbeddedCommandParameters.SyringeSpeed).EmbeddedCommandParameterOptionValues);
+            SyringeDevices = new List<EmbeddedCommandParameterOptionValue>(embeddedCmdParamService.GetEmbeddedCommandParameter(EmbeddedCommandParameters.SyringeDevice).EmbeddedCommandParameterOptionValues);
             EmbeddedMethods = new ObservableCollection<EmbeddedCommandMethod>(embeddedCmdMethodService.GetEmbeddedCommandMethods());
-            MotorNumbers = new List<EmbeddedCommandParameterOptionValue>(embeddedCmdParamService.GetEmbeddedCommandParameter("Motor Number").EmbeddedCommandParameterOptionValues);
+            MotorNumbers = new List<EmbeddedCommandParameterOptionValue>(embeddedCmdParamService.GetEmbeddedCommandParameter(EmbeddedCommandParameters.MotorNumber).EmbeddedCommandParameterOptionValues);
             // DeviceTypes holds enum names so that SelectedDeviceType can turn the chosen string
             // back into a DeviceType with Enum.Parse.
             DeviceTypes = new List<string>() { Enum.GetName(typeof(DeviceType), DeviceType.Main), Enum.GetName(typeof(DeviceType), DeviceType.Stirrer) };
