@@ -186,7 +186,7 @@ namespace BelsaRio.InherentViscosity.Wpf.ViewModels
                 // The volume is validated before it is stored and is kept even when it is out of
                 // range; only the error list marks it as invalid. Volume is not saved from here,
                 // so callers copy it into Sample themselves.
-                ValidateSampleVolme(value);
+                ValidateSampleVolume(value);
                 SetProperty(ref volume, value);
             }
         }
@@ -338,7 +338,7 @@ namespace BelsaRio.InherentViscosity.Wpf.ViewModels
             }
         }
 
-        private void ValidateSampleVolme(double vol)
+        private void ValidateSampleVolume(double vol)
         {
             ClearErrors(nameof(Volume));
 

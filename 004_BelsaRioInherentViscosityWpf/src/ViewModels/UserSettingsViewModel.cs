@@ -374,10 +374,10 @@ namespace BelsaRio.InherentViscosity.Wpf.ViewModels
 
         private async Task OnAddNewSolvent()
         {
-            var newsSolvent = await solventService.CreateSolvent();
-            if (newsSolvent != null)
+            var newSolvent = await solventService.CreateSolvent();
+            if (newSolvent != null)
             {
-                this.Solvents.Add(new BindableSolvent(newsSolvent, solventService, eventAggregator));
+                this.Solvents.Add(new BindableSolvent(newSolvent, solventService, eventAggregator));
                 // Subscribers, this view model included, rebuild their setting groups from this
                 // list.
                 eventAggregator.GetEvent<SolventsUpdated>().Publish(solventService.GetSolvents());

@@ -21,7 +21,7 @@ namespace BelsaRio.InherentViscosity.Wpf.ViewModels.BindableEntities
         private readonly IEventAggregator eventAggregator;
 
         private bool shouldWaitForCompletion;
-        private int? embeddedCommandid;
+        private int? embeddedCommandId;
         private ObservableCollection<BindableEmbeddedCommandStepParameterValue> embeddedCmdStepParamValues;
 
         public EmbeddedCommandStep EmbeddedCommandStep { get; set; }
@@ -60,15 +60,15 @@ namespace BelsaRio.InherentViscosity.Wpf.ViewModels.BindableEntities
 
         public int? EmbeddedCommandId
         {
-            get { return embeddedCommandid; }
+            get { return embeddedCommandId; }
             set
             {
                 // Same guard as ShouldWaitForCompletion: a changed id is saved, and the
                 // constructor's call saves nothing.
-                SetProperty(ref embeddedCommandid, value, async () => {
-                    if (EmbeddedCommandStep.EmbeddedCommandId != embeddedCommandid)
+                SetProperty(ref embeddedCommandId, value, async () => {
+                    if (EmbeddedCommandStep.EmbeddedCommandId != embeddedCommandId)
                     {
-                        EmbeddedCommandStep.EmbeddedCommandId = embeddedCommandid;
+                        EmbeddedCommandStep.EmbeddedCommandId = embeddedCommandId;
                         // The step the service returns replaces the wrapped model, so the
                         // parameter values are rebuilt from that saved step.
                         EmbeddedCommandStep = await embeddedCmdStepService.UpdateEmbeddedCommandStep(EmbeddedCommandStep);

@@ -58,11 +58,11 @@ namespace BelsaRio.InherentViscosity.Wpf.ViewModels.BindableEntities
         public string Type => UserSetting.Type;
         public List<UserSettingOptionValue> UserSettingOptionValues => UserSetting.UserSettingOptionValues;
 
-        private UserSettingOptionValue selectedViscosityCalculatonMethod;
-        public UserSettingOptionValue SelectedViscosityCalculatonMethod
+        private UserSettingOptionValue selectedViscosityCalculationMethod;
+        public UserSettingOptionValue SelectedViscosityCalculationMethod
         {
-            get { return selectedViscosityCalculatonMethod; }
-            set { SetProperty(ref selectedViscosityCalculatonMethod, value); }
+            get { return selectedViscosityCalculationMethod; }
+            set { SetProperty(ref selectedViscosityCalculationMethod, value); }
         }
 
         public BindableUserSetting(UserSetting userSetting, IUserSettingService userSettingService)
