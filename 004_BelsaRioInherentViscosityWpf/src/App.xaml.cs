@@ -215,14 +215,14 @@ namespace BelsaRio.InherentViscosity.Wpf
 			{
 				hardwareService.Disconnect(DeviceType.All).Wait();
 			}
-			catch (Exception exception2)
+			catch (Exception disconnectException)
 			{
 				loggingService.LogInfo("Attempting to close ports.");
 				mainDataSender.ClosePort();
 				stirrerDataSender.ClosePort();
 				loggingService.LogInfo("Ports closed.");
 
-				loggingService.LogError(exception2);
+				loggingService.LogError(disconnectException);
 			}
 			finally
 			{

@@ -17,10 +17,10 @@ namespace BelsaRio.InherentViscosity.Wpf.Controls
 
         public DataGridExtended()
         {
-            this.SelectionChanged += new SelectionChangedEventHandler(CustomDataGrid_SelectionChanged);
+            this.SelectionChanged += new SelectionChangedEventHandler(DataGridExtended_SelectionChanged);
         }
 
-        private void CustomDataGrid_SelectionChanged(object sender, SelectionChangedEventArgs e)
+        private void DataGridExtended_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
             // Runs on every selection change. It passes a new list with the selected items, so the
             // bound property changes each time.

@@ -92,8 +92,8 @@ namespace BelsaRio.InherentViscosity.Wpf.ViewModels
             // Trims the oldest line once the log holds more than 500 CRLF breaks, so the display
             // stays near 500 lines. Only one line is dropped per message, so the count stays just
             // above the limit instead of shrinking.
-            MatchCollection matchesMainData = Regex.Matches(messages, "\r\n");
-            if (matchesMainData.Count > 500)
+            MatchCollection matches = Regex.Matches(messages, "\r\n");
+            if (matches.Count > 500)
             {
                 int newLineIndex = messages.IndexOf("\r\n");
                 // Writes the backing field directly so the trim raises no change notification; the
