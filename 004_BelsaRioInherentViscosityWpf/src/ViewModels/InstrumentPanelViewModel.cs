@@ -273,12 +273,12 @@ namespace BelsaRio.InherentViscosity.Wpf.ViewModels
         private void UpdateSystemTests()
         {
             SystemTestDetails linearityTestResult;
-            var latestLinearityTest = systemTestService.GetLatestSystemTest("Linearity");
+            var latestLinearityTest = systemTestService.GetLatestSystemTest(Core.Constants.SystemTests.LinearityTest);
             if (latestLinearityTest == null)
             {
                 linearityTestResult = new SystemTestDetails()
                 {
-                    Name = "Linearity",
+                    Name = Core.Constants.SystemTests.LinearityTest,
                     HasPassed = null,
                     LastRan = null,
                     Count = 0,
@@ -315,12 +315,12 @@ namespace BelsaRio.InherentViscosity.Wpf.ViewModels
             }
 
             SystemTestDetails ratioStabilityTestResult;
-            var latestRatioStabilityTest = systemTestService.GetLatestSystemTest("Ratio Stability");
+            var latestRatioStabilityTest = systemTestService.GetLatestSystemTest(Core.Constants.SystemTests.RatioStabilityTest);
             if (latestRatioStabilityTest == null)
             {
                 ratioStabilityTestResult = new SystemTestDetails()
                 {
-                    Name = "Ratio Stability",
+                    Name = Core.Constants.SystemTests.RatioStabilityTest,
                     HasPassed = null,
                     LastRan = null,
                     Count = 0,
