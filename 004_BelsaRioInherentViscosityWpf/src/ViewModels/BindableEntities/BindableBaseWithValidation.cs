@@ -3,6 +3,8 @@ using System.Collections;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Linq;
+using BelsaRio.InherentViscosity.Core.Constants;
+using BelsaRio.InherentViscosity.Core.Constants.Limits;
 using Prism.Mvvm;
 
 namespace BelsaRio.InherentViscosity.Wpf.ViewModels.BindableEntities
@@ -83,16 +85,16 @@ namespace BelsaRio.InherentViscosity.Wpf.ViewModels.BindableEntities
             }
 
             // Names not listed below are accepted without any check.
-            if (name == "Speed" || name == "Pump Speed")
+            if (name == "Speed" || name == EmbeddedCommandParameters.SolventPumpSpeed)
             {
                 int x;
 
                 if (int.TryParse(value, out x))
                 {
                     // Both bounds are inclusive, so 0 and 500 are valid.
-                    if (x > 500 || x < 0)
+                    if (x > SolventPumpSpeed.Max || x < SolventPumpSpeed.Min)
                     {
-                        AddError(errorKey, string.Format("The speed is out of range. {0} - {1}", 0, 500));
+                        AddError(errorKey, string.Format("The speed is out of range. {0} - {1}", SolventPumpSpeed.Min, SolventPumpSpeed.Max));
                     }
                 }
                 else
@@ -100,15 +102,15 @@ namespace BelsaRio.InherentViscosity.Wpf.ViewModels.BindableEntities
                     AddError(errorKey, "The parameter value entered has to be a number.");
                 }
             }
-            else if (name == "Syringe Volume (mL)")
+            else if (name == EmbeddedCommandParameters.SyringeVolume)
             {
                 double x;
 
                 if (double.TryParse(value, out x))
                 {
-                    if (x > 12.5 || x < 0)
+                    if (x > SyringeVolume.Max || x < SyringeVolume.Min)
                     {
-                        AddError(errorKey, string.Format("The volume is out of range. {0} - {1}", 0, 12.5));
+                        AddError(errorKey, string.Format("The volume is out of range. {0} - {1}", SyringeVolume.Min, SyringeVolume.Max));
                     }
                 }
                 else
@@ -121,9 +123,9 @@ namespace BelsaRio.InherentViscosity.Wpf.ViewModels.BindableEntities
                 int x;
                 if (int.TryParse(value, out x))
                 {
-                    if (x > 3000 || x < 0)
+                    if (x > SyringePosition.Max || x < SyringePosition.Min)
                     {
-                        AddError(errorKey, string.Format("The position is out of range. {0} - {1}", 0, 3000));
+                        AddError(errorKey, string.Format("The position is out of range. {0} - {1}", SyringePosition.Min, SyringePosition.Max));
                     }
                 }
                 else
@@ -131,16 +133,16 @@ namespace BelsaRio.InherentViscosity.Wpf.ViewModels.BindableEntities
                     AddError(errorKey, "The parameter value entered has to be a number.");
                 }
             }
-            else if (name == "MotorSpeed" || name == "Motor Speed")
+            else if (name == "MotorSpeed" || name == EmbeddedCommandParameters.MotorSpeed)
             {
                 int x;
                 if (int.TryParse(value, out x))
                 {
                     // Motor speed is limited to 4–10 inclusive. This matches the
                     // StirrerDefaultMotorSpeed user setting rule.
-                    if (x > 10 || x < 4)
+                    if (x > MotorSpeed.Max || x < MotorSpeed.Min)
                     {
-                        AddError(errorKey, string.Format("Motor speed is out of range. {0} - {1}", 4, 10));
+                        AddError(errorKey, string.Format("Motor speed is out of range. {0} - {1}", MotorSpeed.Min, MotorSpeed.Max));
                     }
                 }
                 else

@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Linq;
+using BelsaRio.InherentViscosity.Core.Constants;
 using BelsaRio.InherentViscosity.Core.Models;
 using BelsaRio.InherentViscosity.Core.Services;
 using BelsaRio.InherentViscosity.Wpf.PubSubEvents;
@@ -96,7 +97,7 @@ namespace BelsaRio.InherentViscosity.Wpf.ViewModels.BindableEntities
         {
             // Only sampler-position parameters follow position edits. Their options are rebuilt
             // from the published list.
-            if (EmbeddedCmdStepParamValue.EmbeddedCommandParameter.Name == "Auto Sampler Position")
+            if (EmbeddedCmdStepParamValue.EmbeddedCommandParameter.Name == EmbeddedCommandParameters.AutoSamplerPosition)
             {
                 // Subscribed on the UI thread because the publisher runs after an await and may be
                 // off it, while the options collection is bound to the view.

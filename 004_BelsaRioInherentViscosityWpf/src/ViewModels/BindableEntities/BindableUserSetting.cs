@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Text.RegularExpressions;
 using BelsaRio.InherentViscosity.Core.Constants;
+using BelsaRio.InherentViscosity.Core.Constants.Limits;
 using BelsaRio.InherentViscosity.Core.Models;
 using BelsaRio.InherentViscosity.Core.Services;
 
@@ -83,7 +84,7 @@ namespace BelsaRio.InherentViscosity.Wpf.ViewModels.BindableEntities
                 int x;
                 if (int.TryParse(value, out x))
                 {
-                    if (x < 4 || x > 10)
+                    if (x < MotorSpeed.Min || x > MotorSpeed.Max)
                     {
                         AddError("Value", "Motor speed is outside of acceptable range.");                        
                     }
@@ -98,7 +99,7 @@ namespace BelsaRio.InherentViscosity.Wpf.ViewModels.BindableEntities
                 int x;
                 if (int.TryParse(value, out x))
                 {
-                    if (x < 0 || x > 500)
+                    if (x < SolventPumpSpeed.Min || x > SolventPumpSpeed.Max)
                     {
                         AddError("Value", "Pump speed is outside of acceptable range.");
                     }
@@ -114,7 +115,7 @@ namespace BelsaRio.InherentViscosity.Wpf.ViewModels.BindableEntities
                 if (int.TryParse(value, out x))
                 {
                     // Offset is limited to -2 to 2 inclusive.
-                    if (x < -2 || x > 2)
+                    if (x < MotorSpeedOffset.Min || x > MotorSpeedOffset.Max)
                     {
                         AddError("Value", "Motor speed offset is outside of acceptable range.");
                     }
