@@ -356,7 +356,7 @@ namespace BelsaRio.InherentViscosity.Wpf.ViewModels
             // The group and setting are found by fixed name and key. If either is missing,
             // FirstOrDefault returns null and the assignment throws.
             if (dialog.ShowDialog() == DialogResult.OK && !string.IsNullOrWhiteSpace(dialog.SelectedPath))
-                UserSettingGroups.Where(x => x.Name == "Sample Execution Settings").FirstOrDefault().UserSettings
+                UserSettingGroups.Where(x => x.Name == Core.Constants.UserSettingGroups.SampleExecutionSettings).FirstOrDefault().UserSettings
                     .Where(x => x.Key == nameof(UserSettingKey.SampleCSVResultsPath)).FirstOrDefault().Value = dialog.SelectedPath;
         }
 
