@@ -386,7 +386,7 @@ namespace BelsaRio.InherentViscosity.Wpf.ViewModels
             }
 
             SaveFileDialog saveFileDialog = new SaveFileDialog();
-            saveFileDialog.InitialDirectory = "C:\\HaikuFlow\\Exports";
+            saveFileDialog.InitialDirectory = path;
             // The default file name carries the current date and time. For example, 5 March at
             // 14:07:09 in year '24 gives ExportedMethods_030524_140709.txt.
             saveFileDialog.FileName = string.Format("ExportedMethods_{0:MMddyy}_{0:HHmmss}.txt", DateTime.Now);
