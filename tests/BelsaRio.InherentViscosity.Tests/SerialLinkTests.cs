@@ -58,6 +58,38 @@ namespace BelsaRio.InherentViscosity.Tests
             Assert.Equal(Commands.StopSolventPump.CommandId, JObject.Parse(port.Written.Last()).Value<short>("Command"));
         }
 
+        [Fact]
+        public async Task Sender_SendsLaterCommands_AfterACancelledWaitIsReportedDone()
+        {
+            var port = new TestPort { Answer = line => new[] { Packet("commandAck", JObject.Parse(line).Value<short>("Command")) } };
+            var logging = new LoggingService();
+            var receiver = new DataReceiver<IMainSerialPort>(logging, port);
+            var sender = new DataSender<IMainSerialPort, IMainDataReceiver>(port, receiver, logging, null, null);
+            var moveQueued = new TaskCompletionSource<Task>();
+            // The user cancels once the pull is acked, while it waits for its done, and the next
+            // step queues a waited move.
+            sender.CommandAcked += (_, command) =>
+            {
+                if (command == Commands.SyringePull.CommandId)
+                {
+                    sender.CancelOperation();
+                    moveQueued.SetResult(sender.QueueCommand(Commands.MoveAutoSamplerZ, true));
+                }
+            };
+            string Done(short command) => $"{{\"objectType\":\"commandIsDone\",\"object\":{{\"Command\":{command},\"IsSuccessful\":true}}}}";
+            port.Open();
+
+            var pull = sender.QueueCommand(Commands.SyringePull, true);
+            var move = await moveQueued.Task;
+            port.Arrive(Done(Commands.SyringePull.CommandId));
+            await Record.ExceptionAsync(() => pull);
+            port.Arrive(Done(Commands.MoveAutoSamplerZ.CommandId));
+            await Record.ExceptionAsync(() => move);
+            await sender.QueueCommand(Commands.StopSolventPump);
+
+            Assert.Equal(Commands.StopSolventPump.CommandId, JObject.Parse(port.Written.Last()).Value<short>("Command"));
+        }
+
         /// <summary>A port whose incoming lines are the ones Arrive gives, raised with one DataReceived event.</summary>
         private sealed class TestPort : IMainSerialPort
         {

@@ -423,7 +423,16 @@ namespace BelsaRio.InherentViscosity.Infrastructure.Services
                 }
                 else if (isServiced)
                 {
-                    await ServiceCommandQueue(embeddedCommandPacket);
+                    try
+                    {
+                        await ServiceCommandQueue(embeddedCommandPacket);
+                    }
+                    finally
+                    {
+                        // Freed also when dequeuing throws, so the commands queued later are still
+                        // sent.
+                        Interlocked.CompareExchange(ref currentRunningCmd, null, embeddedCommandPacket);
+                    }
                 }
             }
         }
