@@ -429,8 +429,7 @@ namespace BelsaRio.InherentViscosity.Infrastructure.Services
                     }
                     finally
                     {
-                        // Freed also when dequeuing throws, so the commands queued later are still
-                        // sent.
+                        // Freed also when dequeuing throws, so later commands are still sent.
                         Interlocked.CompareExchange(ref currentRunningCmd, null, embeddedCommandPacket);
                     }
                 }
